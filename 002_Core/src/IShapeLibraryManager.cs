@@ -1,0 +1,30 @@
+using System;
+using Lantevex.QuataTor.Common.Utilities;
+
+/// <summary>
+/// Manages downloads of online shapes and categories.
+/// </summary>
+internal interface IShapeLibraryManager
+{
+	/// <summary>
+	/// Handlers are notified when a shape download is cancelled.
+	/// </summary>
+	void AddItemCancelHandler(EventHandler<CancelItemEventArgs<OnlineShape>> handler);
+
+	void RemoveItemCancelHandler(EventHandler<CancelItemEventArgs<OnlineShape>> handler);
+
+	void AddCategoryCancelHandler(EventHandler<CancelItemEventArgs<OnlineCategory>> handler);
+
+	void RemoveCategoryCancelHandler(EventHandler<CancelItemEventArgs<OnlineCategory>> handler);
+
+	/// <summary>
+	/// The pending count tracks downloads not yet finished.
+	/// </summary>
+	int GetPendingCount();
+
+	void SetPendingCount(int count);
+
+	ICategoryDownloader GetCategoryDownloader();
+
+	IItemDownloader GetItemDownloader();
+}

@@ -1,0 +1,18 @@
+namespace Lantevex.QuataTor.Data.Account
+{
+	public class AccountRepositoryFactory : IAccountRepositoryFactory
+	{
+		public AccountRepositoryFactory()
+		{
+		}
+
+		public IAccountRepository CreateAccountRepository(string clientId)
+		{
+			ServiceEndpoints endpoints = new ServiceEndpoints(ResourceStrings.ResolveString(1128346926));
+			LocalAccountStorage accountStorage = new LocalAccountStorage();
+			DefaultEndpointResolver endpointResolver = new DefaultEndpointResolver();
+			RequestClientFactory clientFactory = new RequestClientFactory(accountStorage, endpointResolver, clientId);
+			return new AccountRepository(endpoints, clientFactory);
+		}
+	}
+}

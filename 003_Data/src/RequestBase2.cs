@@ -1,0 +1,143 @@
+using System;
+using Lantevex.QuataTor.Common.Utilities;
+using Lantevex.QuataTor.Common.Utilities.Requests;
+
+/// <summary>
+/// Runs a function against a fresh ApiClient taken from the options, mapping the client's open,
+/// save and final progress phases onto one 0..1 progress range.
+/// </summary>
+internal abstract class RequestBase2<T> : RequestBase<T>
+{
+    public RequestBase2(RequestOptions options, double archiveOpenProgressWidth = 0.45f, double archiveSaveProgressWidth = 0.1f)
+        : base(null)
+    {
+        if (options == null)
+        {
+            throw new ArgumentNullException(ResourceStrings.sn(1128347508));
+        }
+        if (archiveOpenProgressWidth < 0.0 || archiveOpenProgressWidth > 1.0)
+        {
+            throw new ArgumentOutOfRangeException(ResourceStrings.sn(1128339250));
+        }
+        if (archiveSaveProgressWidth < 0.0 || archiveSaveProgressWidth > 1.0)
+        {
+            throw new ArgumentOutOfRangeException(ResourceStrings.sn(1128339446));
+        }
+        // The two widths must leave room for the final phase; e.g. 0.45 + 0.1 leaves 0.45 for it.
+        if (archiveOpenProgressWidth + archiveSaveProgressWidth > 1.0)
+        {
+            throw new ArgumentOutOfRangeException(ResourceStrings.sn(1128339379));
+        }
+        this.abortableObj = options;
+        this.archiveOpenProgressWidth = archiveOpenProgressWidth;
+        this.archiveSaveProgressWidth = archiveSaveProgressWidth;
+        // Abort is routed to whichever client the current run obtained, so it must be wired before
+        // any Execute.
+        this.onAbort = new Action(this.AbortApiClient);
+    }
+
+    protected T Execute(Func<ApiClient, T> func)
+    {
+        if (func == null)
+        {
+            throw new ArgumentNullException(ResourceStrings.sn(1128339034));
+        }
+        return base.Execute(delegate
+        {
+            // The client is swapped under the same lock AbortApiClient takes, so an abort never
+            // sees a half-assigned client.
+            object @lock = this.lockToken;
+            lock (@lock)
+            {
+                this.archiveObj = this.abortableObj.__n6b4052c7c14d69d2b686ecc6();
+            }
+            ProgressDelegate method = new ProgressDelegate(base.OnProgress);
+            // Carries the last reported value between callbacks; each Invoke takes the previous
+            // value and returns the one to keep.
+            double num = 0.0;
+            this.archiveObj.__n8d14e96ebd47ce9f40a78f5a(delegate(object sender, ProgressEventArgs args)
+            {
+                // Every phase is scaled by 0.99 so progress stays below 1 until the request itself
+                // completes; e.g. open at 50% with width 0.45 reports about 0.223.
+                num = ProgressDelegateExtensions.Invoke(method, args.Progress * this.archiveOpenProgressWidth * 0.99f, num);
+            });
+            this.archiveObj.__n53fb4616d6db6594b36305d4(delegate(object sender, ProgressEventArgs args)
+            {
+                num = ProgressDelegateExtensions.Invoke(method, (this.archiveOpenProgressWidth + args.Progress * this.archiveSaveProgressWidth) * 0.99f, num);
+            });
+            this.archiveObj.__n20cfbed49224c48819ea1d5a(delegate(object sender, ProgressEventArgs args)
+            {
+                // Final phase fills the rest: with widths 0.45 and 0.1, a half-done last phase
+                // reports (0.55 + 0.45 * 0.5) * 0.99, about 0.767.
+                num = ProgressDelegateExtensions.Invoke(method, (this.archiveOpenProgressWidth + this.archiveSaveProgressWidth + (1.0 - this.archiveOpenProgressWidth - this.archiveSaveProgressWidth) * args.Progress) * 0.99f, num);
+            });
+            T result;
+            try
+            {
+                result = func(this.archiveObj);
+            }
+            catch (WebApiRequestException innerException)
+            {
+                // Web API failures surface to callers as aborted requests, with the original kept
+                // as the inner exception.
+                throw new RequestAbortedException(innerException);
+            }
+            return result;
+        });
+    }
+
+    protected void ExecuteAsync(Func<ApiClient, T> func, Action<T> resultHandler, Action<Exception> exceptionHandler)
+    {
+        Action action = delegate
+        {
+            T result;
+            try
+            {
+                result = this.Execute(func);
+            }
+            catch (Exception obj2)
+            {
+                Action<Exception> action3 = exceptionHandler;
+                if (action3 != null)
+                {
+                    action3(obj2);
+                    return;
+                }
+                // With no exception handler the exception is rethrown on the pool thread.
+                throw;
+            }
+            Action<T> action2 = resultHandler;
+            if (action2 != null)
+            {
+                action2(result);
+            }
+        };
+
+        // EndInvoke is required after BeginInvoke; it also rethrows any exception the delegate let
+        // escape.
+        action.BeginInvoke(delegate(IAsyncResult ar)
+        {
+            action.EndInvoke(ar);
+        }, null);
+    }
+
+    private void AbortApiClient()
+    {
+        object @lock = this.lockToken;
+        lock (@lock)
+        {
+            if (this.archiveObj != null)
+            {
+                this.archiveObj.__ne259999dd910a69b90f3405f();
+            }
+        }
+    }
+
+    private double archiveOpenProgressWidth;
+
+    private RequestOptions abortableObj;
+
+    protected ApiClient archiveObj;
+
+    private double archiveSaveProgressWidth;
+}

@@ -1,0 +1,16 @@
+using System;
+
+/// <summary>
+/// License checks and notification of license changes.
+/// </summary>
+internal interface ILicenseValidator
+{
+    bool IsLicensed();
+    bool ValidateKey(string userName, string licenseKey);
+    bool IsExpired();
+    /// <summary>
+    /// Handlers added here should be removed through UnsubscribeLicenseChanged.
+    /// </summary>
+    void SubscribeLicenseChanged(EventHandler handler);
+    void UnsubscribeLicenseChanged(EventHandler handler);
+}

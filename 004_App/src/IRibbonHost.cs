@@ -1,0 +1,20 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+using Microsoft.Office.Interop.PowerPoint;
+
+/// <summary>
+/// Ribbon events and images, plus applying changes to a PowerPoint shape range.
+/// </summary>
+internal interface IRibbonHost
+{
+    /// <summary>
+    /// Each Add method has a matching Remove, so handlers can be taken off again.
+    /// </summary>
+    void AddClickHandler(EventHandler handler);
+    void RemoveClickHandler(EventHandler handler);
+    void AddSelectionHandler(EventHandler handler);
+    void RemoveSelectionHandler(EventHandler handler);
+    void AttachImages(IContainer container, ImageList images);
+    void ApplyToShapes(ShapeRange shapes);
+}

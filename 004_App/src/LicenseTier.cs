@@ -1,0 +1,7 @@
+internal enum LicenseTier
+{
+    /// <summary>
+    /// Professional is the only tier defined.
+    /// </summary>
+    Professional,
+}

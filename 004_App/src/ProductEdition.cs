@@ -1,0 +1,7 @@
+internal enum ProductEdition
+{
+    /// <summary>
+    /// The product is the only edition defined.
+    /// </summary>
+    QuataTor,
+}
