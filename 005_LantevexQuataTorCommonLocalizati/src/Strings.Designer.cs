@@ -1247,6 +1247,18 @@ namespace Lantevex.QuataTor.Common.Localization {
             }
         }
         
+        public static string InvalidExtensionData {
+            get {
+                return ResourceManager.GetString("InvalidExtensionData", resourceCulture);
+            }
+        }
+        
+        public static string InvalidParameterMessageFormat {
+            get {
+                return ResourceManager.GetString("InvalidParameterMessageFormat", resourceCulture);
+            }
+        }
+        
         public static string LicenseCodeBlacklisted {
             get {
                 return ResourceManager.GetString("LicenseCodeBlacklisted", resourceCulture);
