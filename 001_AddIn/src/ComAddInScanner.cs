@@ -46,7 +46,7 @@ internal static class ComAddInScanner
     {
         // Returns early below verbose level so the registry is only scanned when the output would
         // be logged.
-        if (Logger.LogLevel < LogLevel.Verbose) return;
+        if (Logger.LogLevel < System.Diagnostics.TraceLevel.Verbose) return;
         IList<ShapeInfo> list = GetComAddIns();
         if (list.Count > 0)
         {

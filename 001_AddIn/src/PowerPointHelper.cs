@@ -939,7 +939,7 @@ internal static class PowerPointHelper
                             if (view != null) {
                                 try { view.Paste(); }
                                 catch {
-                                    if (Logger.LogLevel < LogLevel.Debug)
+                                    if (Logger.LogLevel < System.Diagnostics.TraceLevel.Verbose)
                                     {
                                         Lantevex.QuataTor.Common.Utilities.Logging.Logger.Error("PowerPointManipulator.PasteShape: PPT Paste Method", ex);
                                     }

@@ -49,7 +49,7 @@ namespace Lantevex.QuataTor.SmartExtension.Interface.SmartResize
                         {
                             // Tags is a COM object obtained per access, so it is released after
                             // every use.
-                            Marshal.ReleaseComObject(shapeTags);
+                            ComHelper.ReleaseComObject(shapeTags);
                         }
                     }
                 }
@@ -77,7 +77,7 @@ namespace Lantevex.QuataTor.SmartExtension.Interface.SmartResize
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(shapeTags);
+                            ComHelper.ReleaseComObject(shapeTags);
                         }
                     }
                 }
@@ -133,7 +133,7 @@ namespace Lantevex.QuataTor.SmartExtension.Interface.SmartResize
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(shapeTags);
+                            ComHelper.ReleaseComObject(shapeTags);
                         }
                     }
                 }
@@ -168,7 +168,7 @@ namespace Lantevex.QuataTor.SmartExtension.Interface.SmartResize
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(shapeTags);
+                            ComHelper.ReleaseComObject(shapeTags);
                         }
                     }
                 }

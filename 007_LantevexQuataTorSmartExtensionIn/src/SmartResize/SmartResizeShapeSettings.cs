@@ -151,7 +151,7 @@ namespace Lantevex.QuataTor.SmartExtension.Interface.SmartResize
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(shapeTags);
+                    ComHelper.ReleaseComObject(shapeTags);
                 }
             }
 
@@ -188,7 +188,7 @@ namespace Lantevex.QuataTor.SmartExtension.Interface.SmartResize
             }
             finally
             {
-                Marshal.ReleaseComObject(shapeTags);
+                ComHelper.ReleaseComObject(shapeTags);
             }
         }
     }
