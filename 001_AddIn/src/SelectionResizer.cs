@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Office.Core;
 using Lantevex.QuataTor.Common.Localization;
 using Lantevex.QuataTor.Common.Model.SmartExtension;
+using Lantevex.QuataTor.SmartExtension.Interface.SmartResize;
 using Lantevex.QuataTor.Common.Utilities;
 using AddinExpress.MSO;
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
@@ -345,14 +346,14 @@ sealed class SelectionResizer : IDisposable
 
 			switch (oShapeAnchors.es().Left)
 			{
-				case ShapeAnchor.TopLeft:
-					// TopLeft on the left keeps the left-edge distance to the parent's left edge.
+				case ShapeAnchor.Absolute:
+					// Absolute on the left keeps the left-edge distance to the parent's left edge.
 					oDestination.X = oItem.GetParent().GetShape().Left + (oOldSource.Left - oItem.GetParent().GetLeft());
 					break;
-				case ShapeAnchor.Keep:
+				case ShapeAnchor.None:
 					switch (oShapeAnchors.es().Right)
 					{
-						case ShapeAnchor.TopLeft:
+						case ShapeAnchor.Absolute:
 							// Keeps the distance from the child's left edge to the parent's right
 							// edge.
 							oDestination.X = oItem.GetParent().GetShape().Left + oItem.GetParent().GetShape().Width - (oItem.GetParent().GetLeft() + oItem.GetParent().GetWidth() - oOldSource.Left);
@@ -360,7 +361,7 @@ sealed class SelectionResizer : IDisposable
 						case ShapeAnchor.Relative:
 							oDestination.X += (oDestination.Width - oOldSource.Width);
 							break;
-						case ShapeAnchor.Keep:
+						case ShapeAnchor.None:
 							oDestination.X += (oDestination.Width - oOldSource.Width) / 2f;
 							break;
 					}
@@ -370,19 +371,19 @@ sealed class SelectionResizer : IDisposable
 
 			switch (oShapeAnchors.es().Top)
 			{
-				case ShapeAnchor.TopLeft:
+				case ShapeAnchor.Absolute:
 					oDestination.Y = oItem.GetParent().GetShape().Top + (oOldSource.Top - oItem.GetParent().GetTop());
 					break;
-				case ShapeAnchor.Keep:
+				case ShapeAnchor.None:
 					switch (oShapeAnchors.es().Bottom)
 					{
-						case ShapeAnchor.TopLeft:
+						case ShapeAnchor.Absolute:
 							oDestination.Y = oItem.GetParent().GetShape().Top + oItem.GetParent().GetShape().Height - (oItem.GetParent().GetTop() + oItem.GetParent().GetHeight() - oOldSource.Top);
 							break;
 						case ShapeAnchor.Relative:
 							oDestination.Y += (oDestination.Height - oOldSource.Height);
 							break;
-						case ShapeAnchor.Keep:
+						case ShapeAnchor.None:
 							oDestination.Y += (oDestination.Height - oOldSource.Height) / 2f;
 							break;
 					}
@@ -392,22 +393,22 @@ sealed class SelectionResizer : IDisposable
 
 			switch (oShapeAnchors.es().Right)
 			{
-				case ShapeAnchor.TopLeft:
+				case ShapeAnchor.Absolute:
 					// Right edge keeps its distance to the parent's right edge; the width absorbs
 					// the change.
 					oDestination.Width = oItem.GetParent().GetShape().Left + oItem.GetParent().GetShape().Width - oItem.GetParent().GetLeft() - (oItem.GetParent().GetWidth() - (oOldSource.Left + oOldSource.Width)) - oDestination.X;
 					break;
-				case ShapeAnchor.Keep:
+				case ShapeAnchor.None:
 					oDestination.Width = oOldSource.Width;
 					break;
 			}
 
 			switch (oShapeAnchors.es().Bottom)
 			{
-				case ShapeAnchor.TopLeft:
+				case ShapeAnchor.Absolute:
 					oDestination.Height = oItem.GetParent().GetShape().Top + oItem.GetParent().GetShape().Height - oItem.GetParent().GetTop() - (oItem.GetParent().GetHeight() - (oOldSource.Top + oOldSource.Height)) - oDestination.Y;
 					break;
-				case ShapeAnchor.Keep:
+				case ShapeAnchor.None:
 					oDestination.Height = oOldSource.Height;
 					break;
 			}

@@ -524,7 +524,7 @@ internal sealed class ShapeLibraryStressTester
                             Dictionary<ShapeProperty, object> properties = new Dictionary<ShapeProperty, object>();
                             properties.Add(ShapeProperty.Position, requestShapeData.Position);
                             properties.Add(ShapeProperty.Icon, scaledScreenshot);
-                            properties.Add(ShapeProperty.Screenshot, requestShapeData.Screenshot);
+                            properties.Add(ShapeProperty.Preview, requestShapeData.Screenshot);
                             properties.Add(ShapeProperty.Data, requestShapeData.Data);
                             properties.Add(ShapeProperty.DataFormat, requestShapeData.DataFormat);
                             targetShape.SetProperties(properties).Execute();

@@ -355,7 +355,7 @@ internal sealed class DragController {
     /// <param name="e"></param>
     private void OnPropertiesChanged(object sender, PropertiesChangedEventArgs<ShapeProperty> e) {
         if (this.dragForm != null) {
-            if (e.Properties.Contains(ShapeProperty.PreviewImage)) {
+            if (e.Properties.Contains(ShapeProperty.Preview)) {
                 if (sender is IShape shape) {
                     Control parent = this.draggedControl.GetParentControl();
                     if (parent != null) {

@@ -164,7 +164,7 @@ sealed class ShapeIconRenderer : PaletteRenderBase, IRenderable, IFormatter, IDi
             width = 2 * borderSize.Width + iconWidth;
             height = 2 * borderSize.Height + iconWidth;
         }
-        else if (iconSize == ShapeIconSize.SizeLarge)
+        else if (iconSize == ShapeIconSize.LargeSize)
         {
             width = 2 * borderSize.Width + iconWidth;
             height = 2 * borderSize.Height + iconWidth + Convert.ToInt32(36.0f * ScaleValue);
@@ -188,7 +188,7 @@ sealed class ShapeIconRenderer : PaletteRenderBase, IRenderable, IFormatter, IDi
         RectangleF bounds = CalculateIconBounds(clientRect, shape);
         Size border = GetPaddingSize(ScaleValue);
         RectangleF textBounds;
-        if (shape.IconSize == ShapeIconSize.SizeLarge)
+        if (shape.IconSize == ShapeIconSize.LargeSize)
         {
             // For large icons the text sits below the icon, 3 scaled pixels down, across the full
             // padded width.
@@ -255,7 +255,7 @@ sealed class ShapeIconRenderer : PaletteRenderBase, IRenderable, IFormatter, IDi
                 format.Trimming = StringTrimming.EllipsisCharacter;
                 format.LineAlignment = StringAlignment.Center;
                 format.FormatFlags = StringFormatFlags.LineLimit;
-                if (shape.IconSize == ShapeIconSize.SizeLarge)
+                if (shape.IconSize == ShapeIconSize.LargeSize)
                 {
                     format.Alignment = StringAlignment.Center;
                 }
@@ -389,7 +389,7 @@ sealed class ShapeIconRenderer : PaletteRenderBase, IRenderable, IFormatter, IDi
         RectangleF bounds;
         if (shape.ShowName)
         {
-            if (shape.IconSize == ShapeIconSize.SizeLarge)
+            if (shape.IconSize == ShapeIconSize.LargeSize)
             {
                 bounds = new RectangleF(clientRect.Left + border.Width + (clientRect.Width - (2 * border.Width) - iconSize.Width) / 2.0f, clientRect.Top + border.Height, iconSize.Width, iconSize.Height);
             }

@@ -48,10 +48,10 @@ static class AccessRightsText
       case ShapeLibraryAccessRights.ReadOnly:
         return Resx.AccessRightsReadOnly;
 
-      case ShapeLibraryAccessRights.ReadWrite:
+      case ShapeLibraryAccessRights.Write:
         return Resx.AccessRightsReadWrite;
 
-      case ShapeLibraryAccessRights.Admin:
+      case ShapeLibraryAccessRights.Administer:
         return Resx.AccessRightsAdmin;
 
       default:

@@ -1,0 +1,7 @@
+namespace Lantevex.QuataTor.Common.Model.ShapeLibrary.Local
+{
+    public interface ILocalShapeLibraryCollection : IShapeLibraryCollection
+    {
+        IShapeLibrary AddShapeLibrary(string name);
+    }
+}

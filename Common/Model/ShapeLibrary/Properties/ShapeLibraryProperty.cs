@@ -1,0 +1,8 @@
+namespace Lantevex.QuataTor.Common.Model.ShapeLibrary.Properties
+{
+    public enum ShapeLibraryProperty
+    {
+        Name,
+        AccessRights
+    }
+}
