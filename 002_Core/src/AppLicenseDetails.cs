@@ -34,7 +34,7 @@ internal sealed class AppLicenseDetails : IAppLicenseDetails
    public int Quantity { get; private set; }
    internal void SetQuantity(int value)
    {
-      if (this.Quantity < 0 || this.Quantity > 4095) throw new ArgumentOutOfRangeException("value");
+      if (value < 0 || value > 4095) throw new ArgumentOutOfRangeException("value");
       this.Quantity = value;
    }
 

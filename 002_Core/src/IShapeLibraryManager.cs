@@ -18,11 +18,11 @@ internal interface IShapeLibraryManager
 	void RemoveCategoryCancelHandler(EventHandler<CancelItemEventArgs<OnlineCategory>> handler);
 
 	/// <summary>
-	/// The pending count tracks downloads not yet finished.
+	/// The download queues start no new download while this many are running.
 	/// </summary>
-	int GetPendingCount();
+	int GetMaxConcurrentConnections();
 
-	void SetPendingCount(int count);
+	void SetMaxConcurrentConnections(int count);
 
 	ICategoryDownloader GetCategoryDownloader();
 

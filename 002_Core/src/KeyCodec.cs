@@ -3,7 +3,7 @@ internal sealed class KeyCodec : KeyParser {
 		return data;
 	}
 
-	protected override bool __nc2cf0dbcee1394d0bb3c7839(string licenseKey) {
+	protected override bool CheckSpecialCharacter(string licenseKey) {
 		var checksum = Checksum.yk(licenseKey.Substring(0, 18));
 		// IndexOf gives -1 when the character is absent, and that never equals the checksum. Keys
 		// shorter than 19 characters throw.
@@ -16,7 +16,7 @@ internal sealed class KeyCodec : KeyParser {
 		return codec.DecodeLicense(keyBytes);
 	}
 
-	protected override byte[] BuildKeyBytes(string keyText) {
+	protected override byte[] GetCRC(string keyText) {
 		// Appending a ushort adds its decimal digits, not a character; a 10-character key adds
 		// "42", from 10 % 95 + 32.
 		keyText = StringTable.ni(-456610247) + InsertPadding(keyText) + (ushort)(keyText.Length % 95 + 32);

@@ -44,9 +44,9 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
 
     private readonly IItemDownloader _itemDownloader;
 
-    private readonly bool _isLibraryPublic;
+    private readonly bool _savePreviewImages;
 
-    private readonly bool _isPremiumShapeLibrary;
+    private readonly bool _saveDataFiles;
 
     private bool _iconUpdateAfterUploadNeeded;
 
@@ -74,15 +74,15 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
         IShapeLibraryRepository shapeLibraryRepository, AccountCredentials accountCredentials,
         ICategoryDownloader categoryDownloader, IItemDownloader itemDownloader,
         ICategoryCacheProvider categoryCacheProvider, IShapeCacheProvider shapeCacheProvider,
-        bool isLibraryPublic, bool isPremiumShapeLibrary)
+        bool savePreviewImages, bool saveDataFiles)
         : base(shapeLibrary, archive, categoryCacheProvider, shapeCacheProvider)
     {
         _shapeLibraryRepository = shapeLibraryRepository;
         _accountCredentials = accountCredentials;
         _categoryDownloader = categoryDownloader;
         _itemDownloader = itemDownloader;
-        _isLibraryPublic = isLibraryPublic;
-        _isPremiumShapeLibrary = isPremiumShapeLibrary;
+        _savePreviewImages = savePreviewImages;
+        _saveDataFiles = saveDataFiles;
         shapeLibrary.CategoryRemoved += OnParentCategoryRemoved;
     }
 
@@ -90,15 +90,15 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
         IShapeLibraryRepository shapeLibraryRepository, AccountCredentials accountCredentials,
         ICategoryDownloader categoryDownloader, IItemDownloader itemDownloader,
         ICategoryCacheProvider categoryCacheProvider, IShapeCacheProvider shapeCacheProvider,
-        bool isLibraryPublic, bool isPremiumShapeLibrary)
+        bool savePreviewImages, bool saveDataFiles)
         : base(parentCategory, archive, categoryCacheProvider, shapeCacheProvider)
     {
         _shapeLibraryRepository = shapeLibraryRepository;
         _accountCredentials = accountCredentials;
         _categoryDownloader = categoryDownloader;
         _itemDownloader = itemDownloader;
-        _isLibraryPublic = isLibraryPublic;
-        _isPremiumShapeLibrary = isPremiumShapeLibrary;
+        _savePreviewImages = savePreviewImages;
+        _saveDataFiles = saveDataFiles;
         parentCategory.CategoryRemoved += OnParentCategoryRemoved;
     }
 
@@ -538,7 +538,7 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
     internal override ShapeItem CreateShape(IShapeArchive archive)
     {
         return new OnlineShape(this, archive, _shapeLibraryRepository, _accountCredentials, _itemDownloader,
-            ShapeCacheProvider, _isLibraryPublic, _isPremiumShapeLibrary);
+            ShapeCacheProvider, _savePreviewImages, _saveDataFiles);
     }
 
     /// <summary>
@@ -1532,7 +1532,7 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
     protected override CategoryBase CreateCategory(ICategoryArchive archive)
     {
         return new OnlineCategory((ICategory)this, archive, _shapeLibraryRepository, _accountCredentials, _categoryDownloader,
-            _itemDownloader, CategoryCacheProvider, ShapeCacheProvider, _isLibraryPublic, _isPremiumShapeLibrary);
+            _itemDownloader, CategoryCacheProvider, ShapeCacheProvider, _savePreviewImages, _saveDataFiles);
     }
 
     protected override IEnumerable<CategoryProperty> UpdateProperties(Dictionary<CategoryProperty, object> properties, bool checkIfForced = true)

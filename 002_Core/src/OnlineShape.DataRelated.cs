@@ -529,11 +529,11 @@ partial class OnlineShape
         {
             // With local storage off, the preview stays only in memory; an existing local file,
             // shown by a non-empty hash, is deleted.
-            if (_storePreviewLocally || stream == null)
+            if (_savePreviewImages || stream == null)
                 base.WritePreviewStream(stream);
             else
                 if (_sha256HashPreview != string.Empty) //preview is not kept locally -> delete local preview
-                    ShapeFileWriter.SaveShapePreviewImage(null);
+                    ShapeArchive.SaveShapePreviewImage(null);
 
             if (stream != null)
                 _sha256HashPreview = Utils.ComputeSha256Hash(stream);
@@ -567,11 +567,11 @@ partial class OnlineShape
         {
             // Same rule as for the preview: without local storage, any existing local data file is
             // deleted instead of written.
-            if (_storeDataLocally || stream == null)
+            if (_saveDataFiles || stream == null)
                 base.WriteDataStream(stream);
             else
                 if (_sha256HashData != string.Empty) //data is not kept locally -> delete local data
-                    ShapeFileWriter.SaveShapeData(null);
+                    ShapeArchive.SaveShapeData(null);
             if (stream != null)
                 _sha256HashData = Utils.ComputeSha256Hash(stream);
             else
@@ -683,7 +683,7 @@ partial class OnlineShape
                         // When the hashes match and the image cache already holds the icon, it is
                         // returned without reading the file.
                         if (_sha256HashIcon != null && _sha256HashIcon == _cachedIconHash &&
-                            shapeLibrary.GetPreviewImageCache()
+                            ShapeCacheProvider.GetPreviewImageCache()
                                         .TryGetValue((IShape) this,
                                                      out icon))
                             return icon;

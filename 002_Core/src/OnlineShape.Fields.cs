@@ -40,8 +40,8 @@ partial class OnlineShape
     private readonly IShapeLibraryRepository _repository;
     private readonly AccountCredentials _credentials;
     private readonly IItemDownloader _downloader;
-    private readonly bool _storePreviewLocally;
-    private readonly bool _storeDataLocally;
+    private readonly bool _savePreviewImages;
+    private readonly bool _saveDataFiles;
 
     #endregion
 }

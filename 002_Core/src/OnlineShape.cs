@@ -23,12 +23,12 @@ internal sealed partial class OnlineShape : ShapeItem, IOnlineShape
     /// <param name="credentials">The user credentials</param>
     /// <param name="downloader">The downloader used for asynchronous downloads of the shape resources</param>
     /// <param name="cacheProvider">The provider of the shape caches</param>
-    /// <param name="storePreviewLocally">Whether the preview is stored in the local shape archive</param>
-    /// <param name="storeDataLocally">Whether the data is stored in the local shape archive</param>
+    /// <param name="savePreviewImages">Whether the preview is stored in the local shape archive</param>
+    /// <param name="saveDataFiles">Whether the data is stored in the local shape archive</param>
     internal OnlineShape(OnlineCategory category, IShapeArchive shapeArchive,
                          IShapeLibraryRepository repository,
                          AccountCredentials credentials, IItemDownloader downloader,
-                         IShapeCacheProvider cacheProvider, bool storePreviewLocally, bool storeDataLocally)
+                         IShapeCacheProvider cacheProvider, bool savePreviewImages, bool saveDataFiles)
         : base(category, shapeArchive, cacheProvider)
     {
         // The repository, credentials and downloader are kept for the lifetime of the shape; every
@@ -38,8 +38,8 @@ internal sealed partial class OnlineShape : ShapeItem, IOnlineShape
         _downloader = downloader;
         // These flags only govern writes of non-null preview and data streams; a null stream is
         // always passed to the base writer so the local copy is removed.
-        _storePreviewLocally = storePreviewLocally;
-        _storeDataLocally = storeDataLocally;
+        _savePreviewImages = savePreviewImages;
+        _saveDataFiles = saveDataFiles;
     }
 
     #endregion

@@ -26,9 +26,9 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
     private readonly AccountCredentials _credentials;
     private readonly ICategoryDownloader _workspace;
     private readonly IItemDownloader _iconProvider;
-    private readonly bool _usePreviewReader;
-    private readonly bool _useOfflineReader;
-    private readonly bool _usePreviewWriter;
+    private readonly bool _savePreviewImages;
+    private readonly bool _saveDataFiles;
+    private readonly bool _isDownloadCollection;
     private string _id;
     private int? _revision;
     private long _revisionCount;
@@ -45,19 +45,19 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
     private readonly UpdateStateGate _updateState = new UpdateStateGate();
 
     public OnlineShapeLibrary(IShapeLibraryCollection parent,
-                            int key,
-                            int version,
+                            int trialShapesTotal,
+                            int trialShapesPerCategory,
                             IShapeLibraryArchive archive,
                             IShapeLibraryRepository shapeLibraryRepository,
                             ICategoryDownloader workspace,
                             IItemDownloader iconProvider,
                             ICategoryCacheProvider categoryCache,
                             IShapeCacheProvider shapeCache,
-                            bool usePreviewWriter,
+                            bool isDownloadCollection,
                             AccountCredentials credentials,
-                            bool usePreviewReader,
-                            bool useOfflineReader)
-                            : base(parent, key, version, archive, categoryCache, shapeCache, null)
+                            bool savePreviewImages,
+                            bool saveDataFiles)
+                            : base(parent, trialShapesTotal, trialShapesPerCategory, archive, categoryCache, shapeCache, null)
     {
         if (shapeLibraryRepository == null) throw new ArgumentNullException("shapeLibraryRepository");
         if (workspace == null) throw new ArgumentNullException("workspace");
@@ -66,9 +66,9 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
 
         _repo = shapeLibraryRepository;
         _workspace = workspace;
-        workspace.Manager.AddShapeRemovedHandler(Workspace_ShapeRemoved);
+        workspace.Manager.AddItemCancelHandler(Workspace_ShapeRemoved);
         _iconProvider = iconProvider;
-        _usePreviewWriter = usePreviewWriter;
+        _isDownloadCollection = isDownloadCollection;
 
         _credentials = credentials;
         _credentials.Changed += Credentials_Changed;
@@ -76,13 +76,13 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
         // Listen to parent collection for online library removal.
         parent.Removed += ParentOnRemoved;
 
-        _usePreviewReader = usePreviewReader;
-        _useOfflineReader = useOfflineReader;
+        _savePreviewImages = savePreviewImages;
+        _saveDataFiles = saveDataFiles;
     }
 
     public OnlineShapeLibrary(IShapeLibraryCollection parent,
-                            int key,
-                            int version,
+                            int trialShapesTotal,
+                            int trialShapesPerCategory,
                             string id,
                             IShapeLibraryArchive archive,
                             IShapeLibraryRepository shapeLibraryRepository,
@@ -90,22 +90,22 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                             IItemDownloader iconProvider,
                             ICategoryCacheProvider categoryCache,
                             IShapeCacheProvider shapeCache,
-                            bool usePreviewWriter,
+                            bool isDownloadCollection,
                             AccountCredentials credentials,
-                            bool usePreviewReader,
-                            bool useOfflineReader) : this(parent,
-                                                key,
-                                                version,
+                            bool savePreviewImages,
+                            bool saveDataFiles) : this(parent,
+                                                trialShapesTotal,
+                                                trialShapesPerCategory,
                                                 archive,
                                                 shapeLibraryRepository,
                                                 workspace,
                                                 iconProvider,
                                                 categoryCache,
                                                 shapeCache,
-                                                usePreviewWriter,
+                                                isDownloadCollection,
                                                 credentials,
-                                                usePreviewReader,
-                                                useOfflineReader)
+                                                savePreviewImages,
+                                                saveDataFiles)
     {
         _id = id;
         // This overload saves the given id right away, so a freshly created library persists
@@ -205,7 +205,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
 
     public override void Dispose()
     {
-        _workspace.Manager.RemoveShapeRemovedHandler(Workspace_ShapeRemoved);
+        _workspace.Manager.RemoveItemCancelHandler(Workspace_ShapeRemoved);
         CancelAllRequests();
         lock (SyncRoot)
         {
@@ -625,7 +625,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
     /// <summary>
     /// Downloads the archive of an online root category and imports it into the given shape library.
     /// </summary>
-    public IRequest<ICategory> DownloadRootCategory(ICategory category, IShapeLibrary shapeLiberary, bool extractMetaDataOnly)
+    public IRequest<ICategory> DownloadRootCategory(ICategory category, IShapeLibrary shapeLiberary, bool overwrite)
     {
         if (category == null)
         {
@@ -680,7 +680,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                             throw new RequestAbortedException();
                         }
 
-                        importRequest = shapeLiberary.ImportShapesFile(archiveStream, StringTable.Get(-456605698), ClearOnlineConfig, extractMetaDataOnly);
+                        importRequest = shapeLiberary.ImportShapesFile(archiveStream, StringTable.Get(-456605698), ClearOnlineConfig, overwrite);
                     }
                     importRequest.Progress += (s, a) => lastProgress = ProgressDelegateExtensions.Invoke(reportProgress, 0.88 + a.Progress * 0.11, lastProgress);
 
@@ -809,7 +809,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
 
     internal override CategoryBase CreateCategory(ICategoryArchive archive)
     {
-        return new OnlineCategory(this, archive, _repo, _credentials, _workspace, _iconProvider, MinWidth, MinHeight, _usePreviewReader, _useOfflineReader);
+        return new OnlineCategory(this, archive, _repo, _credentials, _workspace, _iconProvider, CategoryCacheProvider, ShapeCacheProvider, _savePreviewImages, _saveDataFiles);
     }
 
     internal void CancelAllRequests()
@@ -1609,7 +1609,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
             {
                 // Only the first line of the exception text is logged for connection errors, which
                 // leaves the stack trace out.
-                string errorMessage = TextHelper.First(e.Item.ToString().Split(new[] { Environment.NewLine }, 2, StringSplitOptions.None));
+                string errorMessage = e.Item.ToString().Split(new[] { Environment.NewLine }, 2, StringSplitOptions.None).First();
                 Logger.Error("Unable to update shape library {0}: {1}", Id, errorMessage);
             }
             else
@@ -1661,7 +1661,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                             throw new RequestAbortedException();
                         }
 
-                        shapeLibraryRequest = _repo.GetShapeLibrary(_id, _revision, _usePreviewWriter ? GetShapeLibraryIncludeOptions.Categories : GetShapeLibraryIncludeOptions.Shapes, _credentials);
+                        shapeLibraryRequest = _repo.GetShapeLibrary(_id, _revision, _isDownloadCollection ? GetShapeLibraryIncludeOptions.Categories : GetShapeLibraryIncludeOptions.Shapes, _credentials);
                     }
                 }
 
@@ -1764,7 +1764,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                 }
 
                 // On the first update, compare the local copy with the complete definition.
-                if (isFirstUpdate && !GetArchive().IsSingleFile && !_usePreviewWriter)
+                if (isFirstUpdate && !GetArchive().IsSingleFile && !_isDownloadCollection)
                 {
                     lock (isAbortRequested.LockToken)
                     {

@@ -27,17 +27,17 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
     /// <param name="categoryCacheProvider">The <see cref="ICategoryCacheProvider"/> that is passed on to the shape libraries.</param>
     /// <param name="shapeCacheProvider">The <see cref="IShapeCacheProvider"/> that is passed on to the shape libraries.</param>
     /// <param name="clipboard">The <see cref="IShapeLibraryClipboard"/> object that belongs to the collection.</param>
-    /// <param name="useTestServers">True to use the test servers; false otherwise.</param>
+    /// <param name="isDownloadCollection">True for the collection that downloads from the catalogue; false otherwise.</param>
     /// <param name="accountCredentials">The <see cref="AccountCredentials"/> used to get access to the shape libraries.</param>
-    /// <param name="subscribed">true to the account is subscribed to a paid plan.</param>
-    /// <param name="accountConfirmed">Denotes if the account has been confirmed by email.</param>
-    /// <param name="addPriority">The priority that is given to the newly added shape library.</param>
-    /// <param name="addIndex">The index at with the newly added shape library is inserted.</param>
+    /// <param name="savePreviewImages">True to save downloaded images; false to keep them in memory only.</param>
+    /// <param name="saveDataFiles">True to save downloaded data files; false to keep them in memory only.</param>
+    /// <param name="trialShapesTotal">The trial shapes total.</param>
+    /// <param name="trialShapesPerCategory">The trial shapes per category.</param>
     /// <exception cref="ArgumentNullException">Thrown when <paramref name="shapeLibraryArchive"/>, 
     /// <paramref name="shapeLibraryRepository"/>, <paramref name="categoryCacheProvider"/>, <paramref name="shapeCacheProvider"/> or <paramref name="accountCredentials"/> is null.</exception>
     public OnlineShapeLibraryCollection(IShapeLibraryCollectionArchive shapeLibraryArchive, IShapeLibraryRepository shapeLibraryRepository, ICategoryCacheProvider categoryCacheProvider, IShapeCacheProvider shapeCacheProvider,
-                                        IShapeLibraryClipboard clipboard, bool useTestServers, AccountCredentials accountCredentials, bool subscribed, bool accountConfirmed, int addPriority, int addIndex)
-        : base(clipboard, addPriority, addIndex)
+                                        IShapeLibraryClipboard clipboard, bool isDownloadCollection, AccountCredentials accountCredentials, bool savePreviewImages, bool saveDataFiles, int trialShapesTotal, int trialShapesPerCategory)
+        : base(clipboard, trialShapesTotal, trialShapesPerCategory)
     {
         if (shapeLibraryArchive == null)
         {
@@ -64,10 +64,10 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
         this.shapeLibraryRepository = shapeLibraryRepository;
         this.categoryCacheProvider = categoryCacheProvider;
         this.shapeCacheProvider = shapeCacheProvider;
-        this.useTestServers = useTestServers;
+        this.isDownloadCollection = isDownloadCollection;
         this.accountCredentials = accountCredentials;
-        this.subscribed = subscribed;
-        this.accountConfirmed = accountConfirmed;
+        this.savePreviewImages = savePreviewImages;
+        this.saveDataFiles = saveDataFiles;
 
         // One ShapeFilter over the repository creates both downloaders, and every library in this
         // collection shares them through CreateShapeLibrary.
@@ -158,14 +158,14 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
     }
 
     /// <summary>
-    /// Adds a new shape library with default name (blocking).
+    /// Adds a new shape library (blocking).
     /// </summary>
+    /// <param name="name">The name of the shape library.</param>
     /// <param name="id">The ID of the shape library.</param>
-    /// <param name="version">The version of the shape library.</param>
     /// <returns>The newly added <see cref="OnlineShapeLibrary"/> object.</returns>
-    public IOnlineShapeLibrary AddShapeLibrary(string id, string version)
+    public IOnlineShapeLibrary AddShapeLibrary(string name, string id)
     {
-        IShapeLibraryArchive shapeLibraryArchive = this.shapeLibraryArchive.AddShapeLibrary(id, version);
+        IShapeLibraryArchive shapeLibraryArchive = this.shapeLibraryArchive.AddShapeLibrary(name, id);
         OnlineShapeLibrary shapeLibrary = this.CreateShapeLibrary(shapeLibraryArchive);
         // CreateShapeLibrary has already called LoadFromArchive, so the library is loaded from the
         // archive a second time here.
@@ -236,7 +236,7 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
                 }
 
                 // Get the content in the library from the server (up 50%)
-                getShapeLibraryOnlineRequest = this.shapeLibraryRepository.GetShapeLibrary(id, null, this.useTestServers ? GetShapeLibraryIncludeOptions.All : GetShapeLibraryIncludeOptions.UnletteredOnly, this.accountCredentials);
+                getShapeLibraryOnlineRequest = this.shapeLibraryRepository.GetShapeLibrary(id, null, this.isDownloadCollection ? GetShapeLibraryIncludeOptions.All : GetShapeLibraryIncludeOptions.UnletteredOnly, this.accountCredentials);
                 // The outer request is registered only after the repository call succeeds, so
                 // Dispose can abort it through AbortPendingRequests.
                 this.activeRequests.Add(shapeLibraryRequest);
@@ -324,7 +324,7 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
                 // Remove it if it was not added
                 if (onlineShapeLibrary != null && !this.libraries.Contains(onlineShapeLibrary))
                 {
-                    onlineShapeLibrary.ArchiveObject.Delete();
+                    onlineShapeLibrary.GetArchive().Delete();
                     onlineShapeLibrary = null;
                 }
             }
@@ -469,7 +469,7 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
         bool removed = base.RemoveShapeLibrary(shapeLibrary);
 
         // Delete from archive
-        onlineShapeLibrary.ArchiveObject.Delete();
+        onlineShapeLibrary.GetArchive().Delete();
 
         return removed;
     }
@@ -538,10 +538,7 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
                     }
 
                     // Query the full library (50% - 90%)
-                    getShapeLibraryRequest = this.shapeLibraryRepository.GetShapeLibrary(accountEntity.Id, null, this.useTestServers ? GetShapeLibraryIncludeOptions.All : GetShapeLibraryIncludeOptions.UnletteredOnly, accountCredentials);
-                    // The same request is added a second time here; the single Remove in finally
-                    // takes out only one entry.
-                    this.activeRequests.Add(shapeLibraryRequest);
+                    getShapeLibraryRequest = this.shapeLibraryRepository.GetShapeLibrary(accountEntity.Id, null, this.isDownloadCollection ? GetShapeLibraryIncludeOptions.All : GetShapeLibraryIncludeOptions.UnletteredOnly, accountCredentials);
                 }
                 getShapeLibraryRequest.Progress += (sender, e) =>
                 {
@@ -608,7 +605,7 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
                 // Remove it if it was not added
                 if (shapeLibrary != null && !this.libraries.Contains(shapeLibrary))
                 {
-                    shapeLibrary.ArchiveObject.Delete();
+                    shapeLibrary.GetArchive().Delete();
                     shapeLibrary = null;
                 }
             }
@@ -679,7 +676,7 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
     {
         // Every library gets this collection's shared downloaders, caches, credentials and flags;
         // because accountCredentials is the same object, credential updates reach all libraries.
-        OnlineShapeLibrary shapeLibrary = new OnlineShapeLibrary(this, this.orderMin, this.orderMax, shapeLibraryArchive, this.shapeLibraryRepository, this.categoryDownloader, this.itemDownloader, this.categoryCacheProvider, this.shapeCacheProvider, this.useTestServers, this.accountCredentials, this.subscribed, this.accountConfirmed);
+        OnlineShapeLibrary shapeLibrary = new OnlineShapeLibrary(this, this.trialShapesTotal, this.trialShapesPerCategory, shapeLibraryArchive, this.shapeLibraryRepository, this.categoryDownloader, this.itemDownloader, this.categoryCacheProvider, this.shapeCacheProvider, this.isDownloadCollection, this.accountCredentials, this.savePreviewImages, this.saveDataFiles);
 
         // Load it right away
         shapeLibrary.LoadFromArchive();
@@ -696,9 +693,9 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
     private IItemDownloader itemDownloader;
     private List<IRequestBase> activeRequests = new List<IRequestBase>();
     private SynchronizedValue<bool> isAbortRequested = new SynchronizedValue<bool>(false);
-    private bool useTestServers;
+    private bool isDownloadCollection;
     private AccountCredentials accountCredentials;
-    private bool subscribed;
-    private bool accountConfirmed;
+    private bool savePreviewImages;
+    private bool saveDataFiles;
     #endregion
 }

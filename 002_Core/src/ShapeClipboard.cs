@@ -1,5 +1,4 @@
 using Lantevex.QuataTor.Common;
-using Lantevex.QuataTor.Common.Model;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary;
 
 /// <summary>

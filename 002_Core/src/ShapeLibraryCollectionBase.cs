@@ -13,7 +13,7 @@ internal abstract class ShapeLibraryCollectionBase: IShapeLibraryCollection
    /// <summary>
    /// Creates a new instance.
    /// </summary>
-   public ShapeLibraryCollectionBase(IShapeLibraryClipboard clipboard, int orderMin, int orderMax)
+   public ShapeLibraryCollectionBase(IShapeLibraryClipboard clipboard, int trialShapesTotal, int trialShapesPerCategory)
    {
       // The sync root must exist before the inner collection is built, because that collection is
       // given the same lock object.
@@ -29,8 +29,8 @@ internal abstract class ShapeLibraryCollectionBase: IShapeLibraryCollection
       this.libraries.Removed += this.libraries_Removed;
       this.libraries.OrderChanged += (s, e) => this.RaiseOrderChanged();
 
-      this.orderMin = orderMin;
-      this.orderMax = orderMax;
+      this.trialShapesTotal = trialShapesTotal;
+      this.trialShapesPerCategory = trialShapesPerCategory;
    }
 
    #endregion
@@ -137,8 +137,8 @@ internal abstract class ShapeLibraryCollectionBase: IShapeLibraryCollection
 
    protected IOrderedByNameCollection<IShapeLibrary> libraries;
 
-   protected int orderMin;
-   protected int orderMax;
+   protected int trialShapesTotal;
+   protected int trialShapesPerCategory;
 
    #endregion
 

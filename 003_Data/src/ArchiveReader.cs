@@ -63,7 +63,7 @@ internal sealed class ArchiveReader : ZipStore, IDisposable
 		base.ExtractEntry(entryName, extractPath);
 	}
 
-	protected override global::Ionic.Zip.ZipFile OpenZipFile()
+	protected override global::Ionic.Zip.ZipFile CreateZip()
 	{
 		this.innerStream.Seek(0L, SeekOrigin.Begin);
 		global::Ionic.Zip.ZipFile result = Ionic.Zip.ZipFile.Read(this.innerStream);

@@ -54,7 +54,7 @@ internal sealed class DelegateRequest<T> : RequestBase2<T>, IRequest<T>, IReques
     {
         // Run forwards to the same executor used by ExecuteAsync, so both paths run identical
         // client code.
-        return ExecuteRequest(Run);
+        return Execute(Run);
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ internal sealed class DelegateRequest<T> : RequestBase2<T>, IRequest<T>, IReques
     public void ExecuteAsync(Action<T> onSuccess, Action<Exception> onError)
     {
         // Results and errors arrive through the callbacks instead of a return value or exception.
-        ExecuteRequestAsync(client => executor(client), onSuccess, onError);
+        ExecuteAsync(client => executor(client), onSuccess, onError);
     }
 
     #endregion

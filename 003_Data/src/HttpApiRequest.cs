@@ -15,7 +15,7 @@ using Lantevex.QuataTor.Common.Utilities;
 /// call builds and sends the request. A second call on the same instance throws, because _request
 /// is never cleared.
 /// </summary>
-internal sealed class HttpApiRequest : WebApiClientBase
+internal sealed class HttpApiRequest
 {
     #region Private Fields
 
@@ -69,10 +69,13 @@ internal sealed class HttpApiRequest : WebApiClientBase
             this._stream = value;
         }
 
-        public FilePart(string name, Stream stream)
+        public string ContentType { get; private set; }
+
+        public FilePart(string name, Stream stream, string contentType)
         {
             this.SetName(name);
             this.SetStream(stream);
+            this.ContentType = contentType;
         }
     }
 
@@ -212,9 +215,9 @@ internal sealed class HttpApiRequest : WebApiClientBase
         this._parameters[name] = value;
     }
 
-    public void AddFilePart(string name, string filename, Stream stream)
+    public void AddFilePart(string name, string filename, Stream stream, string contentType = null)
     {
-        this._files[name] = new FilePart(filename, stream);
+        this._files[name] = new FilePart(filename, stream, contentType);
     }
 
     public void AddHeader(string name, string value)
@@ -340,13 +343,13 @@ internal sealed class HttpApiRequest : WebApiClientBase
 
     private static string GetBoundary()
     {
-        // The dashes belong only to this string. The part delimiters below use the bare id.
-        return String.Format("----------{0}", HttpApiRequest._uniqueId);
+        // The id is the boundary; the part delimiters below are "--" and the id.
+        return String.Format("multipart/form-data; boundary={0}", HttpApiRequest._uniqueId);
     }
 
-    private static string GetFileHeader(string name, string fileName)
+    private static string GetFileHeader(string name, FilePart file)
     {
-        return String.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; filename=\"{2}\"\r\n\r\n", HttpApiRequest._uniqueId, name, fileName);
+        return String.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; filename=\"{2}\"\r\n{3}\r\n", HttpApiRequest._uniqueId, name, file.GetName(), file.ContentType != null ? "Content-Type: " + file.ContentType + "\r\n" : string.Empty);
     }
 
     private static string GetStringPostData(KeyValuePair<string, string> kvp)
@@ -409,7 +412,7 @@ internal sealed class HttpApiRequest : WebApiClientBase
         }
         foreach (var kvp in this._files)
         {
-            length += Encoding.UTF8.GetByteCount(HttpApiRequest.GetFileHeader(kvp.Key, kvp.Value.GetName()));
+            length += Encoding.UTF8.GetByteCount(HttpApiRequest.GetFileHeader(kvp.Key, kvp.Value));
             // Requires a seekable stream with a known Length. The copy then reads from the current
             // position, so the stream must be at its start.
             length += kvp.Value.GetStream().Length;
@@ -427,7 +430,7 @@ internal sealed class HttpApiRequest : WebApiClientBase
         }
         foreach (var kvp in this._files)
         {
-            HttpApiRequest.CountWrite(stream, HttpApiRequest.GetFileHeader(kvp.Key, kvp.Value.GetName()), countBytes);
+            HttpApiRequest.CountWrite(stream, HttpApiRequest.GetFileHeader(kvp.Key, kvp.Value), countBytes);
             Utils.CopyStream(kvp.Value.GetStream(), stream, 4096, countBytes);
             HttpApiRequest.CountWrite(stream, "\r\n", countBytes);
         }

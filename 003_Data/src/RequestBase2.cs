@@ -49,23 +49,23 @@ internal abstract class RequestBase2<T> : RequestBase<T>
             object @lock = this.lockToken;
             lock (@lock)
             {
-                this.archiveObj = this.abortableObj.__n6b4052c7c14d69d2b686ecc6();
+                this.archiveObj = this.abortableObj.CreateClient();
             }
             ProgressDelegate method = new ProgressDelegate(base.OnProgress);
             // Carries the last reported value between callbacks; each Invoke takes the previous
             // value and returns the one to keep.
             double num = 0.0;
-            this.archiveObj.__n8d14e96ebd47ce9f40a78f5a(delegate(object sender, ProgressEventArgs args)
+            this.archiveObj.AddUploadProgressHandler(delegate(object sender, ProgressEventArgs args)
             {
                 // Every phase is scaled by 0.99 so progress stays below 1 until the request itself
                 // completes; e.g. open at 50% with width 0.45 reports about 0.223.
                 num = ProgressDelegateExtensions.Invoke(method, args.Progress * this.archiveOpenProgressWidth * 0.99f, num);
             });
-            this.archiveObj.__n53fb4616d6db6594b36305d4(delegate(object sender, ProgressEventArgs args)
+            this.archiveObj.AddResponseProgressHandler(delegate(object sender, ProgressEventArgs args)
             {
                 num = ProgressDelegateExtensions.Invoke(method, (this.archiveOpenProgressWidth + args.Progress * this.archiveSaveProgressWidth) * 0.99f, num);
             });
-            this.archiveObj.__n20cfbed49224c48819ea1d5a(delegate(object sender, ProgressEventArgs args)
+            this.archiveObj.AddDownloadProgressHandler(delegate(object sender, ProgressEventArgs args)
             {
                 // Final phase fills the rest: with widths 0.45 and 0.1, a half-done last phase
                 // reports (0.55 + 0.45 * 0.5) * 0.99, about 0.767.
@@ -128,7 +128,7 @@ internal abstract class RequestBase2<T> : RequestBase<T>
         {
             if (this.archiveObj != null)
             {
-                this.archiveObj.__ne259999dd910a69b90f3405f();
+                this.archiveObj.Abort();
             }
         }
     }

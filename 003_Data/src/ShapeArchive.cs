@@ -48,7 +48,7 @@ internal sealed class ShapeArchive : IShapeArchive
         get
         {
             string archiveFileName;
-            lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+            lock (this.zipFile.GetSyncRoot())
             {
                 archiveFileName = this.categoryArchive.ArchiveFileName;
             }
@@ -61,11 +61,11 @@ internal sealed class ShapeArchive : IShapeArchive
         get
         {
             string result;
-            lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+            lock (this.zipFile.GetSyncRoot())
             {
                 // Full path is the category's shapes directory, the archive separator, then this
                 // shape's directory name.
-                result = this.categoryArchive.ShapesDirectory + this.zipFile.__n9b6ffcf4a2a990db3f7b398e() + this.directory;
+                result = this.categoryArchive.ShapesDirectory + this.zipFile.GetDirectorySeparator() + this.directory;
             }
             return result;
         }
@@ -73,36 +73,36 @@ internal sealed class ShapeArchive : IShapeArchive
 
     public void Delete()
     {
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
-            this.zipFile.__n0834ab482ddb820733ca4774(this.Directory);
+            this.zipFile.RemoveEntries(this.Directory);
         }
     }
 
     public Stream LoadShapeData()
     {
         Stream result;
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
-            string entryName = this.Directory + this.zipFile.__n9b6ffcf4a2a990db3f7b398e() + "data.json";
-            result = this.zipFile.__n7ef5afa1f019169cb4b5fef9(entryName);
+            string entryName = this.Directory + this.zipFile.GetDirectorySeparator() + "data.json";
+            result = this.zipFile.ReadEntry(entryName);
         }
         return result;
     }
 
     public void SaveShapeData(Stream data)
     {
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
-            string fileName = Utils.CombinePaths(this.Directory, "data.json", this.zipFile.__n9b6ffcf4a2a990db3f7b398e());
+            string fileName = Utils.CombinePaths(this.Directory, "data.json", this.zipFile.GetDirectorySeparator());
             // A null stream removes the entry instead of writing an empty one.
             if (data != null)
             {
-                this.zipFile.__n9b9ba61c80065d5fde490317(fileName, data);
+                this.zipFile.AddEntryFromStream(fileName, data);
             }
             else
             {
-                this.zipFile.__ncbcf0d70918f4dac4b6e406c(fileName);
+                this.zipFile.RemoveEntry(fileName);
             }
         }
     }
@@ -110,10 +110,10 @@ internal sealed class ShapeArchive : IShapeArchive
     public IShapeConfig LoadShapeConfig()
     {
         IShapeConfig result;
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
-            string entryName = this.Directory + this.zipFile.__n9b6ffcf4a2a990db3f7b398e() + "config.xml";
-            Stream stream = this.zipFile.__n7ef5afa1f019169cb4b5fef9(entryName);
+            string entryName = this.Directory + this.zipFile.GetDirectorySeparator() + "config.xml";
+            Stream stream = this.zipFile.ReadEntry(entryName);
             using (stream)
             {
                 // Checked inside using: disposing a null stream is allowed, so the missing-entry
@@ -130,15 +130,15 @@ internal sealed class ShapeArchive : IShapeArchive
 
     public void SaveShapeConfig(IShapeConfig shapeConfig)
     {
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
             // Renamed before writing so config.xml lands in the directory matching the new name.
             this.RenameDirectory(shapeConfig.Name);
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 this.confiRepository.Save(shapeConfig, memoryStream);
-                string fileName = this.Directory + this.zipFile.__n9b6ffcf4a2a990db3f7b398e() + "config.xml";
-                this.zipFile.__n9b9ba61c80065d5fde490317(fileName, memoryStream);
+                string fileName = this.Directory + this.zipFile.GetDirectorySeparator() + "config.xml";
+                this.zipFile.AddEntryFromStream(fileName, memoryStream);
             }
         }
     }
@@ -146,26 +146,26 @@ internal sealed class ShapeArchive : IShapeArchive
     public Stream LoadShapeIcon()
     {
         Stream result;
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
-            string entryName = this.Directory + this.zipFile.__n9b6ffcf4a2a990db3f7b398e() + "icon.jpg";
-            result = this.zipFile.__n7ef5afa1f019169cb4b5fef9(entryName);
+            string entryName = this.Directory + this.zipFile.GetDirectorySeparator() + "icon.jpg";
+            result = this.zipFile.ReadEntry(entryName);
         }
         return result;
     }
 
     public void SaveShapeIcon(Stream image)
     {
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
-            string fileName = Utils.CombinePaths(this.Directory, "icon.jpg", this.zipFile.__n9b6ffcf4a2a990db3f7b398e());
+            string fileName = Utils.CombinePaths(this.Directory, "icon.jpg", this.zipFile.GetDirectorySeparator());
             if (image != null)
             {
-                this.zipFile.__n9b9ba61c80065d5fde490317(fileName, image);
+                this.zipFile.AddEntryFromStream(fileName, image);
             }
             else
             {
-                this.zipFile.__ncbcf0d70918f4dac4b6e406c(fileName);
+                this.zipFile.RemoveEntry(fileName);
             }
         }
     }
@@ -173,26 +173,26 @@ internal sealed class ShapeArchive : IShapeArchive
     public Stream LoadShapePreviewImage()
     {
         Stream result;
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
-            string entryName = this.Directory + this.zipFile.__n9b6ffcf4a2a990db3f7b398e() + "preview.jpg";
-            result = this.zipFile.__n7ef5afa1f019169cb4b5fef9(entryName);
+            string entryName = this.Directory + this.zipFile.GetDirectorySeparator() + "preview.jpg";
+            result = this.zipFile.ReadEntry(entryName);
         }
         return result;
     }
 
     public void SaveShapePreviewImage(Stream image)
     {
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
-            string fileName = Utils.CombinePaths(this.Directory, "preview.jpg", this.zipFile.__n9b6ffcf4a2a990db3f7b398e());
+            string fileName = Utils.CombinePaths(this.Directory, "preview.jpg", this.zipFile.GetDirectorySeparator());
             if (image != null)
             {
-                this.zipFile.__n9b9ba61c80065d5fde490317(fileName, image);
+                this.zipFile.AddEntryFromStream(fileName, image);
             }
             else
             {
-                this.zipFile.__ncbcf0d70918f4dac4b6e406c(fileName);
+                this.zipFile.RemoveEntry(fileName);
             }
         }
     }
@@ -203,14 +203,14 @@ internal sealed class ShapeArchive : IShapeArchive
         // Only CategoryArchive exposes its store, so other category implementations are rejected.
         if (destCategory is CategoryArchive)
         {
-            lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+            lock (this.zipFile.GetSyncRoot())
             {
                 ArchiveFile destZip = ((CategoryArchive)destCategory).GetStore();
                 IShapeConfig shapeConfig = this.LoadShapeConfig();
                 // Picks a directory name not yet used in the destination, so copying into the same
                 // category doesn't overwrite the source.
                 string directory = ZipNameHelper.MakeUniqueName(destZip, shapeConfig.Name, destCategory.ShapesDirectory, null);
-                this.zipFile.__n67c7a22cf61937a90802046b(this.Directory, destCategory.ShapesDirectory + this.zipFile.__n9b6ffcf4a2a990db3f7b398e() + directory, destZip, null);
+                this.zipFile.ImportEntries(this.Directory, destCategory.ShapesDirectory + this.zipFile.GetDirectorySeparator() + directory, destZip, null);
                 result = new ShapeArchive(destZip, destCategory, directory, this.confiRepository);
             }
             return result;
@@ -220,14 +220,14 @@ internal sealed class ShapeArchive : IShapeArchive
 
     private void RenameDirectory(string name)
     {
-        lock (this.zipFile.__n8d7b60d577e8e3b1365d34ca())
+        lock (this.zipFile.GetSyncRoot())
         {
             // Passing the current directory lets an unchanged name keep its directory instead of
             // getting a new unique one.
             string directory = ZipNameHelper.MakeUniqueName(this.zipFile, name, this.categoryArchive.ShapesDirectory, this.directory);
             if (directory != this.directory)
             {
-                this.zipFile.__nc9105127ac83ff4453d50ab4(this.categoryArchive.ShapesDirectory + this.zipFile.__n9b6ffcf4a2a990db3f7b398e() + this.directory, this.categoryArchive.ShapesDirectory + this.zipFile.__n9b6ffcf4a2a990db3f7b398e() + directory);
+                this.zipFile.RenameEntries(this.categoryArchive.ShapesDirectory + this.zipFile.GetDirectorySeparator() + this.directory, this.categoryArchive.ShapesDirectory + this.zipFile.GetDirectorySeparator() + directory);
                 // Updated after the move so Directory points at the renamed entries.
                 this.directory = directory;
             }

@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class ShapeLibraryArchiveRoutes : n
+internal sealed class ShapeLibraryArchiveRoutes
 {
     private string lightApiPath;
 

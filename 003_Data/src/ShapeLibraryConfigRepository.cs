@@ -19,7 +19,7 @@ internal sealed class ShapeLibraryConfigRepository : XmlConfigSerializer<IShapeL
         XmlDocument xmlDocument;
         try
         {
-            xmlDocument = XmlConfigSerializer<IShapeLibraryConfig>.hn(stream);
+            xmlDocument = XmlConfigSerializer<IShapeLibraryConfig>.LoadDocument(stream);
         }
         catch (XmlException innerException)
         {
@@ -85,7 +85,7 @@ internal sealed class ShapeLibraryConfigRepository : XmlConfigSerializer<IShapeL
         XmlElement xmlElement5 = xmlElement["SortKey"];
         if (xmlElement5 != null)
         {
-            sortKey = XmlConfigSerializer<IShapeLibraryConfig>.hp(xmlElement5.InnerText.Trim(), 128);
+            sortKey = XmlConfigSerializer<IShapeLibraryConfig>.TruncateText(xmlElement5.InnerText.Trim(), 128);
         }
         shapeLibraryConfig.SortKey = sortKey;
         XmlElement xmlElement6 = xmlElement["IsPublic"];
@@ -146,6 +146,6 @@ internal sealed class ShapeLibraryConfigRepository : XmlConfigSerializer<IShapeL
         {
             xmlElement.AppendChild(xmlDocument.CreateElement("AccessRights")).InnerText = shapeLibraryConfig.AccessRights.ToString();
         }
-        XmlConfigSerializer<IShapeLibraryConfig>.ho(xmlDocument, stream);
+        XmlConfigSerializer<IShapeLibraryConfig>.SaveDocument(xmlDocument, stream);
     }
 }

@@ -46,7 +46,7 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
         }
     }
 
-    internal void SetFilePath(string fileName)
+    public void SetFilePath(string fileName)
     {
         lock (GetSyncRoot())
         {
@@ -68,7 +68,7 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
             // must unlock first so we can move
             if (IsArchiveOpen)
             {
-                this.Unlock(null);
+                this.ReleaseZip(null);
                 hasChanges = true;
             }
 
@@ -89,7 +89,7 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
     {
         lock (GetSyncRoot())
         {
-            this.Unlock(null);
+            this.ReleaseZip(null);
             File.Delete(_fn);
         }
     }
@@ -138,7 +138,7 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
 
                 if (IsArchiveOpen)
                 {
-                    this.Unlock(null);
+                    this.ReleaseZip(null);
                     hasChanges = true;
                 }
 
@@ -154,7 +154,7 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
         }
     }
 
-    protected override ZipFile CreateZipFile()
+    protected override ZipFile CreateZip()
     {
         // UTF-8 is used for entry names only when they need it. Zip64 is used only when the size
         // requires it.

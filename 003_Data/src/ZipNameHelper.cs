@@ -34,7 +34,7 @@ internal static class ZipNameHelper
     {
         lock (p.GetSyncRoot())
         {
-            string extension = Path.GetExtension(p.Path);
+            string extension = Path.GetExtension(p.FilePath);
             // The extension is passed on without its leading dot.
             if (extension == null)
                 extension = string.Empty;
@@ -42,9 +42,9 @@ internal static class ZipNameHelper
             if (extension.StartsWith("."))
                 extension = extension.Remove(0, 1);
 
-            string s = Utils.GenerateUniqueFileName(tag, extension, Path.GetDirectoryName(p.Path), p.Path);
-            if (s != p.Path)
-                p.Path = s;
+            string s = Utils.GenerateUniqueFileName(tag, extension, Path.GetDirectoryName(p.FilePath), p.FilePath);
+            if (s != p.FilePath)
+                p.SetFilePath(s);
         }
     }
 }

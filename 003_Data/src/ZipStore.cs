@@ -619,6 +619,8 @@ internal abstract class ZipStore : ArchiveFile
                 // a pattern prefix is added to match entries on all levels
                 if (filter.IndexOf("/") == -1) // first folder name is not qualified
                     filter = "*/" + filter + "*";
+                // entry names never start with '/', so a pattern that does matches nothing
+                filter = filter.TrimStart('/');
 
                 // Returned lazily; the entries are read when the caller enumerates, not before.
                 return z.SelectEntries(filter).Where(e => !e.IsDirectory).Select(e => e.FileName);
@@ -650,7 +652,7 @@ internal abstract class ZipStore : ArchiveFile
                 zip1.Save();
 
                 // An empty path exports the whole archive.
-                string str = '/' + (path.Length > 0 ? path + GetDirectorySeparator() : string.Empty) + '*';
+                string str = (path.Length > 0 ? path + GetDirectorySeparator() : string.Empty) + '*';
 
                 ZipFile zip = IsArchiveOpen ? null : CreateZip();
 
@@ -704,6 +706,33 @@ internal abstract class ZipStore : ArchiveFile
         }
     }
 
+    public virtual void ExtractEntry(string path, string extractPath)
+    {
+        using (Stream stream = ReadEntry(path))
+        using (FileStream file = File.Create(extractPath))
+            Utils.CopyStream(stream, file, 32768, null);
+    }
+
+    public virtual void CopyFile(string path, string newPath)
+    {
+        using (Stream stream = ReadEntry(path))
+            AddEntryFromStream(newPath, stream);
+    }
+
+    public void SetPassword(string password)
+    {
+        lock (_locker)
+            Password = password;
+    }
+
+    // The password of Storyboard .sbsx archives is not in the project; null reads archives saved without one.
+    private const string StoryboardPassword = null;
+
+    public void UseStoryboardPassword()
+    {
+        SetPassword(StoryboardPassword);
+    }
+
     /// <summary>
     /// Each call must return a new ZipFile on the same file with the password applied; callers
     /// dispose it.
@@ -742,11 +771,12 @@ internal abstract class ZipStore : ArchiveFile
     {
         List<ZipEntry> entries = new List<ZipEntry>();
 
-        path1 = path1.Replace('\\', '/');
+        // entry names never start with '/': a path built on an empty folder ("/name") means "name"
+        path1 = path1.Replace('\\', '/').TrimStart('/');
         while (path1.EndsWith("/"))
             path1 = path1.Remove(path1.Length - 1);
 
-        foreach (ZipEntry entry in zip.SelectEntries(path))
+        foreach (ZipEntry entry in zip.SelectEntries(path.TrimStart('/')))
         {
             string p = zipPathFolder(entry);
 

@@ -1,3 +1,5 @@
+using Lantevex.QuataTor.Data.Settings;
+
 namespace Lantevex.QuataTor.Data.Account
 {
 	public class AccountRepositoryFactory : IAccountRepositoryFactory
@@ -8,7 +10,7 @@ namespace Lantevex.QuataTor.Data.Account
 
 		public IAccountRepository CreateAccountRepository(string clientId)
 		{
-			ServiceEndpoints endpoints = new ServiceEndpoints(ResourceStrings.ResolveString(1128346926));
+			ServiceEndpoints endpoints = new ServiceEndpoints(new SettingsRepository().GetWebApiUrl());
 			LocalAccountStorage accountStorage = new LocalAccountStorage();
 			DefaultEndpointResolver endpointResolver = new DefaultEndpointResolver();
 			RequestClientFactory clientFactory = new RequestClientFactory(accountStorage, endpointResolver, clientId);

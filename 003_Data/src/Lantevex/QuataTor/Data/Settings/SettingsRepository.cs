@@ -109,6 +109,30 @@ namespace Lantevex.QuataTor.Data.Settings
         }
 
         /// <summary>
+        /// The web API's base address (PLAN.md §5.3), so a run can point it at a server of its own. Null when
+        /// the value is not set.
+        /// </summary>
+        public string GetWebApiUrl()
+        {
+            try
+            {
+                using (var key = Registry.CurrentUser.OpenSubKey(Consts.AppRegistrySubKey))
+                {
+                    if (key != null)
+                    {
+                        return (string)key.GetValue("WebApiUrl", null);
+                    }
+                    Logger.Verbose("Registry key not found: {0}", Consts.AppRegistrySubKey);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Could not retrieve WebApiUrl from registry", ex);
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Only the user hive is read, with no machine-wide override. The default is false.
         /// </summary>
         public bool GetIsConfigSmartResizeVisible()

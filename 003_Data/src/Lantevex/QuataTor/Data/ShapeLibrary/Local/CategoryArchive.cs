@@ -134,7 +134,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
 
         public void Close(ProgressDelegate onProgress = null)
         {
-            this.GetStore().Close(onProgress);
+            this.GetStore().ReleaseZip(onProgress);
         }
 
         public void Delete()
@@ -167,7 +167,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
         {
             lock (GetStore().GetSyncRoot())
             {
-                this.GetStore().CopyToFile(this.Directory, fileName);
+                this.GetStore().ExportToFile(this.Directory, fileName);
             }
         }
 
@@ -320,11 +320,11 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
                 string shapesDirectory = this.ShapesDirectory;
                 IShapeArchive shape;
                 string fileName;
-                foreach (string file in this.GetStore().FindEntries(shapesDirectory.Replace("\\", "/") + this.GetStore().GetDirectorySeparator() + "*" + this.GetStore().GetDirectorySeparator() + "Config.plist"))
+                foreach (string file in this.GetStore().FindEntries(shapesDirectory.Replace("\\", "/") + this.GetStore().GetDirectorySeparator() + "*" + this.GetStore().GetDirectorySeparator() + "config.xml"))
                 {
-                    // The directory part between ShapesDirectory and "/Config.plist" becomes the
-                    // shape's directory name.
-                    fileName = file.Substring(shapesDirectory.Length + 1, file.Length - 1 - 9 - shapesDirectory.Length - 1);
+                    // The directory part between ShapesDirectory and "/config.xml" (the file
+                    // ShapeArchive writes) becomes the shape's directory name.
+                    fileName = file.Substring(shapesDirectory.Length + 1, file.Length - 1 - 10 - shapesDirectory.Length - 1);
                     shape = new ShapeArchive(this.GetStore(), this, fileName, this._shapeConfigRepository);
                     shapes.Add(shape);
                 }
@@ -369,11 +369,11 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
                 lock (this.GetStore().GetSyncRoot())
                 {
                     ICategoryConfig categoryConfig = this.LoadCategoryConfig();
-                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, 0d, ((double)0.01F));
+                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, ((double)0.01F), lastPercent);
                     // The target library creates the category and picks its unique directory. The
                     // cast assumes AddCategory returns a CategoryArchive.
                     CategoryArchive newCategory = (CategoryArchive)shapeLibraryArchive.AddCategory(categoryConfig.Name, categoryConfig.LastModifiedBy);
-                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, 0d, ((double)0.02F));
+                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, ((double)0.02F), lastPercent);
                     this.GetStore().ImportEntries(this.Directory, newCategory.Directory, newCategory.GetStore(), percent =>
                     {
                         // Import progress from 0 to 1 is mapped onto 0.02 to 1.0. For example, an
@@ -402,7 +402,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
                 {
                     ArchiveFile destinationZipArchive = categoryArchiveC.GetStore();
                     ICategoryConfig categoryConfig = this.LoadCategoryConfig();
-                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, 0d, ((double)0.01F));
+                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, ((double)0.01F), lastPercent);
                     // Uniqueness is checked against the destination store, not this one, because
                     // the entries are written there.
                     string categoryDirectory = ZipNameHelper.MakeUniqueName(destinationZipArchive, categoryConfig.Name, categoryArchive.SubCategoriesDirectory, null);

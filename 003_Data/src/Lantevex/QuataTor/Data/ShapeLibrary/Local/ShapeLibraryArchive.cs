@@ -33,7 +33,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
          _lastModifiedBy = lastModifiedBy;
 
          _shapeLibraryConfigRepository = new ShapeLibraryConfigRepository();
-         _categoryConfigRepository = new CategoryConfigRepository();
+         _categoryConfigRepository = new CategoryConfigSerializer();
          _shapeConfigRepository = new Config.ShapeConfigRepository();
 
          _vfs = new VirtualFileSystem(path, lastModifiedBy);
@@ -126,7 +126,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
          {
             if (_isSingleFile)
             {
-               categories.AddRange(CategoryArchive.GetCategories(_vfs, Constants.CategoryFolderName, this, null, _categoryConfigRepository, _shapeConfigRepository));
+               categories.AddRange(CategoryArchive.CreateSubCategoryList(_vfs, Constants.CategoryFolderName, this, null, _categoryConfigRepository, _shapeConfigRepository));
             }
             else
             {

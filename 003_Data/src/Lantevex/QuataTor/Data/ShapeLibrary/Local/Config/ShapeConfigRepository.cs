@@ -13,7 +13,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local.Config
    /// Reads and writes one shape's metadata as a "shape" XML element; a file newer than the version
    /// written here is rejected rather than read partially.
    /// </summary>
-   internal sealed class ShapeConfigRepository : ConfigRepository<IShapeConfig>
+   internal sealed class ShapeConfigRepository : XmlConfigSerializer<IShapeConfig>
    {
       public ShapeConfigRepository()
       {
@@ -30,7 +30,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local.Config
          XmlDocument xmlDocument;
          try
          {
-            xmlDocument = LoadXmlDocumentFromStream(stream);
+            xmlDocument = LoadDocument(stream);
          }
          catch (XmlException e)
          {
@@ -83,7 +83,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local.Config
          XmlElement sortKeyElem = docElement["sortkey"];
          // Width-based truncation, unlike the character-count truncation used for the name.
          if (sortKeyElem != null)
-            sortKey = TruncateCharWidth(sortKeyElem.InnerText.Trim(), 128);
+            sortKey = TruncateText(sortKeyElem.InnerText.Trim(), 128);
          config.SortKey = sortKey;
 
          XmlElement tags = docElement["tags"];
@@ -192,7 +192,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local.Config
          if (!string.IsNullOrEmpty(config.EditShapeName))
             rootElem.AppendChild(xmlDoc.CreateElement("editshapename")).InnerText = config.EditShapeName;
 
-         SaveXmlDocumentToStream(xmlDoc, stream);
+         SaveDocument(xmlDoc, stream);
       }
    }
 }

@@ -132,16 +132,18 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local.Import
 			var sbsTempDataFileName = Path.GetTempFileName();
 			try
 			{
-				var stormStream = sbsxFileReader.GetStream("Storyboard" + sbsxFileReader.GetPathSeparator() + "Document" + sbsxFileReader.GetPathSeparator() + "Storyboard3_db.data");
+				var stormStream = sbsxFileReader.ReadEntry("Storyboard" + sbsxFileReader.GetDirectorySeparator() + "Document" + sbsxFileReader.GetDirectorySeparator() + "Storyboard3_db.data");
 				using (stormStream)
 				{
 					using (var tempStream = new FileStream(sbsTempDataFileName, FileMode.Create, FileAccess.Write))
 					{
+						long copied = 0;
 						Utils.CopyStream(stormStream, tempStream, 0x8000, delegate(int bytesCopied)
 						{
-							// Fraction of bytes copied so far; for example, 16384 of 65536 bytes
-							// reports 0.25.
-							step = progress.Invoke((double)bytesCopied / (double)stormStream.Length, step);
+							// Fraction of bytes copied so far (the callback gets each chunk's size);
+							// for example, 16384 of 65536 bytes reports 0.25.
+							copied += bytesCopied;
+							step = progress.Invoke((double)copied / (double)stormStream.Length, step);
 						});
 					}
 				}
@@ -171,7 +173,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local.Import
 
 			// Read category
 			var category = new ImportCategory();
-			using (var stream = sbsxStoryboardArchive.GetStream("Storyboard" + sbsxStoryboardArchive.GetPathSeparator() + "Document/DocumentInformation/category.xml"))
+			using (var stream = sbsxStoryboardArchive.ReadEntry("Storyboard" + sbsxStoryboardArchive.GetDirectorySeparator() + "Document/DocumentInformation/category.xml"))
 			{
 				var settings = new XmlReaderSettings();
 				// Leaves the archive stream open so the outer using block alone disposes it.
@@ -296,8 +298,8 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local.Import
 		/// </summary>
 		private bool ReadSbsxShape(ImportShape shape)
 		{
-			var shapeFileEntryPath = "Storyboard" + sbsxStoryboardArchive.GetPathSeparator() + "Document/Shapes" + sbsxStoryboardArchive.GetPathSeparator() + shape.Id + sbsxStoryboardArchive.GetPathSeparator();
-			using (var stream = sbsxStoryboardArchive.GetStream(shapeFileEntryPath + "shape.xml"))
+			var shapeFileEntryPath = "Storyboard" + sbsxStoryboardArchive.GetDirectorySeparator() + "Document/Shapes" + sbsxStoryboardArchive.GetDirectorySeparator() + shape.Id + sbsxStoryboardArchive.GetDirectorySeparator();
+			using (var stream = sbsxStoryboardArchive.ReadEntry(shapeFileEntryPath + "shape.xml"))
 			{
 				var settings = new XmlReaderSettings();
 				settings.CloseInput = false;

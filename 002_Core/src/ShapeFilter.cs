@@ -1,0 +1,77 @@
+using System;
+using Lantevex.QuataTor.Common.Utilities;
+using Lantevex.QuataTor.Data.ShapeLibrary.Online;
+
+/// <summary>
+/// Creates the download queues of an online collection, limits how many downloads run at once and lets listeners
+/// cancel queued icon downloads.
+/// </summary>
+internal sealed class ShapeFilter : IShapeLibraryManager
+{
+	private readonly IShapeLibraryRepository _repository;
+	private ICategoryDownloader _categoryDownloader;
+	private IItemDownloader _itemDownloader;
+	/// <summary>
+	/// Two, as the per-host connection limit of the .NET HTTP stack.
+	/// </summary>
+	private int _maxConcurrentConnections = 2;
+	private EventHandler<CancelItemEventArgs<OnlineShape>> _itemCancel;
+	private EventHandler<CancelItemEventArgs<OnlineCategory>> _categoryCancel;
+
+	public ShapeFilter(IShapeLibraryRepository repository)
+	{
+		_repository = repository;
+	}
+
+	public ICategoryDownloader CreateCategoryDownloader()
+	{
+		return _categoryDownloader = new RootCategoryImageQueue(this, _repository);
+	}
+
+	public IItemDownloader CreateItemDownloader()
+	{
+		return _itemDownloader = new ShapeFileRequestQueue(this, _repository);
+	}
+
+	public void AddItemCancelHandler(EventHandler<CancelItemEventArgs<OnlineShape>> handler) { lock (this) _itemCancel += handler; }
+
+	public void RemoveItemCancelHandler(EventHandler<CancelItemEventArgs<OnlineShape>> handler) { lock (this) _itemCancel -= handler; }
+
+	public void AddCategoryCancelHandler(EventHandler<CancelItemEventArgs<OnlineCategory>> handler) { lock (this) _categoryCancel += handler; }
+
+	public void RemoveCategoryCancelHandler(EventHandler<CancelItemEventArgs<OnlineCategory>> handler) { lock (this) _categoryCancel -= handler; }
+
+	public int GetMaxConcurrentConnections() { return _maxConcurrentConnections; }
+
+	public void SetMaxConcurrentConnections(int count) { _maxConcurrentConnections = count; }
+
+	public ICategoryDownloader GetCategoryDownloader() { return _categoryDownloader; }
+
+	public IItemDownloader GetItemDownloader() { return _itemDownloader; }
+
+	/// <summary>
+	/// Asks the listeners whether the queued icon download of the shape is to be dropped.
+	/// </summary>
+	internal bool mo(OnlineShape shape)
+	{
+		var handler = _itemCancel;
+		if (handler == null)
+			return false;
+		var e = new CancelItemEventArgs<OnlineShape>(shape);
+		handler(this, e);
+		return e.Cancel;
+	}
+
+	/// <summary>
+	/// Asks the listeners whether the queued icon download of the root category is to be dropped.
+	/// </summary>
+	internal bool mp(OnlineCategory category)
+	{
+		var handler = _categoryCancel;
+		if (handler == null)
+			return false;
+		var e = new CancelItemEventArgs<OnlineCategory>(category);
+		handler(this, e);
+		return e.Cancel;
+	}
+}

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Linq;
+using Ionic.Zip;
+using Lantevex.QuataTor.Data.ShapeLibrary.Local;
+using Xunit;
+
+namespace Lantevex.QuataTor.Tests.Data
+{
+    public class ShapeLibraryArchiveTests : IDisposable
+    {
+        private readonly string directory = Path.Combine(Path.GetTempPath(), "DataTests" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(directory))
+                Directory.Delete(directory, true);
+        }
+
+        [Fact]
+        public void AddedLibraryIsListedWithItsConfig()
+        {
+            var collection = new ShapeLibraryCollectionArchive(directory, "AD52ABDE0D254C89A2B07C89E78A14AF", false, "1A7F16443D43432A9E337644706F6BC9");
+
+            IShapeLibraryArchive added = collection.AddShapeLibrary("Arrows", "lib1");
+
+            IShapeLibraryArchive listed = Assert.Single(collection.GetShapeLibraries());
+            // The library's folder takes the library's name.
+            Assert.Equal(Path.Combine(directory, "Arrows", "Library.sbsx"), listed.ArchiveFileName);
+            Assert.Equal(added.ArchiveFileName, listed.ArchiveFileName);
+            var config = listed.LoadShapeLibraryConfig();
+            Assert.Equal("Arrows", config.Name);
+            Assert.Equal("lib1", config.Id);
+            Assert.Empty(listed.GetCategories());
+            // Adding a category stops here: its Config.plist element names are hidden strings (PLAN.md §4).
+        }
+
+        [Fact]
+        public void CategoriesAtTheRootOfASingleFileLibraryAndTheirShapesAreFound()
+        {
+            var collection = new ShapeLibraryCollectionArchive(directory, "pw", true, "cat");
+            string file = collection.AddShapeLibrary("Arrows", "lib1").ArchiveFileName;
+            // Category and shape entries as CategoryArchive and ShapeArchive name them; their configs' contents are
+            // hidden strings, so they are written here.
+            using (var zip = ZipFile.Read(file))
+            {
+                zip.Password = "pw";
+                zip.AddEntry("Basic/Config.plist", "-");
+                zip.AddEntry("Basic/Shapes/Arrow/config.xml", "-");
+                zip.AddEntry("Basic/Shapes/Arrow/icon.jpg", new byte[] { 1, 2, 3 });
+                zip.Save();
+            }
+
+            ICategoryArchive category = Assert.Single(Assert.Single(collection.GetShapeLibraries()).GetCategories());
+            Assert.Equal("Basic", category.Directory);
+            IShapeArchive shape = Assert.Single(category.GetShapes());
+            Assert.Equal("Basic/Shapes/Arrow", shape.Directory);
+            using (var icon = (MemoryStream)shape.LoadShapeIcon())
+                Assert.Equal(new byte[] { 1, 2, 3 }, icon.ToArray());
+
+            string export = Path.Combine(directory, "Basic.zip");
+            category.Export(export);
+            using (var zip = ZipFile.Read(export))
+                Assert.Equal(new[] { "Config.plist", "Shapes/Arrow/config.xml", "Shapes/Arrow/icon.jpg" }, zip.EntryFileNames.OrderBy(n => n));
+        }
+    }
+}
