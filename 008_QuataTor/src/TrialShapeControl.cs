@@ -9,7 +9,6 @@ using Lantevex.QuataTor.Common.Utilities.PropertyEvents;
 using Lantevex.QuataTor.Common;
 using System.Linq;
 using Lantevex.QuataTor.Core.Templates;
-using Lantevex.QuataTor.Common.Shapes;
 
 /// <summary>
 /// Specialized widget used to show a shape

@@ -99,9 +99,9 @@ namespace Lantevex.QuataTor.Common.Utilities.Requests
                 {
                     result = Execute(func);
                 }
-                catch (Exception ex) when (onError != null)
+                catch (Exception ex)
                 {
-                    onError(ex);
+                    onError?.Invoke(ex);
                     return;
                 }
                 onSuccess?.Invoke(result);
