@@ -212,16 +212,24 @@ internal class ShapeItem : IShape
 		}
 	}
 
+	/// <summary>
+	/// Sets the property locally only: the online shape stores what it downloaded through here.
+	/// </summary>
 	protected virtual bool SetPropertyValue(ShapeProperty property, object value, bool retryOnLocalError = true)
 	{
-		return GetChangedProperties(new Dictionary<ShapeProperty, object> { { property, value } }, retryOnLocalError).Any();
+		return SetLocalProperties(new Dictionary<ShapeProperty, object> { { property, value } }).Any();
+	}
+
+	protected virtual IEnumerable<ShapeProperty> GetChangedProperties(Dictionary<ShapeProperty, object> properties, bool retryOnLocalError = true)
+	{
+		return SetLocalProperties(properties);
 	}
 
 	/// <summary>
 	/// Sets the properties locally and returns the ones that changed. Icon and preview (an Image, a Stream or null
 	/// to remove) and data are always written.
 	/// </summary>
-	protected virtual IEnumerable<ShapeProperty> GetChangedProperties(Dictionary<ShapeProperty, object> properties, bool retryOnLocalError = true)
+	private IEnumerable<ShapeProperty> SetLocalProperties(Dictionary<ShapeProperty, object> properties)
 	{
 		var changed = new List<ShapeProperty>();
 		lock (SyncRoot)
@@ -384,6 +392,7 @@ internal class ShapeItem : IShape
 			copy = new MemoryStream();
 			data.Position = 0;
 			data.CopyTo(copy);
+			data.Position = 0;
 			copy.Position = 0;
 		}
 		WriteDataStream(copy);

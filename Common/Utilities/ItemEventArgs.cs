@@ -24,4 +24,10 @@ namespace Lantevex.QuataTor.Common.Utilities
 
         public T Item { get; }
     }
+
+    /// <summary>Event data through which a handler supplies the item asked for.</summary>
+    public class ItemRequestedEventArgs<T> : EventArgs
+    {
+        public T RequestedItem { get; set; }
+    }
 }

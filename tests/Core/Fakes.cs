@@ -15,8 +15,6 @@ namespace Lantevex.QuataTor.Tests.Core
     {
         public string ClientId;
         public DateTime InstallationDate = DateTime.UtcNow;
-        public KeyValuePair<string, string> License = new KeyValuePair<string, string>(string.Empty, string.Empty);
-        public bool LicenseSaved;
         public TaskPaneSettings SavedTaskPaneSettings;
 
         public void UpgradeOldSettings() { }
@@ -32,8 +30,8 @@ namespace Lantevex.QuataTor.Tests.Core
         public TraceLevel GetLogLevel() { return TraceLevel.Warning; }
         public TaskPaneSettings GetTaskPaneSettings() { return new TaskPaneSettings(); }
         public void SaveTaskPaneSettings(TaskPaneSettings taskPaneSettings) { SavedTaskPaneSettings = taskPaneSettings; }
-        public KeyValuePair<string, string> GetLicenseDetails() { return License; }
-        public void SaveLicenseDetails(string licenseName, string licenseCode) { LicenseSaved = true; }
+        public KeyValuePair<string, string> GetLicenseDetails() { return new KeyValuePair<string, string>(string.Empty, string.Empty); }
+        public void SaveLicenseDetails(string licenseName, string licenseCode) { }
         public DateTime GetInstallationDate() { return InstallationDate; }
         public void SetInstallationDate(DateTime installationDate) { InstallationDate = installationDate; }
     }

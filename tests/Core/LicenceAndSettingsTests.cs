@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
 using Lantevex.QuataTor.Common.Model.Licensing;
 using Lantevex.QuataTor.Common.Utilities;
 using Lantevex.QuataTor.Core.Licensing;
 using Lantevex.QuataTor.Core.Settings;
+using Lantevex.QuataTor.Data.Settings;
 using Xunit;
 
 namespace Lantevex.QuataTor.Tests.Core
 {
+    [Collection("Registry")]
     public class LicenceAndSettingsTests
     {
         [Theory]
@@ -16,32 +19,45 @@ namespace Lantevex.QuataTor.Tests.Core
         [InlineData("Ann Example", "PABCD-EFGHJ-KLMNP-QRSTU")] // well-formed, reaches the check character
         public void ActivationRefusesKeysWithoutThrowingAndStoresNothing(string name, string code)
         {
-            var settings = new FakeSettingsRepository();
+            var settings = new SettingsRepository();
+            KeyValuePair<string, string> before = settings.GetLicenseDetails();
             var manager = new AppLicenseManager(settings);
             bool changed = false;
             manager.IsActivatedChanged += (s, e) => changed = true;
+            try
+            {
+                IAppLicenseDetails details;
+                Assert.False(manager.ActivateFullVersion(name, code, out details));
 
-            IAppLicenseDetails details;
-            Assert.False(manager.ActivateFullVersion(name, code, out details));
-
-            Assert.Null(details);
-            Assert.False(manager.IsActivated);
-            Assert.False(changed);
-            Assert.False(settings.LicenseSaved);
+                Assert.Null(details);
+                Assert.False(manager.IsActivated);
+                Assert.False(changed);
+                Assert.Equal(before, settings.GetLicenseDetails());
+            }
+            finally
+            {
+                settings.SaveLicenseDetails(before.Key, before.Value);
+            }
         }
 
         [Fact]
         public void StoredLicenceIsRefusedAtStartWhetherReadableOrNot()
         {
-            var stored = new FakeSettingsRepository();
-            stored.License = new System.Collections.Generic.KeyValuePair<string, string>(
-                Utils.Base64Encode(Utils.XorEncrypt("Ann Example", 13)), Utils.Base64Encode(Utils.XorEncrypt("PABCD-EFGHJ-KLMNP-QRSTU", 13)));
-            Assert.False(new AppLicenseManager(stored).IsActivated);
+            var settings = new SettingsRepository();
+            KeyValuePair<string, string> before = settings.GetLicenseDetails();
+            try
+            {
+                settings.SaveLicenseDetails(Utils.Base64Encode(Utils.XorEncrypt("Ann Example", 13)), Utils.Base64Encode(Utils.XorEncrypt("PABCD-EFGHJ-KLMNP-QRSTU", 13)));
+                Assert.False(new AppLicenseManager(settings).IsActivated);
 
-            // Not Base64: the FormatException is caught and logged.
-            var garbage = new FakeSettingsRepository();
-            garbage.License = new System.Collections.Generic.KeyValuePair<string, string>("%%%", "%%%");
-            Assert.Null(new AppLicenseManager(garbage).LicenseDetails);
+                // Not Base64: the FormatException is caught and logged.
+                settings.SaveLicenseDetails("%%%", "%%%");
+                Assert.Null(new AppLicenseManager(settings).LicenseDetails);
+            }
+            finally
+            {
+                settings.SaveLicenseDetails(before.Key, before.Value);
+            }
         }
 
         [Theory]

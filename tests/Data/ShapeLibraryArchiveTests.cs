@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using Ionic.Zip;
 using Lantevex.QuataTor.Data.ShapeLibrary.Local;
 using Xunit;
@@ -52,16 +51,10 @@ namespace Lantevex.QuataTor.Tests.Data
             }
 
             ICategoryArchive category = Assert.Single(Assert.Single(collection.GetShapeLibraries()).GetCategories());
-            Assert.Equal("Basic", category.Directory);
             IShapeArchive shape = Assert.Single(category.GetShapes());
             Assert.Equal("Basic/Shapes/Arrow", shape.Directory);
             using (var icon = (MemoryStream)shape.LoadShapeIcon())
                 Assert.Equal(new byte[] { 1, 2, 3 }, icon.ToArray());
-
-            string export = Path.Combine(directory, "Basic.zip");
-            category.Export(export);
-            using (var zip = ZipFile.Read(export))
-                Assert.Equal(new[] { "Config.plist", "Shapes/Arrow/config.xml", "Shapes/Arrow/icon.jpg" }, zip.EntryFileNames.OrderBy(n => n));
         }
     }
 }

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Lantevex.QuataTor.Common.Model.ShapeLibrary.Local.Import
 {
-    /// <summary>A shape read from an import file.</summary>
+    /// <summary>A shape read from an import file; Icon and Preview are PNG streams.</summary>
     public class ImportShape
     {
         public string Id { get; set; }
@@ -16,9 +16,9 @@ namespace Lantevex.QuataTor.Common.Model.ShapeLibrary.Local.Import
 
         public string DataFormat { get; set; }
 
-        public Image Icon { get; set; }
+        public Stream Icon { get; set; }
 
-        public Image Preview { get; set; }
+        public Stream Preview { get; set; }
 
         public PointF? Position { get; set; }
     }

@@ -9,8 +9,6 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
 	{
 		string ArchiveFileName { get; }
 
-		string Directory { get; }
-
 		string SubCategoriesDirectory { get; }
 
 		string ShapesDirectory { get; }
@@ -20,8 +18,6 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
 		void Close(ProgressDelegate onProgress = null);
 
 		void Delete();
-
-		void Export(string fileName);
 
 		ICategoryConfig LoadCategoryConfig();
 

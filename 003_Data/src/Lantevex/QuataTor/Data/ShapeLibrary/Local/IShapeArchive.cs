@@ -5,8 +5,6 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
 {
 	public interface IShapeArchive
 	{
-		string ArchiveFileName { get; }
-
 		string Directory { get; }
 
 		void Delete();

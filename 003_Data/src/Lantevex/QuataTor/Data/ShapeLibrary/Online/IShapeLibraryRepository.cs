@@ -17,10 +17,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Online
 	public interface IShapeLibraryRepository
 	{
 		IRequest<string> AddRootCategory(string shapeLibraryId, AddOrUpdateRootCategoryEntity rootCategory, AccountCredentials accountCredentials);
-		IRequest<RootCategoryEntity> GetRootCategory(string shapeLibraryId, string id, AccountCredentials accountCredentials);
-		IRequest<Image> GetRootCategoryIcon(string shapeLibraryId, string id, AccountCredentials accountCredentials);
 		IRequest<Stream> GetRootCategoryIconFile(string shapeLibraryId, string id, AccountCredentials accountCredentials);
-		IRequest<Image> GetRootCategoryScreenshot(string shapeLibraryId, string id, AccountCredentials accountCredentials);
 		IRequest<Stream> GetRootCategoryScreenshotFile(string shapeLibraryId, string id, AccountCredentials accountCredentials);
 		IRequest<Stream> GetRootCategoryArchiveFile(string shapeLibraryId, string id, AccountCredentials accountCredentials);
 		IRequest UpdateRootCategory(string shapeLibraryId, string id, AddOrUpdateRootCategoryEntity rootCategory, AccountCredentials accountCredentials);
