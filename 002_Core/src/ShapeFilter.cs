@@ -54,12 +54,7 @@ internal sealed class ShapeFilter : IShapeLibraryManager
 	/// </summary>
 	internal bool mo(OnlineShape shape)
 	{
-		var handler = _itemCancel;
-		if (handler == null)
-			return false;
-		var e = new CancelItemEventArgs<OnlineShape>(shape);
-		handler(this, e);
-		return e.Cancel;
+		return IsCancelled(_itemCancel, shape);
 	}
 
 	/// <summary>
@@ -67,10 +62,14 @@ internal sealed class ShapeFilter : IShapeLibraryManager
 	/// </summary>
 	internal bool mp(OnlineCategory category)
 	{
-		var handler = _categoryCancel;
+		return IsCancelled(_categoryCancel, category);
+	}
+
+	private bool IsCancelled<T>(EventHandler<CancelItemEventArgs<T>> handler, T item)
+	{
 		if (handler == null)
 			return false;
-		var e = new CancelItemEventArgs<OnlineCategory>(category);
+		var e = new CancelItemEventArgs<T>(item);
 		handler(this, e);
 		return e.Cancel;
 	}
