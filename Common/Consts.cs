@@ -19,7 +19,8 @@ namespace Lantevex.QuataTor.Common
         private static readonly string AppDataDirectory = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Lantevex", AppName);
 
-        public static readonly string DataDirectory = Path.Combine(AppDataDirectory, "Data");
+        // Made when first named: the account file is written into it.
+        public static readonly string DataDirectory = Directory.CreateDirectory(Path.Combine(AppDataDirectory, "Data")).FullName;
 
         public static readonly string CacheDirectory = Path.Combine(AppDataDirectory, "Cache");
 

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using Lantevex.QuataTor.Common;
 using System.Linq;
 using System.Threading;
 using Lantevex.QuataTor.Common.Model.Account;
@@ -7,8 +9,32 @@ using Xunit;
 
 namespace Lantevex.QuataTor.Tests.Core
 {
+    [Collection("Registry")]
     public class AccountManagerTests
     {
+        [Fact]
+        public void CredentialsAreSavedEncryptedAndReadBackByTheNextStart()
+        {
+            string file = Consts.AccountConfigFileName;
+            byte[] kept = File.Exists(file) ? File.ReadAllBytes(file) : null;
+            try
+            {
+                new AccountManager("client").Credentials.Set("ann@example.com", "secret");
+
+                AccountCredentials read = new AccountManager("client").Credentials;
+                Assert.Equal("ann@example.com", read.Username);
+                Assert.Equal("secret", read.Password);
+                Assert.DoesNotContain("secret", File.ReadAllText(file));
+            }
+            finally
+            {
+                if (kept == null)
+                    File.Delete(file);
+                else
+                    File.WriteAllBytes(file, kept);
+            }
+        }
+
         [Fact]
         public void LibraryListFollowsTheServerListThroughTheDiffer()
         {
