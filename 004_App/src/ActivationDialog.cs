@@ -1,6 +1,7 @@
 using System;
 using ComponentFactory.Krypton.Toolkit;
 using System.Windows.Forms;
+using Lantevex.QuataTor.App.Common;
 using Lantevex.QuataTor.App.Utilities;
 
 /// <summary>
@@ -134,14 +135,14 @@ internal sealed class ActivationDialog : Form
         {
             string _strInfo = Strings.LicenseKey_RestoreProblem_ServerException;
             // The license key can be null here; that case falls back to the plain server error.
-            ActivationKey _license = StrategySelector.GetInstance().GetLicenseKey();
+            ActivationKey _license = StrategySelector.GetInstance().ActivationKey;
 
             if(_license != null)
             {
                 // The shop is offered only for the Invalid and Upgrade purchase types. The offer
                 // text is appended to the server error so both appear in one question.
-                if(_license.GetPurchaseType() == PurchaseType.Invalid ||
-                   _license.GetPurchaseType() == PurchaseType.Upgrade)
+                if(_license.LicenseTermsType == PurchaseType.Invalid ||
+                   _license.LicenseTermsType == PurchaseType.Upgrade)
                 {
                     if(Dialogs.ShowQuestionMessage(_strInfo+Strings.LicenseKey_RestoreProblem_VisitOnlineShop, MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {

@@ -34,10 +34,10 @@ sealed partial class AnchorDialog
 	{
 		// The selected index is cast straight to AnchorType, so the combo item order Absolute,
 		// Proportional, Keep must match the enum's numeric values.
-		get { return (AnchorType)this.leftAnchorComboBox.SelectedIndex; }
+		get { return (AnchorType)this.topAnchorComboBox.SelectedIndex; }
 		// A value outside the three item indexes makes the combo box throw
 		// ArgumentOutOfRangeException.
-		set { this.leftAnchorComboBox.SelectedIndex = (int)value; }
+		set { this.topAnchorComboBox.SelectedIndex = (int)value; }
 	}
 
 	/// <summary>
@@ -45,8 +45,8 @@ sealed partial class AnchorDialog
 	/// </summary>
 	public AnchorType RightAnchor
 	{
-		get { return (AnchorType)this.topAnchorComboBox.SelectedIndex; }
-		set { this.topAnchorComboBox.SelectedIndex = (int)value; }
+		get { return (AnchorType)this.rightAnchorComboBox.SelectedIndex; }
+		set { this.rightAnchorComboBox.SelectedIndex = (int)value; }
 	}
 
 	/// <summary>
@@ -54,8 +54,8 @@ sealed partial class AnchorDialog
 	/// </summary>
 	public AnchorType BottomAnchor
 	{
-		get { return (AnchorType)this.rightAnchorComboBox.SelectedIndex; }
-		set { this.rightAnchorComboBox.SelectedIndex = (int)value; }
+		get { return (AnchorType)this.bottomAnchorComboBox.SelectedIndex; }
+		set { this.bottomAnchorComboBox.SelectedIndex = (int)value; }
 	}
 
 	/// <summary>
@@ -63,8 +63,8 @@ sealed partial class AnchorDialog
 	/// </summary>
 	public AnchorType LeftAnchor
 	{
-		get { return (AnchorType)this.bottomAnchorComboBox.SelectedIndex; }
-		set { this.bottomAnchorComboBox.SelectedIndex = (int)value; }
+		get { return (AnchorType)this.leftAnchorComboBox.SelectedIndex; }
+		set { this.leftAnchorComboBox.SelectedIndex = (int)value; }
 	}
 
 	/// <summary>

@@ -194,7 +194,7 @@ internal sealed partial class ChartRibbonModule : IRibbonHost
         }
         finally
         {
-            Marshal.ReleaseComObject(selection);
+            ComHelper.ReleaseComObject(selection);
         }
     }
 

@@ -35,6 +35,16 @@ internal sealed partial class ColorRibbonModule : IRibbonHost
         executing -= handler;
     }
 
+    public void AddCompletedHandler(EventHandler handler)
+    {
+        Executed += handler;
+    }
+
+    public void RemoveCompletedHandler(EventHandler handler)
+    {
+        Executed -= handler;
+    }
+
     public void AttachImages(IContainer container, ImageList imageList1)
     {
         if (ribbonMasterCtrl != null)
@@ -155,7 +165,7 @@ internal sealed partial class ColorRibbonModule : IRibbonHost
     /// </summary>
     private void ribbonButton_OnClick(object sender, IRibbonControl control, bool pressed)
     {
-        PowerPoint.ShapeRange selection = ShapeSource.GetSelection();
+        PowerPoint.ShapeRange selection = ShapeSource.GetSelectedShapes();
         if (selection != null)
         {
             try
@@ -235,7 +245,7 @@ internal sealed partial class ColorRibbonModule : IRibbonHost
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                ComHelper.ReleaseComObject(selection);
             }
         }
     }
@@ -266,7 +276,7 @@ internal sealed partial class ColorRibbonModule : IRibbonHost
 
         String tabName = m_ribbonComboBox1.Items[index].AsRibbonItem.Caption;
 
-        PowerPoint.ShapeRange selection = ShapeSource.GetSelection();
+        PowerPoint.ShapeRange selection = ShapeSource.GetSelectedShapes();
         if (selection != null)
         {
             try
@@ -296,7 +306,7 @@ internal sealed partial class ColorRibbonModule : IRibbonHost
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                ComHelper.ReleaseComObject(selection);
             }
         }
     }

@@ -13,4 +13,9 @@ internal interface ILicenseValidator
     /// </summary>
     void SubscribeLicenseChanged(EventHandler handler);
     void UnsubscribeLicenseChanged(EventHandler handler);
+    LicenseStatus LicenseState { get; }
+    ActivationKey ActivationKey { get; }
+    bool LaunchSubscriptionManager();
+    bool HasGeneralDataAccessException();
+    bool HasLicenseKeyServiceException();
 }

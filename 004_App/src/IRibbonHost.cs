@@ -13,8 +13,8 @@ internal interface IRibbonHost
     /// </summary>
     void AddClickHandler(EventHandler handler);
     void RemoveClickHandler(EventHandler handler);
-    void AddSelectionHandler(EventHandler handler);
-    void RemoveSelectionHandler(EventHandler handler);
+    void AddCompletedHandler(EventHandler handler);
+    void RemoveCompletedHandler(EventHandler handler);
     void AttachImages(IContainer container, ImageList images);
     void ApplyToShapes(ShapeRange shapes);
 }

@@ -5,7 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
 using Lantevex.QuataTor.App;
-using Lantevex.QuataTor.App.Common.Logging;
+using Lantevex.QuataTor.Common.Utilities.Logging;
 using Lantevex.QuataTor.App.Utilities;
 
 /// <summary>

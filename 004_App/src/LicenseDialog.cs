@@ -4,7 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
 using Lantevex.QuataTor.App.Common;
-using Lantevex.QuataTor.App.Common.Logging;
+using Lantevex.QuataTor.Common.Utilities.Logging;
 using Lantevex.QuataTor.App.Localization;
 using Lantevex.QuataTor.App.Utilities;
 
@@ -72,7 +72,7 @@ internal sealed class LicenseDialog : Form
 
 		// Declare to recieve information about when our license state has
 		// changed throughout the extensibility life cycle:
-		StrategySelector.GetInstance().LicenseStateUpdatedEvent += LicenseStateUpdatedEventHandler;
+		StrategySelector.GetInstance().SubscribeLicenseChanged(LicenseStateUpdatedEventHandler);
 	}
 
 	private void LicenseStateUpdatedEventHandler(object sender, EventArgs e)
@@ -260,7 +260,7 @@ internal sealed class LicenseDialog : Form
 	{
 		// Detaching from the singleton stops it from calling into the closed form and from keeping
 		// the form alive.
-		StrategySelector.GetInstance().LicenseStateUpdatedEvent -= LicenseStateUpdatedEventHandler;
+		StrategySelector.GetInstance().UnsubscribeLicenseChanged(LicenseStateUpdatedEventHandler);
 	}
 
 	protected override void Dispose(bool disposing)
@@ -431,12 +431,12 @@ internal sealed class LicenseDialog : Form
 		// kryptonContextMenuItem1
 		// 
 		this.kryptonContextMenuItem1.Text = "Copy";
-		this.kryptonContextMenuItem1.Click += new System.EventHandler(this.kryptonContextMenuItem1_Click);
+		this.kryptonContextMenuItem1.Click += new System.EventHandler(this.kryptonContextMenuItem_Click);
 		// 
 		// kryptonContextMenuItem2
 		// 
 		this.kryptonContextMenuItem2.Text = "Show License &Details";
-		this.kryptonContextMenuItem2.Click += new System.EventHandler(this.kryptonContextMenuItem_Click);
+		this.kryptonContextMenuItem2.Click += new System.EventHandler(this.kryptonContextMenuItem1_Click);
 		// 
 		// copyrightHyperlink
 		// 

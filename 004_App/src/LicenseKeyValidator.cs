@@ -6,7 +6,7 @@ internal sealed class LicenseKeyValidator : LicenseBase
     {
     }
 
-    protected override bool ValidateKey(string userName, string licenseKey, bool persist)
+    protected override bool ValidateLicense(string userName, string licenseKey, bool persist)
     {
         // The name is upper-cased before trimming, and names shorter than 3 characters after
         // trimming are rejected.
@@ -37,7 +37,7 @@ internal sealed class LicenseKeyValidator : LicenseBase
 
         licenseKey = licenseKey.Remove(7 + 11, 1);
 
-        licenseKey = KeyHelpers.PrepareKey(licenseKey);
+        licenseKey = KeyHelpers.Unscramble(licenseKey);
 
         byte[] bytes;
 
@@ -52,13 +52,13 @@ internal sealed class LicenseKeyValidator : LicenseBase
 
         try
         {
-            bytes = ByteTransform.Transform(bytes);
+            bytes = ByteTransform.Decrypt(bytes);
 
             // Shorter decoded output is padded to 10 bytes, while longer output fails the length
             // check below.
             if (bytes.Length < 10)
             {
-                bytes = KeyHelpers.PadBytes(bytes, 10);
+                bytes = KeyHelpers.PadToLength(bytes, 10);
             }
 
         }
@@ -86,22 +86,22 @@ internal sealed class LicenseKeyValidator : LicenseBase
             return false;
         }
 
-        byte[] password = KeyHelpers.ComputeNameBytes(userName);
+        byte[] password = KeyHelpers.HashUserName(userName);
 
-        if (!ChecksumVerifier.Verify(bytes2, password))
+        if (!ChecksumVerifier.Matches(bytes2, password))
             return false;
 
         // The name and activation data are applied before the blocked and outdated checks, so they
         // stay set even when those checks reject the key.
-        LicenseeName = lastName;
+        UserName = lastName;
         ApplyActivationKey(decrypted);
 
-        if (IsBlocked())
+        if (IsTimedLocked())
         {
             return false;
         }
 
-        if (IsOutdated())
+        if (HasTimeDiscrepancy())
         {
             return false;
         }
@@ -111,11 +111,11 @@ internal sealed class LicenseKeyValidator : LicenseBase
             try
             {
                 // A storage failure is only logged, and the key is still accepted.
-                StoreRegistration(lastName, firstName);
+                Activate(lastName, firstName);
             }
             catch (Exception e2)
             {
-                Lantevex.QuataTor.App.Common.Logging.Logger.Error(StringTable.Get(-715906053), e2);
+                Lantevex.QuataTor.Common.Utilities.Logging.Logger.Error(StringTable.Get(-715906053), e2);
             }
         }
 

@@ -1,6 +1,6 @@
 using System;
 
-using Lantevex.QuataTor.App.Common.Logging;
+using Lantevex.QuataTor.Common.Utilities.Logging;
 
 internal sealed class LicenseValidator : LicenseBase
 {

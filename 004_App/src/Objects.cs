@@ -31,12 +31,12 @@ internal sealed partial class NotesRibbonModule : IRibbonHost
     _firstOptionClicked -= handler;
   }
 
-  public void AddSecondClickHandler(EventHandler handler)
+  public void AddCompletedHandler(EventHandler handler)
   {
     _secondOptionClicked += handler;
   }
 
-  public void RemoveSecondClickHandler(EventHandler handler)
+  public void RemoveCompletedHandler(EventHandler handler)
   {
     _secondOptionClicked -= handler;
   }
@@ -185,7 +185,7 @@ internal sealed partial class NotesRibbonModule : IRibbonHost
     {
       // The range came from GetSelectedShapes, so it is released on every path, including an
       // invalid selection. ApplyToShapes never releases the range it is handed.
-      Marshal.ReleaseComObject(shapes);
+      ComHelper.ReleaseComObject(shapes);
     }
   }
 
@@ -208,7 +208,7 @@ internal sealed partial class NotesRibbonModule : IRibbonHost
     }
     finally
     {
-      Marshal.ReleaseComObject(shapes);
+      ComHelper.ReleaseComObject(shapes);
     }
   }
 
@@ -365,12 +365,12 @@ internal sealed partial class PictureRibbonModule : IRibbonHost
     _firstOptionClicked -= handler;
   }
 
-  public void AddSecondClickHandler(EventHandler handler)
+  public void AddCompletedHandler(EventHandler handler)
   {
     _secondOptionClicked += handler;
   }
 
-  public void RemoveSecondClickHandler(EventHandler handler)
+  public void RemoveCompletedHandler(EventHandler handler)
   {
     _secondOptionClicked -= handler;
   }
@@ -497,7 +497,7 @@ internal sealed partial class PictureRibbonModule : IRibbonHost
     {
       // Released on every path because this method obtained the range; the helper is disposed
       // before this runs.
-      Marshal.ReleaseComObject(shapes);
+      ComHelper.ReleaseComObject(shapes);
     }
   }
 

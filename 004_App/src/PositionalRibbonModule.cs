@@ -207,7 +207,7 @@ internal sealed partial class PositionalRibbonModule : IRibbonHost
         }
         finally
         {
-            Marshal.ReleaseComObject(selection);
+            ComHelper.ReleaseComObject(selection);
         }
     }
 
@@ -240,7 +240,7 @@ internal sealed partial class PositionalRibbonModule : IRibbonHost
         }
         finally
         {
-            Marshal.ReleaseComObject(selection);
+            ComHelper.ReleaseComObject(selection);
         }
     }
 
@@ -312,7 +312,7 @@ internal sealed partial class PositionalRibbonModule : IRibbonHost
         }
         finally
         {
-            Marshal.ReleaseComObject(selection);
+            ComHelper.ReleaseComObject(selection);
         }
     }
 
@@ -374,17 +374,17 @@ internal sealed partial class PositionalRibbonModule : IRibbonHost
         public ShapeListState(ButtonPosition mode, ShapeRange range)
         {
             this.mode = mode;
-            // Only First, Second and Third are accepted. Any other value throws ArgumentException
+            // Only Left, Center and Right are accepted. Any other value throws ArgumentException
             // before Load runs.
-            if (mode == ButtonPosition.First)
+            if (mode == ButtonPosition.Left)
             {
                 tag = StringTable.Get(-715883664);
             }
-            else if (mode == ButtonPosition.Second)
+            else if (mode == ButtonPosition.Center)
             {
                 tag = StringTable.Get(-715883388);
             }
-            else if (mode == ButtonPosition.Third)
+            else if (mode == ButtonPosition.Right)
             {
                 tag = StringTable.Get(-715883347);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Microsoft.Office.Interop.PowerPoint;
-using Lantevex.QuataTor.App;
 
 /// <summary>
 /// Reaches the host through Add-in Express. COM objects returned here are left for the caller to
@@ -69,7 +68,7 @@ internal static class PowerPointHelper
       {
         // Released on every path, including the return. The returned Presentation is the caller's
         // to release.
-        System.Runtime.InteropServices.Marshal.ReleaseComObject(presentations);
+        ComHelper.ReleaseComObject(presentations);
       }
     }
     return null;
@@ -94,7 +93,7 @@ internal static class PowerPointHelper
       {
         if (windows != null)
         {
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(windows);
+          ComHelper.ReleaseComObject(windows);
         }
       }
     }
@@ -111,7 +110,7 @@ internal static class PowerPointHelper
     if (window != null)
     {
       // Only existence is needed, so the window is released at once.
-      System.Runtime.InteropServices.Marshal.ReleaseComObject(window);
+      ComHelper.ReleaseComObject(window);
       return true;
     }
     else
@@ -141,7 +140,7 @@ internal static class PowerPointHelper
               finally
               {
                 // Released even if reading HWND throws.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(window);
+                ComHelper.ReleaseComObject(window);
               }
             }
           }
@@ -151,7 +150,7 @@ internal static class PowerPointHelper
       {
         if (windows != null)
         {
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(windows);
+          ComHelper.ReleaseComObject(windows);
         }
       }
     }
@@ -161,10 +160,5 @@ internal static class PowerPointHelper
     }
     // After an exception, the handles gathered before it are still returned.
     return result.ToArray();
-  }
-
-  internal static AddinModule GetAddinModule()
-  {
-    return AddinExpress.MSO.ADXAddinModule.CurrentInstance as AddinModule;
   }
 }

@@ -7,4 +7,5 @@ internal enum PurchaseType
     Upgrade,
     Review,
     Free,
+    Invalid,
 }

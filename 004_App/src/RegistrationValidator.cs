@@ -10,7 +10,7 @@ internal sealed class RegistrationValidator : LicenseBase
     }
 
     //----------------------------------------------------------------------
-    protected override bool ValidateRegistration (
+    protected override bool ValidateLicense (
         string                                                     e, 
         string                                                     m,
         bool                                                       t)    
@@ -47,13 +47,13 @@ internal sealed class RegistrationValidator : LicenseBase
         // shortened string (its original last character), leaving 18 characters for decoding.
         m                                                          = m.Remove (0, 1);
         m                                                          = m.Remove (18, 1);
-        m                                                          = KeyHelpers.jy (m);
+        m                                                          = KeyHelpers.Unscramble (m);
 
         // Any exception while decoding counts as an invalid key rather than propagating to the
         // caller.
         try
         {
-            keyBytes                                               = KeyDecoder.jv (m);
+            keyBytes                                               = KeyDecoder.Decode (m);
         }
         catch
         {
@@ -62,12 +62,12 @@ internal sealed class RegistrationValidator : LicenseBase
 
         try
         {
-            keyBytes                                               = ByteTransform.tm (keyBytes);
-            // Shorter decoded results are passed through jw with a length of 10; any other length
+            keyBytes                                               = ByteTransform.Decrypt (keyBytes);
+            // Shorter decoded results are passed through PadToLength with a length of 10; any other length
             // is rejected below.
             if (keyBytes.Length                                    < 10)
             {
-                keyBytes                                           = KeyHelpers.jw (keyBytes, 10);
+                keyBytes                                           = KeyHelpers.PadToLength (keyBytes, 10);
             }
         }
         catch
@@ -89,7 +89,7 @@ internal sealed class RegistrationValidator : LicenseBase
 
         try
         {
-            activationKey                                          = ActivationKey.kh (payload);
+            activationKey                                          = ActivationKey.FromBytes (payload);
         }
         catch
         {
@@ -98,21 +98,21 @@ internal sealed class RegistrationValidator : LicenseBase
 
         // The checksum is compared against a hash of the trimmed, upper-cased name, so the same
         // key matches a user name regardless of case and surrounding spaces.
-        userHash                                                   = KeyHelpers.asr (e);
-        if (!ChecksumVerifier.fn (checksum, userHash))
+        userHash                                                   = KeyHelpers.HashUserName (e);
+        if (!ChecksumVerifier.Matches (checksum, userHash))
         {
             return                                                 false;
         }
 
         // The user name and licence are applied before the two rejection checks, so they are
         // already set on this object even when the method returns false.
-        oe                                                         = userName;
-        atl (                                                        activationKey);
-        if (__n1ab25f4e1572ed13c7370f08 ())
+        UserName                                                         = userName;
+        ApplyActivationKey (                                                        activationKey);
+        if (IsTimedLocked ())
         {
             return                                                 false;
         }
-        if (__n0b372c169ce758db58fcfaf5 ())
+        if (HasTimeDiscrepancy ())
         {
             return                                                 false;
         }
@@ -122,11 +122,11 @@ internal sealed class RegistrationValidator : LicenseBase
         {
             try
             {
-                oh (userName, licenseKey);
+                Activate (userName, licenseKey);
             }
             catch (Exception ex)
             {
-                Lantevex.QuataTor.App.Common.Logging.Logger.Error 
+                Lantevex.QuataTor.Common.Utilities.Logging.Logger.Error 
                     (StringTable.sc (-715906053), ex);
             }              
         }

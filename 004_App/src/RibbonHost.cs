@@ -41,7 +41,7 @@ internal sealed class RibbonHost
             // Each module's before signal becomes Activated and its after signal Deactivated. The
             // host never unsubscribes.
             item.AddClickHandler(new System.EventHandler(this.OnItemActivated));
-            item.AddSecondClickHandler(new System.EventHandler(this.OnItemDeactivated));
+            item.AddCompletedHandler(new System.EventHandler(this.OnItemDeactivated));
         }
     }
 

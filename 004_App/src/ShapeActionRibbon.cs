@@ -174,7 +174,7 @@ internal sealed partial class ShapeActionRibbon : IRibbonHost
 	void adRibbonButton_GroupImages_OnClick(object sender, IRibbonControl control, bool pressed)
 	{
 		// A null range means nothing to act on, and no events are raised.
-		var range = ShapeSource.GetCurrentRange();
+		var range = ShapeSource.GetSelectedShapes();
 		if (range != null)
 		{
 			try
@@ -201,14 +201,14 @@ internal sealed partial class ShapeActionRibbon : IRibbonHost
 			{
 				// The range is released in every case, including when the wrapper or the action
 				// throws.
-				Marshal.ReleaseComObject(range);
+				ComHelper.ReleaseComObject(range);
 			}
 		}
 	}
 
 	void adRibbonButton_UngroupImages_OnClick(object sender, IRibbonControl control, bool pressed)
 	{
-		var range = ShapeSource.GetCurrentRange();
+		var range = ShapeSource.GetSelectedShapes();
 		if (range != null)
 		{
 			try
@@ -231,7 +231,7 @@ internal sealed partial class ShapeActionRibbon : IRibbonHost
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(range);
+				ComHelper.ReleaseComObject(range);
 			}
 		}
 	}
@@ -267,7 +267,7 @@ internal sealed partial class ShapeActionRibbon : IRibbonHost
 
 		_ = adRibbonDropDown_GroupImagesByImage.Items[index].AsRibbonItem.Caption;
 
-		var range = ShapeSource.GetCurrentRange();
+		var range = ShapeSource.GetSelectedShapes();
 		if (range != null)
 		{
 			try
@@ -292,7 +292,7 @@ internal sealed partial class ShapeActionRibbon : IRibbonHost
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(range);
+				ComHelper.ReleaseComObject(range);
 			}
 		}
 	}
@@ -342,13 +342,13 @@ internal sealed partial class ShapeActionRibbon : IRibbonHost
 				// releasing it twice.
 				if (GetImage() != null)
 				{
-					Marshal.ReleaseComObject(GetImage());
+					ComHelper.ReleaseComObject(GetImage());
 					SetImage(null);
 				}
 
 				if (GetTitle() != null)
 				{
-					Marshal.ReleaseComObject(GetTitle());
+					ComHelper.ReleaseComObject(GetTitle());
 					SetTitle(null);
 				}
 			}

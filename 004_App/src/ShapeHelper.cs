@@ -50,13 +50,13 @@ internal static class ShapeHelper
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(tr);
+                            ComHelper.ReleaseComObject(tr);
                         }
                     }
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(textFrame);
+                    ComHelper.ReleaseComObject(textFrame);
                 }
             }
         }
@@ -85,13 +85,13 @@ internal static class ShapeHelper
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(tr);
+                            ComHelper.ReleaseComObject(tr);
                         }
                     }
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(textFrame);
+                    ComHelper.ReleaseComObject(textFrame);
                 }
             }
         }
@@ -122,13 +122,13 @@ internal static class ShapeHelper
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(fillFormatForeColor);
+                            ComHelper.ReleaseComObject(fillFormatForeColor);
                         }
                     }
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(fillFormat);
+                    ComHelper.ReleaseComObject(fillFormat);
                 }
             }
         }
@@ -158,13 +158,13 @@ internal static class ShapeHelper
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(fillFormatForeColor);
+                            ComHelper.ReleaseComObject(fillFormatForeColor);
                         }
                     }
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(fillFormat);
+                    ComHelper.ReleaseComObject(fillFormat);
                 }
             }
         }
@@ -192,13 +192,13 @@ internal static class ShapeHelper
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(textRange);
+                            ComHelper.ReleaseComObject(textRange);
                         }
                     }
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(textFrame);
+                    ComHelper.ReleaseComObject(textFrame);
                 }
             }
         }
@@ -223,7 +223,7 @@ internal static class ShapeHelper
         }
         finally
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(font);
+            ComHelper.ReleaseComObject(font);
         }
     }
 
@@ -241,7 +241,7 @@ internal static class ShapeHelper
         }
         finally
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(textFormatForeColor);
+            ComHelper.ReleaseComObject(textFormatForeColor);
         }
     }
 
@@ -256,7 +256,7 @@ internal static class ShapeHelper
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(textFormatForeColor);
+                ComHelper.ReleaseComObject(textFormatForeColor);
             }
         }
     }
@@ -275,7 +275,7 @@ internal static class ShapeHelper
         }
         finally
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(font);
+            ComHelper.ReleaseComObject(font);
         }
     }
 
@@ -290,7 +290,7 @@ internal static class ShapeHelper
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(font);
+                ComHelper.ReleaseComObject(font);
             }
         }
     }
@@ -313,7 +313,7 @@ internal static class ShapeHelper
         }
         finally
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(lineFormat);
+            ComHelper.ReleaseComObject(lineFormat);
         }
     }
 
@@ -331,7 +331,7 @@ internal static class ShapeHelper
         }
         finally
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(lineFormatForeColor);
+            ComHelper.ReleaseComObject(lineFormatForeColor);
         }
     }
 
@@ -346,7 +346,7 @@ internal static class ShapeHelper
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(lineFormatForeColor);
+                ComHelper.ReleaseComObject(lineFormatForeColor);
             }
         }
     }
@@ -368,7 +368,7 @@ internal static class ShapeHelper
         }
         finally
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(fillFormat);
+            ComHelper.ReleaseComObject(fillFormat);
         }
     }
 
@@ -383,7 +383,7 @@ internal static class ShapeHelper
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(fillFormat);
+                ComHelper.ReleaseComObject(fillFormat);
             }
         }
     }
@@ -399,7 +399,7 @@ internal static class ShapeHelper
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(lineFormat);
+                ComHelper.ReleaseComObject(lineFormat);
             }
         }
     }
@@ -449,7 +449,7 @@ internal static class ShapeHelper
                                             }
                                             finally
                                             {
-                                                System.Runtime.InteropServices.Marshal.ReleaseComObject(placeholderFormat);
+                                                ComHelper.ReleaseComObject(placeholderFormat);
                                             }
                                         }
                                     }
@@ -458,7 +458,7 @@ internal static class ShapeHelper
                                 {
                                     if (keep)
                                     {
-                                        System.Runtime.InteropServices.Marshal.ReleaseComObject(shape);
+                                        ComHelper.ReleaseComObject(shape);
                                     }
                                 }
                             }
@@ -466,13 +466,13 @@ internal static class ShapeHelper
                     }
                     finally
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(shapes);
+                        ComHelper.ReleaseComObject(shapes);
                     }
                 }
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(notesSlideRange);
+                ComHelper.ReleaseComObject(notesSlideRange);
             }
         }
 
@@ -497,7 +497,7 @@ internal static class ShapeHelper
         }
         finally
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(shape);
+            ComHelper.ReleaseComObject(shape);
         }
     }
 }

@@ -165,7 +165,7 @@ internal sealed class ShapeNode
             {
                 // Released even if wrapping a child throws. The child shapes stay referenced by
                 // their nodes.
-                Marshal.ReleaseComObject(gss);
+                ComHelper.ReleaseComObject(gss);
             }
         }
 

@@ -54,7 +54,7 @@ internal sealed class ShapeTagStore
             finally
             {
                 // Released in finally so the COM reference is freed even when the read throws.
-                Marshal.ReleaseComObject(tags);
+                ComHelper.ReleaseComObject(tags);
             }
         }
         return retVal;
@@ -76,7 +76,7 @@ internal sealed class ShapeTagStore
             }
             finally
             {
-                Marshal.ReleaseComObject(tags);
+                ComHelper.ReleaseComObject(tags);
             }
         }
     }
@@ -98,7 +98,7 @@ internal sealed class ShapeTagStore
             }
             finally
             {
-                Marshal.ReleaseComObject(tags);
+                ComHelper.ReleaseComObject(tags);
             }
             // Missing, empty or unparsable text and negative numbers all read as 0. A number too
             // large for a double throws OverflowException, which is not caught.
@@ -143,7 +143,7 @@ internal sealed class ShapeTagStore
             }
             finally
             {
-                Marshal.ReleaseComObject(tags);
+                ComHelper.ReleaseComObject(tags);
             }
         }
     }
@@ -165,7 +165,7 @@ internal sealed class ShapeTagStore
             }
             finally
             {
-                Marshal.ReleaseComObject(tags);
+                ComHelper.ReleaseComObject(tags);
             }
             // Same parsing rules as GetWidthTag.
             if (!string.IsNullOrEmpty(val))
@@ -206,7 +206,7 @@ internal sealed class ShapeTagStore
             }
             finally
             {
-                Marshal.ReleaseComObject(tags);
+                ComHelper.ReleaseComObject(tags);
             }
         }
     }

@@ -76,7 +76,7 @@ internal sealed partial class SixToggleTab
     /// Installs event handler raised after a distribution change is applied.
     /// </summary>
     /// <param name="e"></param>
-    public void AddSecondClickHandler(System.EventHandler e)
+    public void AddCompletedHandler(System.EventHandler e)
     {
         // Same pattern for the after signal, on its own field, so the two lists never share
         // delegates.
@@ -94,7 +94,7 @@ internal sealed partial class SixToggleTab
     /// Removes event handler raised after a distribution change is applied.
     /// </summary>
     /// <param name="e"></param>
-    public void RemoveSecondClickHandler(System.EventHandler e)
+    public void RemoveCompletedHandler(System.EventHandler e)
     {
         EventHandler l_pre;
         EventHandler l_snapshot;
@@ -283,7 +283,7 @@ internal sealed partial class SixToggleTab
     {
         // Uses the selection current at click time. A null selection skips the change and both
         // signals.
-        Microsoft.Office.Interop.PowerPoint.ShapeRange l_shapes = ShapeSource.GetSelection();
+        Microsoft.Office.Interop.PowerPoint.ShapeRange l_shapes = ShapeSource.GetSelectedShapes();
         if (l_shapes != null)
         {
             try
@@ -312,7 +312,7 @@ internal sealed partial class SixToggleTab
             {
                 // Released here because it was fetched here. The tracker built on it has already
                 // been disposed by then.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(l_shapes);
+                ComHelper.ReleaseComObject(l_shapes);
             }
         }
     }

@@ -22,7 +22,7 @@ internal sealed class StrategySelector
 		}
 		catch
 		{
-			Lantevex.QuataTor.App.Common.Logging.Logger.Verbose(StringTable.sc(-715905887));
+			Lantevex.QuataTor.Common.Utilities.Logging.Logger.Verbose(StringTable.sc(-715905887));
 		}
 		if (text == null)
 		{

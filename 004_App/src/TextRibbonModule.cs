@@ -32,6 +32,16 @@ internal sealed partial class TextRibbonModule : IRibbonHost
         executing -= handler;
     }
 
+    public void AddCompletedHandler(EventHandler handler)
+    {
+        Executed += handler;
+    }
+
+    public void RemoveCompletedHandler(EventHandler handler)
+    {
+        Executed -= handler;
+    }
+
     /// <summary>
     /// Builds the button, group and context tab once per instance; a second call throws. The tab
     /// starts hidden, and only ApplyToShapes makes it visible.
@@ -128,7 +138,7 @@ internal sealed partial class TextRibbonModule : IRibbonHost
     /// </summary>
     private void ribbonButton_OnClick(object sender, IRibbonControl control, bool pressed)
     {
-        PowerPoint.ShapeRange selection = ShapeSource.GetSelection();
+        PowerPoint.ShapeRange selection = ShapeSource.GetSelectedShapes();
         if (selection != null)
         {
             try
@@ -151,7 +161,7 @@ internal sealed partial class TextRibbonModule : IRibbonHost
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                ComHelper.ReleaseComObject(selection);
             }
         }
     }

@@ -109,7 +109,7 @@ internal sealed partial class ToggleRibbon : IRibbonHost
 
 	void adRibbonButton_LinkImages_OnClick(object sender, IRibbonControl control, bool pressed)
 	{
-		var range = ShapeSource.GetCurrentRange();
+		var range = ShapeSource.GetSelectedShapes();
 		if (range != null)
 		{
 			try
@@ -137,7 +137,7 @@ internal sealed partial class ToggleRibbon : IRibbonHost
 			finally
 			{
 				// The range comes from ShapeSource and is released here on every path.
-				Marshal.ReleaseComObject(range);
+				ComHelper.ReleaseComObject(range);
 			}
 		}
 	}

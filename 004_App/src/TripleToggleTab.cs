@@ -74,7 +74,7 @@ internal sealed partial class TripleToggleTab
     /// Installs event handler raised after a button change is applied.
     /// </summary>
     /// <param name="e"></param>
-    public void AddSecondClickHandler(System.EventHandler e)
+    public void AddCompletedHandler(System.EventHandler e)
     {
         EventHandler l_pre;
         EventHandler l_snapshot;
@@ -90,7 +90,7 @@ internal sealed partial class TripleToggleTab
     /// Removes event handler raised after a button change is applied.
     /// </summary>
     /// <param name="e"></param>
-    public void RemoveSecondClickHandler(System.EventHandler e)
+    public void RemoveCompletedHandler(System.EventHandler e)
     {
         EventHandler l_pre;
         EventHandler l_snapshot;
@@ -239,7 +239,7 @@ internal sealed partial class TripleToggleTab
     {
         // Reads the selection at click time rather than the range last passed to ApplyToShapes. A
         // null result skips everything, including both signals.
-        Microsoft.Office.Interop.PowerPoint.ShapeRange l_shapes = ShapeSource.GetSelection();
+        Microsoft.Office.Interop.PowerPoint.ShapeRange l_shapes = ShapeSource.GetSelectedShapes();
         if (l_shapes != null)
         {
             try
@@ -268,7 +268,7 @@ internal sealed partial class TripleToggleTab
             {
                 // This range was fetched here, so it is released here, after the tracker built on
                 // it has been disposed.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(l_shapes);
+                ComHelper.ReleaseComObject(l_shapes);
             }
         }
     }

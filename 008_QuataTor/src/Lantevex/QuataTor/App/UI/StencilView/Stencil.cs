@@ -7,7 +7,6 @@ namespace Lantevex.QuataTor.App.UI.StencilView
     using Lantevex.QuataTor.App.Common.Utilities;
     using Lantevex.QuataTor.App.UI.StencilView.Model;
     using Lantevex.QuataTor.App.Utilities;
-    using Lantevex.QuataTor.Localization;
 
     /// <summary>
     /// A stencil bar item for displaying a stencil pack in
@@ -293,6 +292,27 @@ namespace Lantevex.QuataTor.App.UI.StencilView
         /// Gets a value indicating whether the user is allowed to
         /// rename this stencil.
         /// </summary>
+        internal Control Control
+        {
+            get { return this.innerButton; }
+        }
+
+        internal bool IsModifyable
+        {
+            get { return this.CanEdit; }
+        }
+
+        internal string GetDisplayName()
+        {
+            return this.Name;
+        }
+
+        internal void SetSelectionVisible(bool value)
+        {
+            this.innerButton.BackColor = value ? SystemColors.Highlight : Color.Transparent;
+            this.innerButton.ForeColor = value ? SystemColors.HighlightText : SystemColors.ControlText;
+        }
+
         public bool CanRename
         {
             get

@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
 using Lantevex.QuataTor.App.Common;
 using Lantevex.QuataTor.App.Common.Utilities;
+using Lantevex.QuataTor.Common.Utilities.Collections;
 using Lantevex.QuataTor.App.Utilities;
 using Lantevex.QuataTor.App.UI.StencilView.Model;
 
@@ -412,7 +413,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
       // control. If there is no SynchronizationContext, the event is dropped and the view is not
       // updated.
       if (this.Model.SynchronizationContext != null)
-        this.Model.SynchronizationContext.Send((_) => this.StencilCategoryAdded(e.Category), null);
+        this.Model.SynchronizationContext.Send((_) => this.StencilCategoryAdded(e.StencilCategory), null);
     }
 
     private void stencilManager_CategoryRemoved(object sender, Model.StencilCategoryEventArgs e)
@@ -420,7 +421,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
       // This mirrors CategoryAdded: removal runs synchronously on the UI thread, or not at all
       // when there is no SynchronizationContext.
       if (this.Model.SynchronizationContext != null)
-        this.Model.SynchronizationContext.Send((_) => this.StencilCategoryRemoved(e.Category), null);
+        this.Model.SynchronizationContext.Send((_) => this.StencilCategoryRemoved(e.StencilCategory), null);
     }
 
     private void category_NameChanged(object sender, EventArgs e)
