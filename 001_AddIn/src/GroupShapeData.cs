@@ -47,15 +47,12 @@ internal sealed class GroupShapeData : ShapeDataStore
     /// The data counts as empty only when the base data is empty and the flag is off and the saved
     /// size is empty, so an empty store writes nothing.
     /// </summary>
-    protected override bool IsEmptyData
+    protected override bool IsEmptyData()
     {
-        get
-        {
-            bool empty = base.IsEmptyData;
-            if (empty)
-                empty = (!this.IsSizeFixed() && this.GetSavedSize().IsEmpty);
-            return empty;
-        }
+        bool empty = base.IsEmptyData();
+        if (empty)
+            empty = (!this.IsSizeFixed() && this.GetSavedSize().IsEmpty);
+        return empty;
     }
     /// <summary>
     /// Reuses the existing root and child elements so repeated writes update the same nodes instead
@@ -94,7 +91,7 @@ internal sealed class GroupShapeData : ShapeDataStore
     /// Tries each storage format in turn and stops at the first that yields data; isAlt is set
     /// whenever the data came from anything other than the config document.
     /// </summary>
-    protected override bool LoadFromShapeDoc(Shape shape, XmlDocument doc, ref IDictionary<string, string> altdict, out bool isAlt)
+    protected override bool ReadData(Shape shape, XmlDocument doc, ref IDictionary<string, string> altdict, out bool isAlt)
     {
         bool loaded = false;
         isAlt = false;
@@ -104,7 +101,7 @@ internal sealed class GroupShapeData : ShapeDataStore
             return loaded;
         // The base result is ignored; only the group-specific data below decides whether loading
         // succeeded.
-        base.LoadFromShapeDoc(shape, doc, ref altdict, out isAlt);
+        base.ReadData(shape, doc, ref altdict, out isAlt);
         // config doc
         if (doc != null)
         {
@@ -204,7 +201,7 @@ internal sealed class GroupShapeData : ShapeDataStore
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(tags);
+                ComHelper.ReleaseComObject(tags);
             }
         }
         // custom doc
@@ -306,7 +303,7 @@ internal sealed class GroupShapeData : ShapeDataStore
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(tags);
+                ComHelper.ReleaseComObject(tags);
             }
         }
         // dict

@@ -84,7 +84,7 @@ internal static class PowerPointHelper
             }
             finally
             {
-                Marshal.ReleaseComObject(window);
+                ComHelper.ReleaseComObject(window);
             }
         }
         else
@@ -113,7 +113,7 @@ internal static class PowerPointHelper
             }
             finally
             {
-                Marshal.ReleaseComObject(window);
+                ComHelper.ReleaseComObject(window);
             }
         }
         else
@@ -165,7 +165,7 @@ internal static class PowerPointHelper
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(windows);
+                        ComHelper.ReleaseComObject(windows);
                     }
                 }
             }
@@ -206,7 +206,7 @@ internal static class PowerPointHelper
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(windows);
+                        ComHelper.ReleaseComObject(windows);
                     }
                 }
             }
@@ -251,7 +251,7 @@ internal static class PowerPointHelper
                 view = activeWindow.View;
             }
             finally {
-                Marshal.ReleaseComObject(activeWindow);
+                ComHelper.ReleaseComObject(activeWindow);
             }
             
             if (view != null) {
@@ -259,7 +259,7 @@ internal static class PowerPointHelper
                     return view.Zoom;
                 }
                 finally {
-                    Marshal.ReleaseComObject(view);
+                    ComHelper.ReleaseComObject(view);
                 }
             }
         }
@@ -278,7 +278,7 @@ internal static class PowerPointHelper
         }
         finally
         {
-            Marshal.ReleaseComObject(view);
+            ComHelper.ReleaseComObject(view);
         }
     }
 
@@ -304,7 +304,7 @@ internal static class PowerPointHelper
                 }
             }
             finally {
-                Marshal.ReleaseComObject(pane);
+                ComHelper.ReleaseComObject(pane);
             }
         }
 
@@ -317,7 +317,7 @@ internal static class PowerPointHelper
                 }
             }
             finally {
-                Marshal.ReleaseComObject(panes);
+                ComHelper.ReleaseComObject(panes);
             }
             
             if (targetPane != null) {
@@ -325,7 +325,7 @@ internal static class PowerPointHelper
                     targetPane.Activate();
                 }
                 finally {
-                    Marshal.ReleaseComObject(targetPane);
+                    ComHelper.ReleaseComObject(targetPane);
                 }
             }
         }
@@ -353,7 +353,7 @@ internal static class PowerPointHelper
                 return new PointF(pptPixelPos.X / (size.Width / pptWidth), pptPixelPos.Y / (size.Height / pptHeight));
             }
             finally {
-                Marshal.ReleaseComObject(page);
+                ComHelper.ReleaseComObject(page);
             }
         }
         else {
@@ -377,7 +377,7 @@ internal static class PowerPointHelper
             }
             finally
             {
-                Marshal.ReleaseComObject(window);
+                ComHelper.ReleaseComObject(window);
             }
         }
 
@@ -398,7 +398,7 @@ internal static class PowerPointHelper
             }
             finally
             {
-                Marshal.ReleaseComObject(window);
+                ComHelper.ReleaseComObject(window);
             }
         }
         return null;
@@ -418,7 +418,7 @@ internal static class PowerPointHelper
             }
             finally
             {
-                Marshal.ReleaseComObject(window);
+                ComHelper.ReleaseComObject(window);
             }
         }
         return null;
@@ -441,7 +441,7 @@ internal static class PowerPointHelper
             }
             finally
             {
-                Marshal.ReleaseComObject(shapeRange);
+                ComHelper.ReleaseComObject(shapeRange);
             }
         }
         return null;
@@ -476,12 +476,12 @@ internal static class PowerPointHelper
                 if (slide != null)
                 {
                     try { return GetSlideShapes(slide); }
-                    finally { Marshal.ReleaseComObject(slide); }
+                    finally { ComHelper.ReleaseComObject(slide); }
                 }
             }
             finally
             {
-                Marshal.ReleaseComObject(window);
+                ComHelper.ReleaseComObject(window);
             }
         }
         return null;
@@ -504,7 +504,7 @@ internal static class PowerPointHelper
         if (window != null)
         {
             try { return !PresentationIsFinal(window); }
-            finally { Marshal.ReleaseComObject(window); }
+            finally { ComHelper.ReleaseComObject(window); }
         }
         return false;
     }
@@ -518,9 +518,17 @@ internal static class PowerPointHelper
         if (presentation != null)
         {
             try { return presentation.Final; }
-            finally { Marshal.ReleaseComObject(presentation); }
+            finally { ComHelper.ReleaseComObject(presentation); }
         }
         return false;
+    }
+
+    /// <summary>
+    /// Gets the major version of PowerPoint, the add-in's host.
+    /// </summary>
+    public static int GetPowerPointVersion()
+    {
+        return AddinExpress.MSO.ADXAddinModule.CurrentInstance.HostMajorVersion;
     }
 
     /// <summary>
@@ -539,7 +547,7 @@ internal static class PowerPointHelper
         Shape notesPlaceholder = GetNotesPageBodyPlaceholder(slide);
         if (notesPlaceholder != null) {
             try { return GetText(notesPlaceholder); }
-            finally { Marshal.ReleaseComObject(notesPlaceholder); }
+            finally { ComHelper.ReleaseComObject(notesPlaceholder); }
         }
         else {
             return string.Empty;
@@ -576,33 +584,33 @@ internal static class PowerPointHelper
                                                             }
                                                         }
                                                         finally {
-                                                            Marshal.ReleaseComObject(color);
+                                                            ComHelper.ReleaseComObject(color);
                                                         }
                                                     }
                                                 }
                                                 finally {
-                                                    Marshal.ReleaseComObject(fill);
+                                                    ComHelper.ReleaseComObject(fill);
                                                 }
                                             }
                                         }
                                         finally {
-                                            Marshal.ReleaseComObject(back);
+                                            ComHelper.ReleaseComObject(back);
                                         }
                                     }
                                 }
                                 finally {
-                                    Marshal.ReleaseComObject(slide);
+                                    ComHelper.ReleaseComObject(slide);
                                 }
                             }
                         }
                     }
                     finally {
-                        Marshal.ReleaseComObject(slides);
+                        ComHelper.ReleaseComObject(slides);
                     }
                 }
             }
             finally {
-                Marshal.ReleaseComObject(presentation);
+                ComHelper.ReleaseComObject(presentation);
             }
         }
     }
@@ -624,14 +632,14 @@ internal static class PowerPointHelper
                             try { count = langCombo.ListCount; } catch { }
                         }
                         finally {
-                            Marshal.ReleaseComObject(langCombo);
+                            ComHelper.ReleaseComObject(langCombo);
                         }
                     }
                     else {
                         Logger.Verbose("GetCustomLanguagesCount: Couldn't find the language combo control.");
                     }
                 } finally {
-                    Marshal.ReleaseComObject(commandBars);
+                    ComHelper.ReleaseComObject(commandBars);
                 }
             }
         }
@@ -658,7 +666,7 @@ internal static class PowerPointHelper
                         new object[] { message });
                 }
                 finally {
-                    Marshal.ReleaseComObject(presentation);
+                    ComHelper.ReleaseComObject(presentation);
                 }
             }
         }
@@ -683,7 +691,7 @@ internal static class PowerPointHelper
         DocumentWindow window = GetActiveDocumentWindow();
         if (window != null) {
             try { return window.View; }
-            finally { Marshal.ReleaseComObject(window); }
+            finally { ComHelper.ReleaseComObject(window); }
         }
         return null;
     }
@@ -697,7 +705,7 @@ internal static class PowerPointHelper
                 }
             }
             finally {
-                Marshal.ReleaseComObject(presentations);
+                ComHelper.ReleaseComObject(presentations);
             }
         }
         return null;
@@ -708,7 +716,7 @@ internal static class PowerPointHelper
         Presentation presentation = window.Presentation;
         if (presentation != null) {
             try { return presentation.Final; }
-            finally { Marshal.ReleaseComObject(presentation); }
+            finally { ComHelper.ReleaseComObject(presentation); }
         }
         return false;
     }
@@ -720,7 +728,7 @@ internal static class PowerPointHelper
             View view = window.View;
             if (view != null) {
                 try { return view.Slide; }
-                finally { Marshal.ReleaseComObject(view); }
+                finally { ComHelper.ReleaseComObject(view); }
             }
         }
         return null;
@@ -758,7 +766,7 @@ internal static class PowerPointHelper
                 }
             }
             finally {
-                Marshal.ReleaseComObject(selection);
+                ComHelper.ReleaseComObject(selection);
             }
         }
         return null;
@@ -769,7 +777,7 @@ internal static class PowerPointHelper
         ShapeRange shapeRange = GetSelectedShapes();
         if (shapeRange != null) {
             try { return shapeRange.Count; }
-            finally { Marshal.ReleaseComObject(shapeRange); }
+            finally { ComHelper.ReleaseComObject(shapeRange); }
         }
         return 0;
     }
@@ -786,17 +794,17 @@ internal static class PowerPointHelper
                                 Presentation activePresentation = application.ActivePresentation;
                                 if (activePresentation != null) {
                                     try { return activePresentation.PageSetup; }
-                                    finally { Marshal.ReleaseComObject(activePresentation); }
+                                    finally { ComHelper.ReleaseComObject(activePresentation); }
                                 }
                             }
                         }
                         finally {
-                            Marshal.ReleaseComObject(presentations);
+                            ComHelper.ReleaseComObject(presentations);
                         }
                     }
                 }
                 finally {
-                    Marshal.ReleaseComObject(application);
+                    ComHelper.ReleaseComObject(application);
                 }
             }
         }
@@ -811,7 +819,7 @@ internal static class PowerPointHelper
         PageSetup page = GetPageSetup(window);
         if (page != null) {
             try { return new PointF(page.SlideWidth / 2, page.SlideHeight / 2); }
-            finally { Marshal.ReleaseComObject(page); }
+            finally { ComHelper.ReleaseComObject(page); }
         }
         return point;
     }
@@ -829,12 +837,12 @@ internal static class PowerPointHelper
                                 textRange.LanguageID = langID;
                             }
                             finally {
-                                Marshal.ReleaseComObject(textRange);
+                                ComHelper.ReleaseComObject(textRange);
                             }
                         }
                     }
                     finally {
-                        Marshal.ReleaseComObject(textFrame);
+                        ComHelper.ReleaseComObject(textFrame);
                     }
                 }
             }
@@ -850,12 +858,12 @@ internal static class PowerPointHelper
                             SetShapeLanguage(item, langID);
                         }
                         finally {
-                            Marshal.ReleaseComObject(item);
+                            ComHelper.ReleaseComObject(item);
                         }
                     }
                 }
                 finally {
-                    Marshal.ReleaseComObject(groupItems);
+                    ComHelper.ReleaseComObject(groupItems);
                 }
             }
         }
@@ -876,7 +884,7 @@ internal static class PowerPointHelper
                 langID = presentation.DefaultLanguageID;
             }
             finally {
-                Marshal.ReleaseComObject(presentation);
+                ComHelper.ReleaseComObject(presentation);
             }
 
             for (int i = 1; i <= shapes.Count; ++i)
@@ -916,7 +924,7 @@ internal static class PowerPointHelper
                                     shapeRange.Select(MsoTriState.msoTrue);
                                 }
                                 finally {
-                                    Marshal.ReleaseComObject(shapeRange);
+                                    ComHelper.ReleaseComObject(shapeRange);
                                 }
                             }
                         }
@@ -929,7 +937,7 @@ internal static class PowerPointHelper
                                 Selection selection = window.Selection;
                                 if (selection != null) {
                                     try { selection.Unselect(); }
-                                    finally { Marshal.ReleaseComObject(selection); }
+                                    finally { ComHelper.ReleaseComObject(selection); }
                                 }
                             } catch (Exception ex2) {
                                 Logger.Warn("FinalizeInsertion: Failed to unselect selection.", ex2);
@@ -946,7 +954,7 @@ internal static class PowerPointHelper
                                     throw;
                                 }
                                 finally {
-                                    Marshal.ReleaseComObject(view);
+                                    ComHelper.ReleaseComObject(view);
                                 }
                             }
                             }
@@ -1034,7 +1042,7 @@ internal static class PowerPointHelper
                                                 }
                                             } finally {
                                                 if (namedShapeFromName != null && namedShapeFromName != shapeToProcess) {
-                                                    Marshal.ReleaseComObject(namedShapeFromName);
+                                                    ComHelper.ReleaseComObject(namedShapeFromName);
                                                 }
                                             }
                                         }
@@ -1047,19 +1055,19 @@ internal static class PowerPointHelper
                                     return true;
                                 }
                             } finally {
-                                Marshal.ReleaseComObject(shapeRangeForSelection);
+                                ComHelper.ReleaseComObject(shapeRangeForSelection);
                                 if (shapeToProcess != null) {
-                                    Marshal.ReleaseComObject(shapeToProcess);
+                                    ComHelper.ReleaseComObject(shapeToProcess);
                                 }
                             }
                         }
                     }
                     finally {
-                        Marshal.ReleaseComObject(shapes);
+                        ComHelper.ReleaseComObject(shapes);
                     }
                 }
             } finally {
-                Marshal.ReleaseComObject(slide);
+                ComHelper.ReleaseComObject(slide);
             }
         }
 
@@ -1105,7 +1113,7 @@ internal static class PowerPointHelper
                                             }
                                             finally
                                             {
-                                                Marshal.ReleaseComObject(shapePlaceholder);
+                                                ComHelper.ReleaseComObject(shapePlaceholder);
                                             }
                                         }
                                     }
@@ -1114,7 +1122,7 @@ internal static class PowerPointHelper
                                 {
                                     if (!released)
                                     {
-                                        Marshal.ReleaseComObject(shape);
+                                        ComHelper.ReleaseComObject(shape);
                                     }
                                 }
                             }
@@ -1122,13 +1130,13 @@ internal static class PowerPointHelper
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(shapes);
+                        ComHelper.ReleaseComObject(shapes);
                     }
                 }
             }
             finally
             {
-                Marshal.ReleaseComObject(notesPage);
+                ComHelper.ReleaseComObject(notesPage);
             }
         }
         return null; // Notes page body placeholder not found
@@ -1148,12 +1156,12 @@ internal static class PowerPointHelper
                             return textRange.Text.Trim();
                         }
                         finally {
-                            Marshal.ReleaseComObject(textRange);
+                            ComHelper.ReleaseComObject(textRange);
                         }
                     }
                 }
                 finally {
-                    Marshal.ReleaseComObject(textFrame);
+                    ComHelper.ReleaseComObject(textFrame);
                 }
             }
         }
@@ -1170,7 +1178,7 @@ internal static class PowerPointHelper
                 res.Add(new PointF(sh.Left, sh.Top));
             }
             finally {
-                Marshal.ReleaseComObject(sh);
+                ComHelper.ReleaseComObject(sh);
             }
         }
         return res;
@@ -1194,7 +1202,7 @@ internal static class PowerPointHelper
             finally
             {
                 // Ensure 'sh' is always released if it's not null.
-                Marshal.ReleaseComObject(sh);
+                ComHelper.ReleaseComObject(sh);
             }
         }
         return res;
@@ -1217,14 +1225,14 @@ internal static class PowerPointHelper
                         }
                     } finally {
                         if (!shouldReturn) {
-                            Marshal.ReleaseComObject(currentSubshape);
+                            ComHelper.ReleaseComObject(currentSubshape);
                         }
                     }
                 }
             }
             finally
             {
-                Marshal.ReleaseComObject(subshapes);
+                ComHelper.ReleaseComObject(subshapes);
             }
         }
 
@@ -1243,12 +1251,12 @@ internal static class PowerPointHelper
                             textRange.Select();
                         }
                         finally {
-                            Marshal.ReleaseComObject(textRange);
+                            ComHelper.ReleaseComObject(textRange);
                         }
                     }
                 }
                 finally {
-                    Marshal.ReleaseComObject(textFrame);
+                    ComHelper.ReleaseComObject(textFrame);
                 }
             }
         }

@@ -129,7 +129,7 @@ internal sealed class PowerPointImportReader : ImportReader
                                     {
                                       // The range is released before the handler runs, so handlers
                                       // get only the streams, not COM objects.
-                                      Marshal.ReleaseComObject(range);
+                                      ComHelper.ReleaseComObject(range);
                                     }
                                     if (isAborted.Value)
                                     {
@@ -168,14 +168,14 @@ internal sealed class PowerPointImportReader : ImportReader
                               }
                               finally
                               {
-                                Marshal.ReleaseComObject(shapes);
+                                ComHelper.ReleaseComObject(shapes);
                               }
                             }
                           }
                         }
                         finally
                         {
-                          Marshal.ReleaseComObject(slide);
+                          ComHelper.ReleaseComObject(slide);
                         }
                       }
 
@@ -191,7 +191,7 @@ internal sealed class PowerPointImportReader : ImportReader
                   }
                   finally
                   {
-                    Marshal.ReleaseComObject(slides);
+                    ComHelper.ReleaseComObject(slides);
                   }
                 }
               }
@@ -200,13 +200,13 @@ internal sealed class PowerPointImportReader : ImportReader
                 // Closing before releasing prevents the hidden presentation from staying open in
                 // PowerPoint.
                 presentation.Close();
-                Marshal.ReleaseComObject(presentation);
+                ComHelper.ReleaseComObject(presentation);
               }
             }
           }
           finally
           {
-            Marshal.ReleaseComObject(presentations);
+            ComHelper.ReleaseComObject(presentations);
           }
         }
       }
@@ -253,7 +253,7 @@ internal sealed class PowerPointImportReader : ImportReader
     }
     return String.Empty;
   }
-  private static ImportShape GetImport(ShapeRange m)
+  internal static ImportShape GetImport(ShapeRange m)
   {
     ImportShape shape = new ImportShape();
 
@@ -262,7 +262,7 @@ internal sealed class PowerPointImportReader : ImportReader
     m.Copy();
 
     string format;
-    shape.Data = ClipboardHelper.GetEmfStreamFromClipboardData(out format);
+    shape.Data = ClipboardHelper.GetShapeData(out format);
     if (shape.Data == null)
     {
       return null;

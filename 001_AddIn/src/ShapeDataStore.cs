@@ -11,6 +11,11 @@ using System.Runtime.InteropServices;
 /// </summary>
 abstract class ShapeDataStore
 {
+	/// <summary>
+	/// Name of the shape tag that holds the id of the shape's cached data.
+	/// </summary>
+	public const string ShapeControlIdKey = "ShapeControlId";
+
 	#region Private Declarations
 
 	private EventHandler changedHandler;
@@ -100,7 +105,7 @@ abstract class ShapeDataStore
 		}
 		finally
 		{
-			Marshal.ReleaseComObject(oTags);
+			ComHelper.ReleaseComObject(oTags);
 		}
 
 		// With both key and value empty the alternative text is wiped entirely, including any
@@ -237,7 +242,7 @@ abstract class ShapeDataStore
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(tags);
+				ComHelper.ReleaseComObject(tags);
 			}
 		}
 
@@ -302,7 +307,7 @@ abstract class ShapeDataStore
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(tags);
+				ComHelper.ReleaseComObject(tags);
 			}
 		}
 
@@ -400,7 +405,7 @@ abstract class ShapeDataStore
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(oTags);
+				ComHelper.ReleaseComObject(oTags);
 			}
 		}
 	}

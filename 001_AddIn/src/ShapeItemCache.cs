@@ -50,7 +50,7 @@ internal sealed class ShapeItemCache
         }
         finally
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(tags);
+            ComHelper.ReleaseComObject(tags);
         }
 
         // Try to find item in item list.
@@ -85,7 +85,7 @@ internal sealed class ShapeItemCache
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(tags);
+                    ComHelper.ReleaseComObject(tags);
                 }
 
                 // Add to list of items.

@@ -287,7 +287,7 @@ internal sealed class ShapeLibraryStressTester
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(range);
+                            ComHelper.ReleaseComObject(range);
                         }
                     }
                 }
@@ -296,7 +296,7 @@ internal sealed class ShapeLibraryStressTester
                     // Only the member wrappers are released here. The shapes themselves stay on
                     // the slide inside the returned group.
                     for (int i = 0; i < subShapes.Count; i++)
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(subShapes[i]);
+                        ComHelper.ReleaseComObject(subShapes[i]);
                 }
                 break;
             case 11:
@@ -384,7 +384,7 @@ internal sealed class ShapeLibraryStressTester
                 System.Windows.Forms.Application.DoEvents();
 
                 // Retrieve shape data from clipboard.
-                Stream stream = ClipboardHelper.CreateStreamFromClipboard(out shapeFormat);
+                Stream stream = ClipboardHelper.GetShapeData(out shapeFormat);
                 eventArgs.Data = stream;
 
                 // Check stream for null bytes.
@@ -406,7 +406,7 @@ internal sealed class ShapeLibraryStressTester
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(shapeRange);
+                ComHelper.ReleaseComObject(shapeRange);
             }
         }
         else
@@ -416,7 +416,7 @@ internal sealed class ShapeLibraryStressTester
         {
             eventArgs.DataFormat = shapeFormat;
             // Retrieve screenshot from clipboard.
-            eventArgs.Screenshot = ClipboardHelper.CreateUnscaledImageFromClipboard();
+            eventArgs.Screenshot = ClipboardHelper.GetShapeScreenshot();
             if (eventArgs.Screenshot == null)
             {
                 Logger.Error("Failed to retrieve screenshot.");
@@ -473,7 +473,7 @@ internal sealed class ShapeLibraryStressTester
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(shape);
+                ComHelper.ReleaseComObject(shape);
             }
         }
     }
@@ -540,7 +540,7 @@ internal sealed class ShapeLibraryStressTester
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(shape);
+                ComHelper.ReleaseComObject(shape);
             }
         }
     }
@@ -619,7 +619,7 @@ internal sealed class ShapeLibraryStressTester
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                    ComHelper.ReleaseComObject(selection);
                 }
             }
         }

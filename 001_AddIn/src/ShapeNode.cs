@@ -113,7 +113,7 @@ internal sealed class ShapeNode : IDisposable
       {
         // Only the collection is released here; each child shape is owned by its node and released
         // in Dispose.
-        System.Runtime.InteropServices.Marshal.ReleaseComObject(items);
+        ComHelper.ReleaseComObject(items);
       }
     }
 
@@ -131,7 +131,7 @@ internal sealed class ShapeNode : IDisposable
   /// </summary>
   public void Dispose()
   {
-    System.Runtime.InteropServices.Marshal.ReleaseComObject(GetShape());
+    ComHelper.ReleaseComObject(GetShape());
     foreach (var item in m_Children)
     {
       item.Dispose();

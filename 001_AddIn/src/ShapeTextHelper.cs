@@ -48,13 +48,13 @@ static class ShapeTextHelper
             {
               // The text range and frame are released in reverse order of acquisition, even if
               // reading or writing the text throws.
-              Marshal.ReleaseComObject(range);
+              ComHelper.ReleaseComObject(range);
             }
           }
         }
         finally
         {
-          Marshal.ReleaseComObject(frame);
+          ComHelper.ReleaseComObject(frame);
         }
       }
     }
@@ -79,13 +79,13 @@ static class ShapeTextHelper
             }
             finally
             {
-              Marshal.ReleaseComObject(range);
+              ComHelper.ReleaseComObject(range);
             }
           }
         }
         finally
         {
-          Marshal.ReleaseComObject(frame);
+          ComHelper.ReleaseComObject(frame);
         }
       }
     }

@@ -74,11 +74,11 @@ internal sealed class SmartExtensionApp : MarshalByRefObject, IDisposable, IApp
 		{
 			// Reads and writes the smart-resize state held by the event bridge rather than a local
 			// field.
-			return this.eventBridge.eo();
+			return this.eventBridge.IsRunning();
 		}
 		set
 		{
-			this.eventBridge.ep(value);
+			this.eventBridge.SetRunning(value);
 		}
 	}
 	#endregion

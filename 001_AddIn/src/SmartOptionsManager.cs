@@ -215,7 +215,7 @@ internal sealed class SmartOptionsManager : IDisposable
             }
             finally
             {
-                Marshal.ReleaseComObject(shapeRange);
+                ComHelper.ReleaseComObject(shapeRange);
             }
         }
         return result;
@@ -283,7 +283,7 @@ internal sealed class SmartOptionsManager : IDisposable
             }
             finally
             {
-                Marshal.ReleaseComObject(shape);
+                ComHelper.ReleaseComObject(shape);
             }
         }
         return result;
@@ -539,7 +539,7 @@ internal sealed class SmartOptionsManager : IDisposable
                             }
                             finally
                             {
-                                Marshal.ReleaseComObject(selectedShapeRange);
+                                ComHelper.ReleaseComObject(selectedShapeRange);
                             }
                         }
                     }

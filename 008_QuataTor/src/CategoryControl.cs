@@ -9,6 +9,9 @@ using Lantevex.QuataTor.Common.Model.ShapeLibrary.Properties;
 using Lantevex.QuataTor.Common.Utilities;
 using Lantevex.QuataTor.Common.Utilities.Logging;
 using Lantevex.QuataTor.Common.Utilities.PropertyEvents;
+using Lantevex.QuataTor.UI.Common.Controls;
+using Lantevex.QuataTor.UI.ShapeLibraryDownloadForm.Controls;
+using Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls;
 using Padding = System.Windows.Forms.Padding;
 
 internal sealed class CategoryControl : WidgetBase
@@ -70,11 +73,11 @@ internal sealed class CategoryControl : WidgetBase
 		// These are provisional bounds until the first layout pass sets the real size.
 		SetBounds(new System.Drawing.Rectangle(0, 0, 300, 500));
 
-		_categoryHeaderElement = new CategoryHeader(this, settings.GetHeaderHeight(), settings.GetCategoryIconSize() - 1);
+		_categoryHeaderElement = new CategoryHeader(this, settings.GetRenderContext(), settings.GetCategoryIconSize() - 1);
 		_categoryHeaderElement.SetText(category.Name);
 		_categoryHeaderElement.AddValueChanged(new EventHandler<StateEventArgs>(CategoryHeaderValueChange));
 
-		_categoryPlaceholderElement = new ShapeLabelElement(this, settings.GetNoElementsFontHeight());
+		_categoryPlaceholderElement = new ShapeLabelElement(this, settings.GetTextRenderer());
 
 		// hook up events
 		lock (category.SyncRoot)
@@ -85,7 +88,7 @@ internal sealed class CategoryControl : WidgetBase
 		BusyIndicator el = GetParentControl() as BusyIndicator;
 		if (el != null)
 		{
-			el.AddSearchFilterChanged(new EventHandler(HandleSearchFilterChanged));
+			el.AddContentChanged(new EventHandler(HandleSearchFilterChanged));
 			el.AddLayoutChanged(new EventHandler(HandleParentLayoutChanged));
 		}
 
@@ -293,7 +296,7 @@ internal sealed class CategoryControl : WidgetBase
 
 		if (control is BusyIndicator)
 		{
-			return ((BusyIndicator)control).GetSearchFilter();
+			return ((BusyIndicator)control).GetFilter();
 		}
 
 		return string.Empty;
@@ -309,7 +312,7 @@ internal sealed class CategoryControl : WidgetBase
 
 		if (control is BusyIndicator)
 		{
-			return ((BusyIndicator)control).GetSearchTargets();
+			return ((BusyIndicator)control).GetFilterTerms();
 		}
 
 		return new List<string>();
@@ -324,7 +327,7 @@ internal sealed class CategoryControl : WidgetBase
 			var indicator = GetParentControl() as BusyIndicator;
 			if (indicator != null)
 			{
-				indicator.RemoveSearchFilterChanged(new EventHandler(HandleSearchFilterChanged));
+				indicator.RemoveContentChanged(new EventHandler(HandleSearchFilterChanged));
 				indicator.RemoveLayoutChanged(new EventHandler(HandleParentLayoutChanged));
 			}
 		}
@@ -421,7 +424,7 @@ internal sealed class CategoryControl : WidgetBase
 
 				if (_shapeElements.Count > 0)
 				{
-					Size size = _settings.GetToolbarManager().ShapeIconGetSize(GetCategory().ShowShapeNames, GetCategory().ShapeIconSize);
+					Size size = _settings.GetFormatter().GetLayoutSize(GetCategory().ShowShapeNames, GetCategory().ShapeIconSize);
 
 					// calculate max shape elements across
 					int maxAcross = Math.Max((GetWidth() - _settings.GetCategoryIconSize() - 1) / (size.Width + 1), 1);
@@ -570,10 +573,10 @@ internal sealed class CategoryControl : WidgetBase
 				Logger.Error("Exception occurred when drawing the CategoryPlaceholderElement {0} .", ex, GetCategory() != null ? GetCategory().Name : String.Empty);
 			}
 
-			Rectangle boundsForChildren = GetElementBoundsForChildren();
+			Rectangle boundsForChildren = GetDisplayBounds();
 			Rectangle iconArea = new Rectangle(
 				boundsForChildren.Left,
-				_categoryHeaderElement.GetElementBoundsForChildren().Bottom,
+				_categoryHeaderElement.GetDisplayBounds().Bottom,
 				GetWidth(),
 				GetHeight() - _categoryHeaderElement.GetHeight());
 			// Skips the background when the repaint region does not touch the icon area.
@@ -607,7 +610,7 @@ internal sealed class CategoryControl : WidgetBase
 			{
 				try
 				{
-					_settings.GetBorderPainter().CategoryPanelBorderDraw(GetElementBoundsForChildren(), e);
+					_settings.CategoryPanelBorderDraw(GetDisplayBounds(), e);
 				}
 				catch (Exception ex)
 				{
@@ -710,7 +713,7 @@ internal sealed class CategoryControl : WidgetBase
 	/// <returns>The created element.</returns>
 	protected TrialShapeControl AddShapeControl(IShape shape)
 	{
-		TrialShapeControl shapeElement = new TrialShapeControl(this, shape, _settings.GetToolbarManager());
+		TrialShapeControl shapeElement = new TrialShapeControl(this, shape, _settings.GetFormatter());
 		_shapeElements.Add(shape, shapeElement);
 		RaiseSelectionChanged(shapeElement);
 		SetNeedsLayout(true);

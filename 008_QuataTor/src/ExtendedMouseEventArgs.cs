@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Lantevex.QuataTor.UI.Common.Utilities.MouseHook;
 
 /// <summary>
 /// Mouse event data built from a native hook structure. It also carries press and release flags, a

@@ -80,32 +80,32 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     #region Event accessors
 
-    public void AddItemActivated(EventHandler<ItemEventArgs2> handler)
+    public void AddSelectionChangedHandler(EventHandler<ItemEventArgs2> handler)
     {
         _itemActivated += handler;
     }
 
-    public void RemoveItemActivated(EventHandler<ItemEventArgs2> handler)
+    public void RemoveSelectionChangedHandler(EventHandler<ItemEventArgs2> handler)
     {
         _itemActivated -= handler;
     }
 
-    public void AddItemLeft(EventHandler<ItemEventArgs2> handler)
+    public void AddFocusChangedHandler(EventHandler<ItemEventArgs2> handler)
     {
         _itemLeft += handler;
     }
 
-    public void RemoveItemLeft(EventHandler<ItemEventArgs2> handler)
+    public void RemoveFocusChangedHandler(EventHandler<ItemEventArgs2> handler)
     {
         _itemLeft -= handler;
     }
 
-    public void AddItemRemoved(EventHandler<ItemEventArgs2> handler)
+    public void AddParentRemovedHandler(EventHandler<ItemEventArgs2> handler)
     {
         _itemRemoved += handler;
     }
 
-    public void RemoveItemRemoved(EventHandler<ItemEventArgs2> handler)
+    public void RemoveParentRemovedHandler(EventHandler<ItemEventArgs2> handler)
     {
         _itemRemoved -= handler;
     }
@@ -143,7 +143,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     #region ContentItem Members
     // No parent
-    public ContentItem ParentItem()
+    public ContentItem GetParent()
     {
         return null;
     }
@@ -151,11 +151,11 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     public Rectangle GetAbsoluteBounds()
     {
-        return GetItemBounds();
+        return GetDisplayBounds();
     }
 
 
-    public Rectangle GetItemBounds()
+    public Rectangle GetDisplayBounds()
     {
         return new Rectangle(Point.Empty, Size);
     }
@@ -167,16 +167,16 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     }
 
 
-    public Control GetOwnerControl()
+    public Control GetParentControl()
     {
         return null;
     }
 
 
-    public ContentItem GetFocusedItem()
+    public ContentItem GetActiveChild()
     {
         // The hovered item counts only while this panel hosts it.
-        if (HoveredItem == null || HoveredItem.GetOwnerControl() != this)
+        if (HoveredItem == null || HoveredItem.GetParentControl() != this)
             return null;
         return HoveredItem;
     }
@@ -191,29 +191,29 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         if (HoveredItem != item)
         {
             if (HoveredItem != null)
-                HoveredItem.Deactivate();
+                HoveredItem.OnMouseLeave();
             HoveredItem = item;
             if (HoveredItem != null)
-                HoveredItem.Activate();
+                HoveredItem.OnMouseEnter();
         }
     }
 
 
-    public virtual ContentItem GetActiveItem()
+    public virtual ContentItem GetLastActiveChild()
     {
-        if (FocusedItem == null || FocusedItem.GetOwnerControl() != this)
+        if (FocusedItem == null || FocusedItem.GetParentControl() != this)
             return null;
         return FocusedItem;
     }
 
 
-    public virtual void SetActiveItem(ContentItem item)
+    public virtual void SetActiveChild(ContentItem item)
     {
         if (FocusedItem != item)
         {
             // Only null or a focusable item hosted by this panel can become active. Other requests
             // are ignored silently, and no events are raised for them.
-            if (item == null || (item.GetOwnerControl() == this && item.CanFocusItem()))
+            if (item == null || (item.GetParentControl() == this && item.CanReceiveFocus()))
             {
                 RaiseItemFocusChanging(item);
                 ContentItem oldItem = FocusedItem;
@@ -221,9 +221,9 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
                 if (FocusedItem != null)
                     ScrollItemIntoView(FocusedItem);
                 if (oldItem != null)
-                    oldItem.InvalidateItem();
-                if (GetActiveItem() != null)
-                    FocusedItem.InvalidateItem();
+                    oldItem.Refresh();
+                if (GetLastActiveChild() != null)
+                    FocusedItem.Refresh();
                 RaiseItemFocusChanged(item);
             }
         }
@@ -233,7 +233,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     /// <summary>
     /// Gets a value indicating whether the panel cannot respond because of an updating lock
     /// </summary>
-    public bool IsLayoutSuspended()
+    public bool IsSuspended()
     {
         return _suppressLayoutRequests > 0;
     }
@@ -242,29 +242,29 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     #region Distribution to items
     public virtual void PaintItems(PaintEventArgs e)
     {
-        if (IsLayoutSuspended())
+        if (IsSuspended())
             return;
         ContentItem[] items = Items.ToArray(); // in case we receive panel events while drawing
         foreach (ContentItem it in items)
-            it.PaintItems(e);
+            it.Paint(e);
     }
 
 
-    public ContentItem FindNextItem(bool setForward)
+    public ContentItem FindNextFocusable(bool setForward)
     {
         return null;
     }
 
 
-    public ContentItem GetItemAt(Point point)
+    public ContentItem GetChildAt(Point point)
     {
         // Determine if it matches any of the children
         ContentItem result = null;
 
         // The hovered item is tested first, so overlapping items keep the one the mouse is already
         // on.
-        ContentItem focused = GetFocusedItem();
-        if (focused != null && focused.IsItemVisible() && focused.GetItemBounds().Contains(point))
+        ContentItem focused = GetActiveChild();
+        if (focused != null && focused.IsEffectivelyVisible() && focused.GetAbsoluteBounds().Contains(point))
         {
             result = focused;
         }
@@ -274,7 +274,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
             // visible match wins.
             foreach (ContentItem it in OwnedItems)
             {
-                if (it != null && it.IsItemVisible())
+                if (it != null && it.IsEffectivelyVisible())
                 {
                     if (it.Bounds.Contains(point))
                     {
@@ -288,10 +288,10 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         // See if we're deeper in the tree
         if (result != null)
         {
-            Rectangle resultBounds = result.GetItemBounds();
+            Rectangle resultBounds = result.GetAbsoluteBounds();
             // The point is converted into the child's coordinates before going deeper, so nested
             // items are hit-tested in their own space.
-            ContentItem child = result.GetItemAt(new Point(point.X - resultBounds.X, point.Y - resultBounds.Y));
+            ContentItem child = result.GetChildAt(new Point(point.X - resultBounds.X, point.Y - resultBounds.Y));
             if (child != null)
                 result = child;
         }
@@ -306,7 +306,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     /// </summary>
     /// <param name="rectangle">Rectangle specified in panel coordinates</param>
     /// <param name="recursive">If true, children of intersecting items are queried too</param>
-    public IEnumerable<ContentItem> GetItemsInRect(Rectangle rectangle, bool recursive)
+    public IEnumerable<ContentItem> GetIntersectingWidgets(Rectangle rectangle, bool recursive)
     {
         List<ContentItem> list = new List<ContentItem>();
         foreach (ContentItem it in Items)
@@ -316,7 +316,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
             {
                 list.Add(it);
                 if (recursive)
-                    list.AddRange(it.GetItemsInRect(new Rectangle(rectangle.X - it.Bounds.X, rectangle.Y - it.Bounds.Y, rectangle.Width, rectangle.Height), true));
+                    list.AddRange(it.GetIntersectingWidgets(new Rectangle(rectangle.X - it.Bounds.X, rectangle.Y - it.Bounds.Y, rectangle.Width, rectangle.Height), true));
             }
         }
         return list;
@@ -329,20 +329,20 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
             throw new ArgumentNullException("otherObject");
 
         // Is there anything above this object?
-        if (otherObject.ParentItem() == null)
+        if (otherObject.GetParent() == null)
             return false;
 
         // direct parent?
-        if (otherObject.ParentItem() == this)
+        if (otherObject.GetParent() == this)
             return true;
 
         // otherwise, recursively see if we're a higher level ancestor
-        return IsDescendantOf(otherObject.ParentItem());
+        return IsDescendantOf(otherObject.GetParent());
     }
     #endregion
 
     #region Invalidation suppression
-    public void SuspendItemUpdates()
+    public void Suspend()
     {
         // Suspensions nest: every call needs a matching ResumeItemUpdates before painting starts
         // again.
@@ -350,7 +350,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     }
 
 
-    public void ResumeItemUpdates(bool doInvalidate)
+    public void Resume(bool doInvalidate)
     {
         // Extra resumes are ignored so the counter never goes below zero.
         if (_suppressLayoutRequests > 0)
@@ -416,7 +416,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         // The view is shifted into content coordinates. AutoScrollPosition is zero or negative, so
         // subtracting it moves the view down and right by the scrolled distance.
         view.Offset(-scroll.X, -AutoScrollPosition.Y);
-        Rectangle itemBounds = item.GetItemBounds();
+        Rectangle itemBounds = item.GetAbsoluteBounds();
         // Empty bounds count as not yet laid out, and nothing is scrolled for them.
         if (itemBounds.IsEmpty || view.Contains(itemBounds))
             return;
@@ -438,6 +438,16 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     }
 
 
+    public void EnsureBottomVisible(ContentItem item)
+    {
+        Rectangle view = ClientRectangle;
+        view.Offset(-AutoScrollPosition.X, -AutoScrollPosition.Y);
+        Rectangle itemBounds = item.GetAbsoluteBounds();
+        if (itemBounds.Bottom > view.Bottom)
+            AutoScrollPosition = new Point(-AutoScrollPosition.X, Math.Min(itemBounds.Bottom - view.Height, itemBounds.Top));
+    }
+
+
     /// <summary>
     /// Move forward/backward between focusable items in a panel
     /// </summary>
@@ -447,19 +457,19 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         // With no active item, the walk starts from the first displayed item's neighbour, so that
         // item itself is skipped.
         ContentItem next = null;
-        ContentItem active = GetActiveItem();
+        ContentItem active = GetLastActiveChild();
         if (active != null)
-            next = active.FindNextItem(setForward);
+            next = active.FindNextFocusable(setForward);
         else if (Items.Count > 0)
-            next = Items.First().FindNextItem(setForward);
+            next = Items.First().FindNextFocusable(setForward);
 
         // Items that cannot take focus are skipped by continuing the walk in the same direction.
-        while (next != null && !next.CanFocusItem())
-            next = next.FindNextItem(setForward);
+        while (next != null && !next.CanReceiveFocus())
+            next = next.FindNextFocusable(setForward);
 
         if (next != null)
         {
-            SetActiveItem(next);
+            SetActiveChild(next);
             return true;
         }
         return false;
@@ -481,16 +491,16 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
                 first = first.GetChildren().First();
             }
             ContentItem next = first;
-            while (!next.CanFocusItem())
+            while (!next.CanReceiveFocus())
             {
-                next = next.FindNextItem(true);
+                next = next.FindNextFocusable(true);
                 if (next == null || next == first)
                     break;
             }
 
-            if (next != null && next.CanFocusItem())
+            if (next != null && next.CanReceiveFocus())
             {
-                SetActiveItem(next);
+                SetActiveChild(next);
                 return true;
             }
         }
@@ -568,9 +578,9 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     protected override void OnKeyDown(KeyEventArgs e)
     {
-        ContentItem target = GetActiveItem();
+        ContentItem target = GetLastActiveChild();
         if (target != null)
-            target.HandleKeyDown(e.KeyCode, e.Modifiers);
+            target.OnKeyDown(e.KeyCode, e.Modifiers);
         base.OnKeyDown(e);
     }
 
@@ -627,11 +637,11 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
         // Only get a new item if we're not dragging
         if (e.Button == MouseButtons.None)
-            SetHoveredItem(GetItemAt(location));
+            SetHoveredItem(GetChildAt(location));
 
-        ContentItem target = GetFocusedItem();
+        ContentItem target = GetActiveChild();
         if (target != null)
-            target.HandleMouseMove(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y));
+            target.OnMouseMove(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y));
         base.OnMouseMove(e);
     }
 
@@ -641,15 +651,15 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         Point m0 = e.Location;
         // get client-relative mouse position
         Point location = new Point(m0.X - AutoScrollPosition.X, e.Location.Y - AutoScrollPosition.Y);
-        ContentItem target = GetItemAt(location);
+        ContentItem target = GetChildAt(location);
         SetHoveredItem(target);
 
         if (target != null)
         {
             // Focus goes to the clicked item before it handles the press. The panel then takes
             // keyboard focus so navigation keys reach it.
-            SetActiveItem(target);
-            target.HandleMouseDown(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y), e.Button);
+            SetActiveChild(target);
+            target.OnMouseDown(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y), e.Button);
         }
 
         Focus();
@@ -659,13 +669,13 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     protected override void OnMouseUp(MouseEventArgs e)
     {
-        ContentItem target = GetFocusedItem();
+        ContentItem target = GetActiveChild();
         if (target != null)
         {
             Point m0 = e.Location;
             // get client-relative mouse position
             Point client = new Point(m0.X - AutoScrollPosition.X, e.Location.Y - AutoScrollPosition.Y);
-            target.HandleMouseUp(new Point(client.X - target.Bounds.X, client.Y - target.Bounds.Y), e.Button);
+            target.OnMouseUp(new Point(client.X - target.Bounds.X, client.Y - target.Bounds.Y), e.Button);
         }
         base.OnMouseUp(e);
     }
@@ -676,9 +686,9 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         Point m0 = e.Location;
         // get client-relative mouse position
         Point location = new Point(m0.X - AutoScrollPosition.X, e.Location.Y - AutoScrollPosition.Y);
-        ContentItem target = GetFocusedItem();
+        ContentItem target = GetActiveChild();
         if (target != null)
-            target.HandleMouseClick(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y), e.Button);
+            target.OnMouseClick(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y), e.Button);
         base.OnMouseClick(e);
     }
 
@@ -688,9 +698,9 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         Point m0 = e.Location;
         // get client-relative mouse position
         Point location = new Point(m0.X - AutoScrollPosition.X, e.Location.Y - AutoScrollPosition.Y);
-        ContentItem target = GetFocusedItem();
+        ContentItem target = GetActiveChild();
         if (target != null)
-            target.HandleMouseDoubleClick(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y), e.Button);
+            target.OnMouseDoubleClick(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y), e.Button);
         base.OnMouseDoubleClick(e);
     }
 
@@ -704,10 +714,10 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     protected override void OnGotFocus(EventArgs e)
     {
-        ContentItem d = GetActiveItem();
+        ContentItem d = GetLastActiveChild();
         if (d != null)
         {
-            d.InvalidateItem();
+            d.Refresh();
         }
         else
         {
@@ -720,9 +730,9 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     protected override void OnLostFocus(EventArgs e)
     {
-        ContentItem d = GetActiveItem();
+        ContentItem d = GetLastActiveChild();
         if (d != null)
-            d.InvalidateItem();
+            d.Refresh();
         base.OnLostFocus(e);
     }
     #endregion
@@ -757,7 +767,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
                 last = last.GetChildren().Last();
             }
 
-            SetActiveItem(last);
+            SetActiveChild(last);
             return true;
         }
         return false;
@@ -770,7 +780,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     /// <returns>True if focus is moved; false otherwise</returns>
     protected bool FocusInDirection(NavigationDirection type)
     {
-        ContentItem active = GetActiveItem();
+        ContentItem active = GetLastActiveChild();
         if (active != null)
         {
             // Find a point next to the active item
@@ -779,35 +789,35 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
             {
                 case NavigationDirection.Down:
                     {
-                        Rectangle itemBounds = active.GetItemBounds();
+                        Rectangle itemBounds = active.GetAbsoluteBounds();
                         // Probe points sit 10 pixels inside the item's left edge and 10 pixels
                         // beyond its top or bottom edge. Example: an item at (0,40,100,30) gives a
                         // Down probe at (10,80).
-                        searchPoint = new Point(itemBounds.X + 10, active.GetItemBounds().Bottom + 10);
+                        searchPoint = new Point(itemBounds.X + 10, active.GetAbsoluteBounds().Bottom + 10);
                         break;
                     }
                 case NavigationDirection.Up:
                     {
-                        Rectangle itemBounds = active.GetItemBounds();
-                        searchPoint = new Point(itemBounds.X + 10, active.GetItemBounds().Top - 10);
+                        Rectangle itemBounds = active.GetAbsoluteBounds();
+                        searchPoint = new Point(itemBounds.X + 10, active.GetAbsoluteBounds().Top - 10);
                         break;
                     }
                 case NavigationDirection.PageDown:
                     {
-                        Rectangle itemBounds = active.GetItemBounds();
+                        Rectangle itemBounds = active.GetAbsoluteBounds();
                         // PageDown jumps one client height below the item's top. It is capped 10
                         // pixels above the content bottom so the first probe still lands inside
                         // the content.
-                        searchPoint = new Point(itemBounds.X + 10, Math.Min(active.GetItemBounds().Top + ClientSize.Height, AutoScrollMinSize.Height - 10));
+                        searchPoint = new Point(itemBounds.X + 10, Math.Min(active.GetAbsoluteBounds().Top + ClientSize.Height, AutoScrollMinSize.Height - 10));
                         break;
                     }
                 case NavigationDirection.PageUp:
                     {
-                        Rectangle itemBounds = active.GetItemBounds();
+                        Rectangle itemBounds = active.GetAbsoluteBounds();
                         // PageUp jumps one client height above the item's bottom. It is kept at
                         // least 10 pixels from the top so the first probe stays inside the
                         // content.
-                        searchPoint = new Point(itemBounds.X + 10, Math.Max(active.GetItemBounds().Bottom - ClientSize.Height, 10));
+                        searchPoint = new Point(itemBounds.X + 10, Math.Max(active.GetAbsoluteBounds().Bottom - ClientSize.Height, 10));
                         break;
                     }
                 default:
@@ -819,11 +829,11 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
             // item or leave the scrolled area. The scrolled area is bounded by the larger of
             // AutoScrollMinSize and the control size. A gap taller than the panel therefore ends
             // the search with no move.
-            while ((result == null || !result.CanFocusItem()) && searchPoint.X >= 0 && searchPoint.X <= Math.Max(AutoScrollMinSize.Width, Width) &&
+            while ((result == null || !result.CanReceiveFocus()) && searchPoint.X >= 0 && searchPoint.X <= Math.Max(AutoScrollMinSize.Width, Width) &&
                 searchPoint.Y >= 0 && searchPoint.Y <= Math.Max(AutoScrollMinSize.Height, Height))
             {
-                result = GetItemAt(searchPoint);
-                if (result == null || !result.CanFocusItem())
+                result = GetChildAt(searchPoint);
+                if (result == null || !result.CanReceiveFocus())
                 {
                     switch (type)
                     {
@@ -843,9 +853,9 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
             // If the search comes back to the active item, focus does not move, and false lets the
             // key fall through to the base handling.
-            if (result != null && result.CanFocusItem() && active != result)
+            if (result != null && result.CanReceiveFocus() && active != result)
             {
-                SetActiveItem(result);
+                SetActiveChild(result);
                 return true;
             }
         }
@@ -875,7 +885,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
             bool setForward = true;
             while (true)
             {
-                next = next.FindNextItem(setForward);
+                next = next.FindNextFocusable(setForward);
                 if (next == null)
                 {
                     if (setForward)
@@ -887,14 +897,14 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
                     break;
                 }
                 // make sure we don't take an item that is leaving too
-                if (!item.IsDescendantOf(next) && next.CanFocusItem())
+                if (!item.IsDescendantOf(next) && next.CanReceiveFocus())
                     break;
             }
 
             // Focus is cleared at once so nothing stays focused on a leaving item. The successor
             // is only stored here and is applied in RaiseItemRemoved, after the item is out of the
             // list.
-            SetActiveItem(null);
+            SetActiveChild(null);
             if (next != null)
                 _pendingFocusItem = next;
         }
@@ -915,7 +925,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         if (_pendingFocusItem != null)
         {
             ShouldRelayout(Size, AutoScrollMinSize);
-            SetActiveItem(_pendingFocusItem);
+            SetActiveChild(_pendingFocusItem);
             _pendingFocusItem = null;
         }
 
@@ -1044,29 +1054,39 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         base.Bounds = value;
     }
 
-    bool ContentItem.CanFocusItem()
+    bool ContentItem.CanReceiveFocus()
     {
         return base.CanSelect;
     }
 
-    bool ContentItem.IsItemVisible()
+    bool ContentItem.IsEffectivelyVisible()
     {
         return base.Visible;
     }
 
-    void ContentItem.SetItemVisible(bool value)
+    void ContentItem.SetVisible(bool value)
     {
         base.Visible = value;
     }
 
-    void ContentItem.InvalidateItem()
+    void ContentItem.Refresh()
     {
         base.Invalidate();
     }
 
-    void ContentItem.PerformItemLayout()
+    void ContentItem.Update()
     {
         base.PerformLayout();
     }
+
+    void ContentItem.Paint(PaintEventArgs e) { PaintItems(e); }
+    void ContentItem.OnMouseMove(Point location) { }
+    void ContentItem.OnMouseEnter() { }
+    void ContentItem.OnMouseLeave() { }
+    void ContentItem.OnMouseDown(Point location, MouseButtons buttons) { }
+    void ContentItem.OnMouseUp(Point location, MouseButtons buttons) { }
+    void ContentItem.OnMouseClick(Point location, MouseButtons buttons) { }
+    void ContentItem.OnMouseDoubleClick(Point location, MouseButtons buttons) { }
+    void ContentItem.OnKeyDown(Keys key, Keys modifiers) { }
     #endregion
 }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using System.Drawing;
+using Lantevex.QuataTor.UI.Common.Utilities;
 
 /// <summary>
 /// Sends wheel messages to the window under the cursor when that window belongs to the watched

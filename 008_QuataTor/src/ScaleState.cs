@@ -43,13 +43,13 @@ sealed class ScaleState : IRenderable, HostContext, IDisposable
         this.SetSecondarySource(deItemHandling);
 
         // Default to 100%
-        this.SetScale(1.0f);
+        this.SetScaleFactor(1.0f);
     }
 
     /// <summary>
     /// Gets the scale (1.0f means 100%)
     /// </summary>
-    public float GetScale()
+    public float GetScaleFactor()
     {
         return this._zoomFactor;
     }
@@ -57,7 +57,7 @@ sealed class ScaleState : IRenderable, HostContext, IDisposable
     /// <summary>
     /// Sets the scale (1.0f means 100%)
     /// </summary>
-    public void SetScale(float value)
+    public void SetScaleFactor(float value)
     {
         this._zoomFactor = value;
     }

@@ -47,14 +47,23 @@ internal sealed class SearchTextBox : KryptonTextBox
     /// </summary>
     public override string Text
     {
-        get { return _text; }
+        // While the inner box is written, Text reads the box: Mono's setter skips a value equal to Text.
+        get { return _writing ? base.Text : _text; }
 
         set
         {
             if (value != _text)
             {
                 _text = value;
-                base.Text = _text;
+                _writing = true;
+                try
+                {
+                    base.Text = _text;
+                }
+                finally
+                {
+                    _writing = false;
+                }
             }
         }
     }
@@ -220,6 +229,7 @@ internal sealed class SearchTextBox : KryptonTextBox
     private readonly ButtonSpecAny buttonSearch;
     private readonly ButtonSpecAny buttonCancel;
     private bool _defaultStateSetting;
+    private bool _writing;
     private bool _textSelected;
     private string _text = String.Empty;
     private string _defaultText = Strings.SearchBoxDefaultText;

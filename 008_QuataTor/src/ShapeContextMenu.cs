@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Lantevex.QuataTor.Common.Localization;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary;
 using Lantevex.QuataTor.UI.Resources;
+using Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls;
 
 /// <summary>
 /// Класс контекстного меню фигуры.

@@ -11,12 +11,13 @@ using ComponentFactory.Krypton.Toolkit;
 using Lantevex.QuataTor.Common.Localization;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary;
 using Lantevex.QuataTor.Common.Utilities;
+using Lantevex.QuataTor.UI.ShapeLibraryDownloadForm.Controls;
 
 /// <summary>
 /// Draws one shape-library entry: a button-style background when hot, selected or
 /// keyboard-targeted, the price at the top right, then the title, the description and the icon.
 /// </summary>
-internal sealed class ShapeItemPainter : PaletteRenderBase, IRenderable, IDisposable
+internal sealed class ShapeItemPainter : PaletteRenderBase, ClockSource, IRenderable, IDisposable
 {
     #region Constructors
 
@@ -71,7 +72,7 @@ internal sealed class ShapeItemPainter : PaletteRenderBase, IRenderable, IDispos
         if (this.Palette == null)
             return;
 
-        PaletteState state = GetPaletteState(isHotItem, isSelected, isKey);
+        PaletteState state = GetPaletteState(true, isSelected, isHotItem || isKey);
         IRenderer renderer = this.Palette.GetRenderer();
 
         // The normal state paints no background, so unselected items show the list background.

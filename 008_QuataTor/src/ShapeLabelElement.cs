@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using Lantevex.QuataTor.UI.Common.Controls;
 
 /// <summary>
 /// Widget whose height follows its text wrapped to the current width; measuring and drawing go
@@ -40,6 +41,6 @@ sealed class ShapeLabelElement : WidgetBase
 
     protected override void OnPaintContent(PaintEventArgs e)
     {
-        owner.DrawText(GetBounds(), e, text);
+        owner.DrawText(GetDisplayBounds(), e, text);
     }
 }

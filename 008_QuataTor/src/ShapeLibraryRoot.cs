@@ -76,6 +76,18 @@ internal sealed class ShapeLibraryRoot : PaletteRenderBase, IPresenter, IRendera
         navigator = value;
     }
 
+    public void AttachToNavigator(ComponentFactory.Krypton.Navigator.KryptonNavigator kryptonNavigator, ComponentFactory.Krypton.Toolkit.KryptonPanel panel) {
+        GetNavigator().AttachToNavigator(kryptonNavigator, panel);
+    }
+
+    public bool TryDrawBackground(System.Drawing.Graphics g, System.Drawing.Rectangle bounds) {
+        return GetNavigator().TryDrawBackground(g, bounds);
+    }
+
+    public System.Drawing.Color GetBackColor() {
+        return GetNavigator().GetBackColor();
+    }
+
     public override void Dispose() {
         // Owned services are released after the base; navigator is disposed before overlay, the
         // reverse of creation.

@@ -66,7 +66,7 @@ internal sealed class ShapeTextBounds : PaletteRenderBase, IShapeCanvas, IRender
     {
         if(!shape.ShowName)
         {
-            Size pad = this.GetSelector().GetTextMetrics().GetPadding(ScaleValue);
+            Size pad = this.GetSelector().GetFormatter().GetPaddingSize(ScaleValue);
 
             return new Rectangle(rect.Left + pad.Width,
                                  rect.Top + pad.Height,
@@ -75,7 +75,7 @@ internal sealed class ShapeTextBounds : PaletteRenderBase, IShapeCanvas, IRender
         }
         else
         {
-            RectangleF size = this.GetSelector().GetTextMetrics().TextDimensions(rect, shape);
+            RectangleF size = this.GetSelector().GetFormatter().GetTextBounds(rect, shape);
             // The casts truncate toward zero, so a fractional left or top is cut before the
             // one-pixel margin is added.
             return new Rectangle((int)size.Left - 1, (int)size.Top - 1, (int)size.Width + 2, (int)size.Height + 2);

@@ -8,7 +8,8 @@ using Lantevex.QuataTor.Common.Model.ShapeLibrary.Properties;
 using Lantevex.QuataTor.Common.Utilities.PropertyEvents;
 using Lantevex.QuataTor.Common;
 using System.Linq;
-using Lantevex.QuataTor.Core.Templates;
+using Lantevex.QuataTor.UI.Common.Controls;
+using Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls;
 
 /// <summary>
 /// Specialized widget used to show a shape
@@ -91,7 +92,7 @@ sealed class TrialShapeControl : WidgetBase
     /// <summary>
     /// This is true if the shape is within the trial shape limits
     /// </summary>
-    public bool IsTrialLocked()
+    public bool IsAvailable()
     {
         // Limits apply only once the parent busy indicator is idle; while it is busy, or without
         // such a parent, every shape counts as unlocked.
@@ -101,7 +102,7 @@ sealed class TrialShapeControl : WidgetBase
             int index = this.GetShape().Index;
             // Libraries last modified by the add-in owner use per-category limits from the
             // category tree instead of the global budget.
-            bool ratified = this.GetShape().Category.RootCategory.LastModifiedBy == CategoryProperty.LANTEVEX_ADD_IN_OWNER;
+            bool ratified = this.GetShape().Category.RootCategory.LastModifiedBy == CategoryPropertyValues.LANTEVEX_ADD_IN_OWNER;
             if (ratified)
             {
                 int max = this.GetTrialShapesLimit(this.GetShape().Category);
@@ -119,7 +120,7 @@ sealed class TrialShapeControl : WidgetBase
 
             // Counts shapes already spent in categories ahead of this one; e.g. total 10, index 3
             // and 7 spent before gives 10, so the shape is locked.
-            int allowed = GetAllowedInCategories(this.GetShape().Category, this.TrialShapesTotal - index, this.TrialShapesPerCategory, true, CategoryProperty.LANTEVEX_ADD_IN_OWNER);
+            int allowed = GetAllowedInCategories(this.GetShape().Category, this.TrialShapesTotal - index, this.TrialShapesPerCategory, true, CategoryPropertyValues.LANTEVEX_ADD_IN_OWNER);
             return (allowed + index < this.TrialShapesTotal);
         }
 
@@ -226,7 +227,7 @@ sealed class TrialShapeControl : WidgetBase
         {
             // The lock state is recomputed on every paint, so it follows changes in the busy state
             // and the library.
-            _shapePainter.DrawShape(this.GetParentControl(), this.GetDisplayRectangle(), e, this.GetShape(), null, 1f, this.IsTrialLocked(), this.IsSelected(), this.IsLastActive() || this.IsFirstActive(), this.Focused, this._highlighted);
+            _shapePainter.DrawShape(this.GetParentControl(), this.GetDisplayBounds(), e, this.GetShape(), null, 1f, this.IsAvailable(), this.IsSelected(), this.IsLastActive() || this.IsFirstActive(), this.Focused, this._highlighted);
         }
         catch (Exception ex)
         {

@@ -259,6 +259,15 @@ namespace Microsoft.Office.Interop.PowerPoint
             layout = new CustomLayout(presentation);
         }
         public Shapes Shapes { get; }
+        public CustomLayouts CustomLayouts => new CustomLayouts(layout);
+    }
+
+    /// <summary>The layouts of a master; here its one layout.</summary>
+    public class CustomLayouts
+    {
+        readonly CustomLayout layout;
+        internal CustomLayouts(CustomLayout layout) { this.layout = layout; }
+        public CustomLayout this[int index] { get { Ppt.Index(index, 1); return layout; } }
     }
 
     public class CustomLayout

@@ -584,7 +584,7 @@ namespace Lantevex.QuataTor.AddIn
                 {
                     if (docWindow != null)
                     {
-                        Marshal.ReleaseComObject(docWindow);
+                        ComHelper.ReleaseComObject(docWindow);
                     }
                 }
             }
@@ -945,7 +945,7 @@ namespace Lantevex.QuataTor.AddIn
             Common.Utilities.Logging.Logger.Verbose("HandleScaleFactorChanged");
 
             taskPaneInstance.Visible = _settings.TaskPaneSettings.Visible;
-            taskPaneInstance.DockPosition = _settings.TaskPaneSettings.DockPosition;
+            taskPaneInstance.DockPosition = (Microsoft.Office.Core.MsoCTPDockPosition)_settings.TaskPaneSettings.DockPosition;
 
             var scaleFactor = GetScaleFactor(taskPaneInstance.Control as Lantevex.QuataTor.AddIn.TaskPanes.ShapeLibraryTaskPaneContainer);
 
@@ -1012,14 +1012,14 @@ namespace Lantevex.QuataTor.AddIn
                                 {
                                     // Each window is released right after its pane is looked up,
                                     // and the collection itself in the outer finally.
-                                    Marshal.ReleaseComObject(docWindow);
+                                    ComHelper.ReleaseComObject(docWindow);
                                 }
                             }
                         }
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(docWindows);
+                        ComHelper.ReleaseComObject(docWindows);
                     }
                 }
             }
@@ -1657,7 +1657,7 @@ namespace Lantevex.QuataTor.AddIn
             {
                 // The dock position is saved each time it changes, so it is restored the next time
                 // a pane is shown.
-                _settings.TaskPaneSettings.DockPosition = customTaskPane.DockPosition;
+                _settings.TaskPaneSettings.DockPosition = (Common.Model.Settings.TaskPaneDockPosition)customTaskPane.DockPosition;
             }
         }
 
@@ -1823,7 +1823,7 @@ namespace Lantevex.QuataTor.AddIn
                     {
                         if (shapeRange != null)
                         {
-                            Marshal.ReleaseComObject(shapeRange);
+                            ComHelper.ReleaseComObject(shapeRange);
                         }
                     }
                 }
@@ -2060,7 +2060,7 @@ namespace Lantevex.QuataTor.AddIn
                     {
                         // The shape range is released before the message box appears, so no COM
                         // reference is held while the dialog is modal.
-                        Marshal.ReleaseComObject(shapeRange);
+                        ComHelper.ReleaseComObject(shapeRange);
                     }
 
                     UI.Common.Utilities.Dialogs.ShowInfoMessageBox(message);
@@ -2131,7 +2131,7 @@ namespace Lantevex.QuataTor.AddIn
                 finally
                 {
                     // The shapes collection is released even if the test throws.
-                    Marshal.ReleaseComObject(shapes);
+                    ComHelper.ReleaseComObject(shapes);
                 }
             }
         }

@@ -395,7 +395,7 @@ namespace Lantevex.QuataTor.AddIn.TaskPanes
       {
         if (documentWindow != null)
         {
-          Marshal.ReleaseComObject(documentWindow);
+          ComHelper.ReleaseComObject(documentWindow);
         }
 
         if (tmp != IntPtr.Zero && PowerPointHelper.IsPowerPointWindow(tmp))
@@ -502,7 +502,7 @@ namespace Lantevex.QuataTor.AddIn.TaskPanes
         }
         finally
         {
-          Marshal.ReleaseComObject(shapeRange);
+          ComHelper.ReleaseComObject(shapeRange);
         }
       }
       else
@@ -627,7 +627,7 @@ namespace Lantevex.QuataTor.AddIn.TaskPanes
             }
           }
 
-          Marshal.ReleaseComObject(documentWindow);
+          ComHelper.ReleaseComObject(documentWindow);
           documentWindow = null;
         }
         else
@@ -845,7 +845,7 @@ namespace Lantevex.QuataTor.AddIn.TaskPanes
                 }
                 finally
                 {
-                  Marshal.ReleaseComObject(shape);
+                  ComHelper.ReleaseComObject(shape);
                 }
 
                 itemEventArgs.DataFormat = dataFormat;
@@ -864,7 +864,7 @@ namespace Lantevex.QuataTor.AddIn.TaskPanes
           }
           finally
           {
-            Marshal.ReleaseComObject(shapeRange);
+            ComHelper.ReleaseComObject(shapeRange);
           }
         }
         else

@@ -351,7 +351,7 @@ namespace Lantevex.QuataTor.AddIn.Tests
                             }
                             finally
                             {
-                                Runtime::Marshal.ReleaseComObject(shapeRange);
+                                Runtime::ComHelper.ReleaseComObject(shapeRange);
                             }
                         }
                     }
@@ -361,7 +361,7 @@ namespace Lantevex.QuataTor.AddIn.Tests
                         // stay on the slide inside the group that was returned.
                         for (int i = 0; i < shapesInGroup.Count; i++)
                         {
-                            Runtime::Marshal.ReleaseComObject(shapesInGroup[i]);
+                            Runtime::ComHelper.ReleaseComObject(shapesInGroup[i]);
                         }
                     }
                     break;
@@ -500,7 +500,7 @@ namespace Lantevex.QuataTor.AddIn.Tests
                 }
                 finally
                 {
-                    Runtime::Marshal.ReleaseComObject(shapeRange);
+                    Runtime::ComHelper.ReleaseComObject(shapeRange);
                 }
             }
             else
@@ -597,7 +597,7 @@ namespace Lantevex.QuataTor.AddIn.Tests
                 }
                 finally
                 {
-                    Runtime::Marshal.ReleaseComObject(shape);
+                    Runtime::ComHelper.ReleaseComObject(shape);
                 }
             }
         }
@@ -684,7 +684,7 @@ namespace Lantevex.QuataTor.AddIn.Tests
                 }
                 finally
                 {
-                    Runtime::Marshal.ReleaseComObject(shape);
+                    Runtime::ComHelper.ReleaseComObject(shape);
                 }
             }
         }
@@ -765,7 +765,7 @@ namespace Lantevex.QuataTor.AddIn.Tests
                     }
                     finally
                     {
-                        Runtime::Marshal.ReleaseComObject(selection);
+                        Runtime::ComHelper.ReleaseComObject(selection);
                     }
                 }
             }

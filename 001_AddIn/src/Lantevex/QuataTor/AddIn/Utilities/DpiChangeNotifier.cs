@@ -2,12 +2,13 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 
-using Lantevex.QuataTor.AddIn.Ppt;
 using Lantevex.QuataTor.Common.Utilities;
-using Lantevex.QuataTor.Common.Utilities.Native;
 
 namespace Lantevex.QuataTor.AddIn.Utilities
 {
+	// Inside the namespace, so that Common's hook declarations are found before the global NativeMethods.
+	using Lantevex.QuataTor.Common.Utilities.Native;
+
 	public class DpiChangeNotifier : IDisposable
 	{
 		private const int GwlStyle = -16;
@@ -24,7 +25,7 @@ namespace Lantevex.QuataTor.AddIn.Utilities
 		{
 			// The hook is installed only for application version 16 or later on Windows 10 or
 			// later; otherwise the event never fires.
-			if (PptUtils.GetPowerPointVersion() >= 16
+			if (PowerPointHelper.GetPowerPointVersion() >= 16
 				&& Environment.OSVersion.Version.Major >= 10)
 			{
 				SetDpiChangeHook();

@@ -26,17 +26,17 @@ namespace Lantevex.QuataTor.UI.Account
     private IContainer components;
 
     private KryptonPanel _mainPanel;
-    private FormGridPanel _container;
+    private ButtonTablePanel _container;
     private KryptonGroup _group;
     private FlowLayoutPanel _buttonPanel;
     private KryptonButton _close;
     private KryptonRadioButton _createNew;
-    private FormGridPanel _lblStatus;
+    private ButtonTablePanel _lblStatus;
     private KryptonLabel _lblAccount;
     private KryptonLabel _lblEmailAddress;
     private KryptonLinkLabel _manageAccount;
     private KryptonBorderEdge _statusSeparator;
-    private FormGridPanel _createPanel;
+    private ButtonTablePanel _createPanel;
     private KryptonLabel _lblCreatePassword;
     private KryptonLabel _lblCreateEmailAddress;
     private Panel _createEmailAddressPanel;
@@ -49,7 +49,7 @@ namespace Lantevex.QuataTor.UI.Account
     private KryptonButton _cancelCreateAccount;
     private KryptonLabel _lblCreateStatus;
     private KryptonRadioButton _logIn;
-    private FormGridPanel _loginPanel;
+    private ButtonTablePanel _loginPanel;
     private KryptonLabel _lblLoginPassword;
     private Panel _loginPasswordPanel;
     private KryptonTextBox _loginPassword;
@@ -61,10 +61,10 @@ namespace Lantevex.QuataTor.UI.Account
     private KryptonButton _cancelLoginAccount;
     private KryptonLabel _lblLoginStatus;
     private KryptonLinkLabel _lblLostPassword;
-    private FormGridPanel _createPasswordPanel;
+    private ButtonTablePanel _createPasswordPanel;
     private KryptonTextBox _createPasswordConfirm;
     private KryptonLabel _lblCreatePassLength;
-    private OptionsGridPanel _optionsPanel;
+    private ButtonTablePanel _optionsPanel;
 
     public AccountForm()
     {
@@ -562,17 +562,17 @@ namespace Lantevex.QuataTor.UI.Account
     private void InitializeComponent()
     {
       _mainPanel = new KryptonPanel();
-      _container = new FormGridPanel();
+      _container = new ButtonTablePanel();
       _group = new KryptonGroup();
-      _optionsPanel = new OptionsGridPanel();
-      _lblStatus = new FormGridPanel();
+      _optionsPanel = new ButtonTablePanel();
+      _lblStatus = new ButtonTablePanel();
       _lblAccount = new KryptonLabel();
       _lblEmailAddress = new KryptonLabel();
       _manageAccount = new KryptonLinkLabel();
       _statusSeparator = new KryptonBorderEdge();
       _createNew = new KryptonRadioButton();
-      _createPanel = new FormGridPanel();
-      _createPasswordPanel = new FormGridPanel();
+      _createPanel = new ButtonTablePanel();
+      _createPasswordPanel = new ButtonTablePanel();
       _createPasswordConfirm = new KryptonTextBox();
       _lblCreatePassLength = new KryptonLabel();
       _lblCreateEmailAddress = new KryptonLabel();
@@ -587,7 +587,7 @@ namespace Lantevex.QuataTor.UI.Account
       _cancelCreateAccount = new KryptonButton();
       _lblCreateStatus = new KryptonLabel();
       _logIn = new KryptonRadioButton();
-      _loginPanel = new FormGridPanel();
+      _loginPanel = new ButtonTablePanel();
       _lblLoginEmailAddress = new KryptonLabel();
       _loginEmailAddressPanel = new Panel();
       _loginEmailAddress = new KryptonTextBox();

@@ -6,6 +6,7 @@ using ComponentFactory.Krypton.Toolkit;
 using Lantevex.QuataTor.Common;
 using Lantevex.QuataTor.Common.Localization;
 using Lantevex.QuataTor.Common.Utilities.Logging;
+using Lantevex.QuataTor.UI.Common.Utilities;
 
 namespace Lantevex.QuataTor.UI.Resources
 {
@@ -54,15 +55,32 @@ namespace Lantevex.QuataTor.UI.Resources
         internal static Image GetIconImage20() => ImageForScaling("IconImage20");
         internal static Image GetIconImage21() => ImageForScaling("IconImage21");
         internal static Image GetIconImage22() => ImageForScaling("IconImage22");
+
+        internal static Image ComponentFactory_ArrowLeft16 => GetBitmapFromResource("ComponentFactory_ArrowLeft16");
+        internal static Image ComponentFactory_ArrowLeft16Disabled => GetBitmapFromResource("ComponentFactory_ArrowLeft16Disabled");
+        internal static Image ComponentFactory_ArrowRight16 => GetBitmapFromResource("ComponentFactory_ArrowRight16");
+        internal static Image ComponentFactory_ArrowRight16Disabled => GetBitmapFromResource("ComponentFactory_ArrowRight16Disabled");
+        internal static Image ComponentFactory_Add16 => GetBitmapFromResource("ComponentFactory_Add16");
+        internal static Image Cross16 => GetBitmapFromResource("Cross16");
+        internal static Image IconDelete16 => GetBitmapFromResource("IconDelete16");
+        internal static Image SmallAbort => GetBitmapFromResource("SmallAbort");
+        internal static Image redux_text_right => GetBitmapFromResource("redux_text_right");
+        internal static Image panel_arrow => GetBitmapFromResource("panel_arrow");
+        internal static Image panel_visible_on => GetBitmapFromResource("panel_visible_on");
+        internal static Image panel_visible_off => GetBitmapFromResource("panel_visible_off");
+        internal static Image Bullet_Enabled_Dark => GetBitmapFromResource("Bullet_Enabled_Dark");
+        internal static Image Bullet_Disabled_Dark => GetBitmapFromResource("Bullet_Disabled_Dark");
+        internal static Image Bullet_Enabled_Light => GetBitmapFromResource("Bullet_Enabled_Light");
+        internal static Image Bullet_Disabled_Light => GetBitmapFromResource("Bullet_Disabled_Light");
+        internal static Image SearchBoxSearchIcon() => ImageForScaling("SearchBoxSearchIcon");
+        internal static Image SearchBoxCancelIcon() => ImageForScaling("SearchBoxCancelIcon");
         
         /// <summary>
-        /// Matches the palette class name by substring; every other palette counts as dark.
+        /// Follows the background colour of the palette the theme manager set.
         /// </summary>
         private static bool IsLightColorScheme()
         {
-            var paletteName = KryptonManager.CurrentGlobalPalette.GetType().Name;
-            return paletteName.Contains("Office2010Blue") ||
-                   paletteName.Contains("Office365White");
+            return Themes.ThemeManager.IsLight(KryptonManager.CurrentGlobalPalette);
         }
 
         /// <summary>

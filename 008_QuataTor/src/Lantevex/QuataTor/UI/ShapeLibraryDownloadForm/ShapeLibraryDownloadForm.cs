@@ -232,7 +232,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryDownloadForm {
                 if (exception is WebApiConnectionException) {
                   // A connection failure logs only the first line of the exception text, not the
                   // full stack trace.
-                  var firstLine = ArrayHelper.FirstOrDefault(exception.ToString().Split(new[] { Environment.NewLine }, 2, StringSplitOptions.None));
+                  var firstLine = exception.ToString().Split(new[] { Environment.NewLine }, 2, StringSplitOptions.None).FirstOrDefault();
                   Logger.Error(StringTable.GetString(1022563013), library.Name, firstLine);
                 } else {
                   Logger.Error(StringTable.GetString(1022562992), exception, library.Name);

@@ -37,7 +37,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
         #region Fields
 
         private float currentDpiScale = 1f;
-        private IPanelRenderer renderer = new PaneRenderer();
+        private IPresenter renderer = new ShapeLibraryRoot();
 
         private ILocalShapeLibraryCollection localShapeLibraries;
         private IOnlineShapeLibraryCollection onlineShapeLibraries;
@@ -828,7 +828,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             page.Text = library.Name;
             page.Size = new Size(312, 350);
 
-            ShapeLibraryPanel2 viewer = new ShapeLibraryPanel2(renderer.CreatePanelRenderer());
+            ShapeLibraryPanel2 viewer = new ShapeLibraryPanel2(renderer.GetOverlay());
             viewer.Dock = DockStyle.Fill;
             viewer.SetShapeLibrary(library);
             viewer.SetCanAddShapeToSlide(isActivated);
@@ -1715,7 +1715,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
 
         private void OnShapeViewerDoubleClick(object sender, ItemEventArgs<TrialShapeControl> e)
         {
-            OnShapeDoubleClick(e.Item.GetShape(), e.Item.IsTrialLocked());
+            OnShapeDoubleClick(e.Item.GetShape(), e.Item.IsAvailable());
         }
 
         private void OnShapeViewerOrderLinkClick(object sender, EventArgs e)
@@ -1753,7 +1753,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
                 this.Cursor = Cursors.WaitCursor;
 
                 var shape = e.GetShapeControl().GetShape();
-                var isAvailable = e.GetShapeControl().IsTrialLocked();
+                var isAvailable = e.GetShapeControl().IsAvailable();
 
                 if (isAvailable &&
                     shape.Category.ShapeLibrary is IOnlineShapeLibrary)

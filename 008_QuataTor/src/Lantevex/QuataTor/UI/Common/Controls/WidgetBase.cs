@@ -541,6 +541,10 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 		{
 		}
 
+		protected virtual void OnLayoutInvalidated()
+		{
+		}
+
 		protected virtual void OnLocationChanged()
 		{
 		}

@@ -15,7 +15,7 @@ using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 /// While running, polls the selected fixed-size groups every 100 ms on the UI thread and, when a
 /// group is resized, repositions its children by their anchors.
 /// </summary>
-sealed class SelectionResizer : IDisposable
+sealed class EventBridge : IDisposable
 {
 	#region Private Declarations
 
@@ -31,7 +31,7 @@ sealed class SelectionResizer : IDisposable
 
 	#region Constructor
 
-	public SelectionResizer(ADXPowerPointAppEvents oPPApp, ShapeItemCache oManager)
+	public EventBridge(ADXPowerPointAppEvents oPPApp, ShapeItemCache oManager)
 	{
 		if (oPPApp == null)
 		{
@@ -110,6 +110,53 @@ sealed class SelectionResizer : IDisposable
 	{
 		Stop();
 		Start();
+	}
+
+	/// <summary>
+	/// Opens the smart resize settings of the one selected group and saves what the dialog returns
+	/// with OK; the selection is then tracked again with the new settings.
+	/// </summary>
+	public void ShowSmartConfiguration()
+	{
+		PowerPoint.ShapeRange oRange = PowerPointHelper.GetSelectedShapes();
+		if (oRange == null)
+		{
+			return;
+		}
+		try
+		{
+			if (oRange.Count != 1 || oRange.Type != MsoShapeType.msoGroup)
+			{
+				return;
+			}
+			PowerPoint.Shape oShape = oRange[1];
+			try
+			{
+				GroupShapeData oData = itemCache.GetGroupItem(oShape) ?? new GroupShapeData();
+				using (var oForm = new Lantevex.QuataTor.UI.SmartExtension.SmartResize.SmartResizeShapeGroupSettingsForm())
+				{
+					oForm.IsSmartResizeEnabled = oData.IsSizeFixed();
+					oForm.MinWidth = oData.GetSavedSize().Width;
+					oForm.MinHeight = oData.GetSavedSize().Height;
+					if (oForm.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+					{
+						return;
+					}
+					oData.SetSizeFixed(oForm.IsSmartResizeEnabled);
+					oData.SetSavedSize(new SizeF(oForm.MinWidth, oForm.MinHeight));
+				}
+				oData.SaveToShape(oShape);
+			}
+			finally
+			{
+				ComHelper.ReleaseComObject(oShape);
+			}
+		}
+		finally
+		{
+			ComHelper.ReleaseComObject(oRange);
+		}
+		LoadSelection();
 	}
 	#endregion
 
@@ -458,7 +505,7 @@ sealed class SelectionResizer : IDisposable
 		{
 			if (oSelection != null)
 			{
-				Marshal.ReleaseComObject(oSelection);
+				ComHelper.ReleaseComObject(oSelection);
 			}
 		}
 	}
@@ -510,14 +557,14 @@ sealed class SelectionResizer : IDisposable
 							{
 								if (bDispose)
 								{
-									Marshal.ReleaseComObject(oShape);
+									ComHelper.ReleaseComObject(oShape);
 								}
 							}
 						}
 					}
 					finally
 					{
-						Marshal.ReleaseComObject(oMultiSelection);
+						ComHelper.ReleaseComObject(oMultiSelection);
 					}
 				}
 			}

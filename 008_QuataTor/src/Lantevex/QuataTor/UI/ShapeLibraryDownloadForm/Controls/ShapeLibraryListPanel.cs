@@ -11,6 +11,8 @@ using Lantevex.QuataTor.Common.Utilities;
 using Lantevex.QuataTor.UI.Common.Utilities;
 using Lantevex.QuataTor.UI.ShapeLibraryDownloadForm.Controls;
 
+namespace Lantevex.QuataTor.UI.ShapeLibraryDownloadForm.Controls;
+
 /// <summary>
 /// Lays out one panel per library, stacked vertically. An empty-list message is shown when the
 /// collection has no entries.
@@ -186,7 +188,7 @@ internal sealed class ShapeLibraryListPanel : ItemPanel
           e.KeyChar.ToString();
       }
 
-      var currentSelectedNode = this.GetActiveItem();
+      var currentSelectedNode = this.GetLastActiveChild();
 
       if (currentSelectedNode != null)
       {
@@ -208,11 +210,11 @@ internal sealed class ShapeLibraryListPanel : ItemPanel
         {
           // Picks the first child whose library name starts with the typed prefix, ignoring case.
           // If nothing matches, the selection stays as it is.
-          var newSelectedNode = libraryPanel.GetChildItems().FirstOrDefault(this.EvaluateSelectedNode);
+          var newSelectedNode = libraryPanel.GetChildren().FirstOrDefault(this.EvaluateSelectedNode);
 
           if (newSelectedNode != null)
           {
-            this.SetActiveItem(newSelectedNode);
+            this.SetActiveChild(newSelectedNode);
           }
         }
       }
@@ -507,7 +509,7 @@ internal sealed class ShapeLibraryListPanel : ItemPanel
   {
     return 
       (arg is CategoryPanel)
-      && ((INamed)((CategoryPanel)arg).GetLibrary()).Name.StartsWith(
+      && ((INamed)((CategoryPanel)arg).GetCategory()).Name.StartsWith(
         this.selectedItemChangingName,
         StringComparison.InvariantCultureIgnoreCase);
   }

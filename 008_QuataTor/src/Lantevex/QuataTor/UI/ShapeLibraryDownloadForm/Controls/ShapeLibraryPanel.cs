@@ -11,6 +11,9 @@ using Lantevex.QuataTor.Common.Model.ShapeLibrary.Properties;
 using Lantevex.QuataTor.Common.Utilities;
 using Lantevex.QuataTor.Common.Utilities.PropertyEvents;
 using Lantevex.QuataTor.Data.ShapeLibrary.Online.WebApi.Exceptions;
+using Lantevex.QuataTor.UI.Common.Controls;
+
+namespace Lantevex.QuataTor.UI.ShapeLibraryDownloadForm.Controls;
 
 /// <summary>
 /// Panel for one shape library: a header, an empty-state footer and one CategoryPanel per public,
@@ -49,7 +52,7 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 		this.header = new CategoryHeader(this, stylesCache.GetContext(), 0);
 		this.header.SetExpandable(false);
 		this.header.SetSelectable(false);
-		this.header.SetTitle(shapeLibrary.Name);
+		this.header.SetText(shapeLibrary.Name);
 
 		this.footer = new ShapeLabelElement(this, stylesCache.GetTextRenderer());
 
@@ -325,10 +328,10 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 		}
 	}
 
-	protected override void InvalidateLayout()
+	protected override void OnLayoutInvalidated()
 	{
 		this.SetNeedsRelayout(true);
-		base.InvalidateLayout();
+		base.OnLayoutInvalidated();
 	}
 	
 	/// <summary>
@@ -448,7 +451,7 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 	{
 		this.InvokeOnUiThreadAsync(() =>
 		                           {
-		                           	this.header.SetTitle(this.GetShapeLibrary().Name);
+		                           	this.header.SetText(this.GetShapeLibrary().Name);
 		                           });
 	}
 	
@@ -532,7 +535,7 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 			this.InvokeOnUiThread(() =>
 			                      {
 			                      	ShapeLibraryListPanel parentForm = (ShapeLibraryListPanel)this.parent;
-			                      	ContentItem item = parentForm.GetActiveItem();
+			                      	ContentItem item = parentForm.GetLastActiveChild();
 			                      	if (item == null)
 			                      	{
 			                      		parentForm.FocusFirstItem();

@@ -6,19 +6,19 @@ using System.Diagnostics;
 /// </summary>
 [DebuggerNonUserCode]
 [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
-internal sealed class Resources2 {
+internal sealed class BitmapResources {
     private static System.Resources.ResourceManager resourceManager;
     private static System.Globalization.CultureInfo culture;
 
-    internal Resources2() {
+    internal BitmapResources() {
     }
 
     /// <summary>
     /// Returns the cached ResourceManager instance used by this class.
     /// </summary>
-    internal static System.Resources.ResourceManager ResourceManager() {
+    internal static System.Resources.ResourceManager GetResourceManager() {
         if (object.ReferenceEquals(resourceManager, null)) {
-            System.Resources.ResourceManager manager = new System.Resources.ResourceManager("QuataTor.UI.Properties.Resources", typeof(Resources2).Assembly);
+            System.Resources.ResourceManager manager = new System.Resources.ResourceManager("QuataTor.UI.Properties.Resources", typeof(BitmapResources).Assembly);
             resourceManager = manager;
         }
         return resourceManager;
@@ -27,14 +27,14 @@ internal sealed class Resources2 {
     /// <summary>
     /// Returns the culture used for resource lookups.
     /// </summary>
-    internal static System.Globalization.CultureInfo Culture() {
+    internal static System.Globalization.CultureInfo GetResourceCulture() {
         return culture;
     }
 
     /// <summary>
     /// Overrides the culture used for resource lookups.
     /// </summary>
-    internal static void SetCulture(System.Globalization.CultureInfo value) {
+    internal static void SetResourceCulture(System.Globalization.CultureInfo value) {
         culture = value;
     }
 }

@@ -7,7 +7,8 @@ using Lantevex.QuataTor.Common.Model.ShapeLibrary.Properties;
 using Lantevex.QuataTor.Common.Utilities.Logging;
 using Lantevex.QuataTor.Common.Utilities.PropertyEvents;
 using Lantevex.QuataTor.UI.Common.Utilities;
-using Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls.DragDrop;
+
+namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls.DragDrop;
 
 /// <summary>
 /// Drives dragging of shapes out of the shape library with a floating preview window.

@@ -1,0 +1,170 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Lantevex.QuataTor.Common.Model.ShapeLibrary;
+using Lantevex.QuataTor.Common.Model.ShapeLibrary.Properties;
+using Lantevex.QuataTor.UI.ShapeLibraryTaskPane;
+using Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls;
+using Xunit;
+
+namespace Lantevex.QuataTor.Tests.UI
+{
+    /// <summary>The task pane's library viewer over in-memory libraries, shown in a form.</summary>
+    public sealed class ShapeLibraryViewerTests : IDisposable
+    {
+        private readonly MemoryLibraryCollection collection = new MemoryLibraryCollection();
+        private readonly MemoryLibrary library;
+        private readonly ShapeLibraryRoot renderer = new ShapeLibraryRoot();
+        private readonly Form form = new Form();
+
+        public ShapeLibraryViewerTests()
+        {
+            library = (MemoryLibrary)collection.AddShapeLibrary("My shapes");
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+            renderer.Dispose();
+        }
+
+        private ShapeLibraryPanel2 ShowViewer()
+        {
+            ShapeLibraryPanel2 viewer = new ShapeLibraryPanel2(renderer.GetOverlay());
+            viewer.Dock = DockStyle.Fill;
+            form.Controls.Add(viewer);
+            form.Show();
+            viewer.SetShapeLibrary(library);
+            return viewer;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void PaneAddsTheSelectedSlideShapeToTheLibrary()
+        {
+            ICategory category = library.Add("Arrows");
+            ShapeLibraryTaskPane pane = new ShapeLibraryTaskPane();
+            pane.Dock = DockStyle.Fill;
+            form.Controls.Add(pane);
+            form.Show();
+            // One shape selected on the slide, as the host answers.
+            pane.ShowingAddShapes += (s, e) => e.Cancel = true;
+            pane.ShapeDataRequested += (s, e) =>
+            {
+                e.Data = new MemoryStream(new byte[] { 1, 2 });
+                e.DataFormat = "fmt";
+                e.Screenshot = new Bitmap(8, 8);
+                e.Name = "Star";
+            };
+            pane.LocalShapeLibraries = collection;
+            Assert.True(pane.CanAddShape);
+
+            pane.AddShape();
+
+            WaitFor(() => category.Shapes.Count == 1);
+            Assert.Equal("Star", category.Shapes[0].Name);
+        }
+
+        [Fact]
+        public void SearchShowsTheShapesWhoseNameTagsOrCategoryMatchEveryTerm()
+        {
+            ICategory category = library.Add("Arrows", "red circle|round", "blue square");
+            ShapeLibraryPanel2 viewer = ShowViewer();
+            BusyIndicator indicator = viewer.GetLoadingForm();
+            CategoryControl control = indicator.GetCategoryControl(category);
+            Func<string, string[]> shown = text =>
+            {
+                viewer.SetSearchText(text);
+                return category.Shapes.Where(shape => control.GetChildren().Contains(control.GetShapeControl(shape))).Select(shape => shape.Name).ToArray();
+            };
+
+            Assert.Equal(new[] { "red circle" }, shown("CIRCLE"));
+            Assert.Equal(new[] { "red circle" }, shown("round"));
+            Assert.Equal(new[] { "red circle", "blue square" }, shown("arrows"));
+            Assert.Empty(shown("blue round"));
+            Assert.DoesNotContain(control, indicator.GetChildren());
+            Assert.Equal(2, shown(string.Empty).Length);
+        }
+
+        [Fact]
+        public void TrialLimitsLockShapesBeyondTheCategoryAndTotalBudgetsWhileIdle()
+        {
+            ICategory first = library.Add("A", "1", "2", "3", "4", "5", "6");
+            ICategory second = library.Add("B", "1", "2", "3", "4", "5", "6");
+            ICategory third = library.Add("C", "1", "2");
+            BusyIndicator indicator = ShowViewer().GetLoadingForm();
+            Func<ICategory, bool[]> available = category =>
+                category.Shapes.Select(shape => indicator.GetCategoryControl(category).GetShapeControl(shape).IsAvailable()).ToArray();
+
+            bool[] fourOfSix = { true, true, true, true, false, false };
+            Assert.Equal(fourOfSix, available(first));
+            Assert.Equal(fourOfSix, available(second));
+            Assert.Equal(new[] { false, false }, available(third));
+
+            indicator.ShowLoading(true);
+            Assert.Equal(new[] { true, true }, available(third));
+        }
+
+        [Fact]
+        public void CatalogueCategoriesUseOnlyTheirOwnTrialLimit()
+        {
+            MemoryCategory limited = library.Add("A", "1", "2", "3", "4", "5", "6");
+            MemoryCategory unlimited = library.Add("B", "1", "2", "3", "4", "5", "6");
+            limited.LastModifiedBy = unlimited.LastModifiedBy = CategoryPropertyValues.LANTEVEX_ADD_IN_OWNER;
+            limited.TrialShapesPerCategory = 5;
+            unlimited.TrialShapesPerCategory = -1;
+            BusyIndicator indicator = ShowViewer().GetLoadingForm();
+            Func<ICategory, int> available = category =>
+                category.Shapes.Count(shape => indicator.GetCategoryControl(category).GetShapeControl(shape).IsAvailable());
+
+            Assert.Equal(5, available(limited));
+            Assert.Equal(6, available(unlimited));
+        }
+
+        [Fact]
+        public void ShapeMenuFollowsTheReadOnlyStateAndThePanesVetoes()
+        {
+            ICategory category = library.Add("A", "one");
+            ShapeLibraryPanel2 viewer = ShowViewer();
+            ShapeContextMenu menu = viewer.GetLoadingForm().GetShapeMenu();
+            TrialShapeControl tile = viewer.GetLoadingForm().GetCategoryControl(category).GetShapeControl(category.Shapes[0]);
+            ContextMenuStrip strip = (ContextMenuStrip)typeof(ShapeContextMenu).GetField("_contextMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+            Func<int, bool> enabled = index => strip.Items[index].Enabled;
+            // Items: 0 add, 1 add shapes, 2 update, 4 add to slide, 6 cut, 7 copy, 8 paste, 10 rename, 11 remove.
+            viewer.AddEnablingAddOrUpdateShapeHandler((s, e) => e.Cancel = true);
+            viewer.SetCanAddShapeToSlide(true);
+
+            menu.ShowAt(tile, Point.Empty);
+            strip.Close();
+            Assert.False(enabled(0));
+            Assert.False(enabled(2));
+            Assert.True(strip.Items[1].Available);
+            Assert.True(enabled(4) && enabled(6) && enabled(7) && enabled(10) && enabled(11));
+            // Outside a pane there is no clipboard to paste from.
+            Assert.False(strip.Items[8].Available);
+
+            library.AccessRights = ShapeLibraryAccessRights.ReadOnly;
+            viewer.SetCanAddShapeToSlide(false);
+            menu.ShowAt(tile, Point.Empty);
+            strip.Close();
+            Assert.False(strip.Items[1].Available);
+            Assert.False(enabled(4) || enabled(6) || enabled(10) || enabled(11));
+            Assert.True(enabled(7));
+        }
+    }
+}
