@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using Lantevex.QuataTor.Common;
 using Lantevex.QuataTor.Common.Model.Account;
 using Lantevex.QuataTor.Common.Utilities.Requests;
 using Lantevex.QuataTor.Data.ShapeLibrary.Online;
@@ -25,32 +24,16 @@ namespace Lantevex.QuataTor.Tests.Data
     {
         private static readonly AccountCredentials Ann = new AccountCredentials("ann@example.com", "secret");
 
-        private readonly int port = FreePort();
+        private readonly WebApiAddress address = new WebApiAddress("/api");
         private readonly HttpListener listener = new HttpListener();
-        private readonly object previousUrl;
         private string method, pathAndQuery, contentType, body;
         private NameValueCollection headers;
-
-        public WebApiTests()
-        {
-            using (var key = Registry.CurrentUser.CreateSubKey(Consts.AppRegistrySubKey))
-            {
-                previousUrl = key.GetValue("WebApiUrl");
-                key.SetValue("WebApiUrl", "http://127.0.0.1:" + port + "/api");
-            }
-        }
 
         public void Dispose()
         {
             if (listener.IsListening)
                 listener.Close();
-            using (var key = Registry.CurrentUser.CreateSubKey(Consts.AppRegistrySubKey))
-            {
-                if (previousUrl == null)
-                    key.DeleteValue("WebApiUrl", false);
-                else
-                    key.SetValue("WebApiUrl", previousUrl);
-            }
+            address.Dispose();
         }
 
         private static IShapeLibraryRepository Repository()
@@ -58,19 +41,10 @@ namespace Lantevex.QuataTor.Tests.Data
             return new ShapeLibraryRepositoryFactory().CreateShapeLibraryRepository("client-1");
         }
 
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int free = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return free;
-        }
-
         /// <summary>Answers one request with <paramref name="status"/> and <paramref name="reply"/>, after <paramref name="hold"/> is set.</summary>
         private void Serve(int status, string reply, WaitHandle hold = null)
         {
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add("http://127.0.0.1:" + address.Port + "/");
             listener.Start();
             listener.BeginGetContext(ar =>
             {

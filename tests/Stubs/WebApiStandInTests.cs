@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using Lantevex.QuataTor.Common;
 using Lantevex.QuataTor.Common.Model.Account;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary.Online;
@@ -34,35 +33,20 @@ namespace Lantevex.QuataTor.Tests.Stubs
     {
         private readonly string directory = Path.Combine(Path.GetTempPath(), "WebApiTests" + Guid.NewGuid().ToString("N"));
         private readonly WebApiServer server;
-        private readonly object previousUrl;
+        private readonly WebApiAddress address = new WebApiAddress("/");
         private static readonly AccountCredentials Bob = new AccountCredentials("bob@example.com", "secret1");
 
         public WebApiStandInTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
             Directory.CreateDirectory(Path.Combine(directory, "catalogue"));
-            server = new WebApiServer(port, Path.Combine(directory, "catalogue"));
+            server = new WebApiServer(address.Port, Path.Combine(directory, "catalogue"));
             server.Start();
-            using (var key = Registry.CurrentUser.CreateSubKey(Consts.AppRegistrySubKey))
-            {
-                previousUrl = key.GetValue("WebApiUrl");
-                key.SetValue("WebApiUrl", "http://127.0.0.1:" + port + "/");
-            }
         }
 
         public void Dispose()
         {
             server.Dispose();
-            using (var key = Registry.CurrentUser.CreateSubKey(Consts.AppRegistrySubKey))
-            {
-                if (previousUrl == null)
-                    key.DeleteValue("WebApiUrl", false);
-                else
-                    key.SetValue("WebApiUrl", previousUrl);
-            }
+            address.Dispose();
             Directory.Delete(directory, true);
         }
 
