@@ -8,9 +8,13 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Windows.Forms;
 using AddinExpress.MSO;
+using ComponentFactory.Krypton.Navigator;
+using ComponentFactory.Krypton.Toolkit;
 using Lantevex.QuataTor.AddIn.TaskPanes;
 using Lantevex.QuataTor.Common;
+using Lantevex.QuataTor.Common.Localization;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary;
+using Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 using Xunit;
@@ -79,6 +83,29 @@ namespace Lantevex.QuataTor.Tests.AddIn
             Assert.Equal(isAvailable ? shape.Name : "Note", inserted.Name);
             // At the saved position, moved off a shape of the same size there.
             Assert.Equal(isAvailable ? new PointF(62, 72) : new PointF(50, 60), new PointF(inserted.Left, inserted.Top));
+        }
+
+        [Fact]
+        public void FocusEnteringTheShownPaneGoesToTheViewerAndTheSharedTabOffersCreate()
+        {
+            using (var form = new Form())
+            {
+                var before = new TextBox();
+                form.Controls.Add(pane);
+                form.Controls.Add(before);
+                form.Show();
+                var taskPane = (global::Lantevex.QuataTor.UI.ShapeLibraryTaskPane.ShapeLibraryTaskPane)pane.Controls[0];
+                var navigator = All<KryptonNavigator>(taskPane).Single();
+                navigator.SelectedPage = navigator.Pages[navigator.Pages.Count - 1];
+                before.Select();
+
+                // As a click on the library's tab does: under Mono this re-entered the pane until the stack ran out.
+                navigator.SelectedPage = navigator.Pages[0];
+
+                Assert.True(WaitFor(() => All<ShapeLibraryPanel2>(taskPane).Any(v => v.ContainsFocus)));
+                // The pane gave the Shared tab its online collection: Create is offered at once.
+                Assert.True(All<KryptonButton>(All<SharedShapesView>(taskPane).Single()).Single(b => b.Text == Strings.ShapeLibraryCreateButton).Enabled);
+            }
         }
 
         /// <summary>An interface whose property getters answer from a dictionary.</summary>

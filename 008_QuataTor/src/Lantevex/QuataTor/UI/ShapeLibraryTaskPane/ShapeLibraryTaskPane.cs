@@ -2360,7 +2360,8 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
 
             if (viewer != null)
             {
-                viewer.Select();
+                // Once this Enter has finished: under Mono, selecting it now raises this Enter again, without end.
+                BeginInvoke(new Action(viewer.Select));
             }
 
             base.OnEnter(e);

@@ -84,7 +84,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
             }
         }
 
-        public void SetOnlineShapeLibraries(IOnlineShapeLibraryCollection value) { onlineShapeLibraries = value; }
+        public void SetOnlineShapeLibraries(IOnlineShapeLibraryCollection value) { onlineShapeLibraries = value; UpdateState(false); }
         public void SetDisplayMode(DisplayMode value) { displayMode = value; }
         public void AddItemAddedHandler(EventHandler<ItemEventArgs<IOnlineShapeLibrary>> handler) { itemAdded += handler; }
         public void AddShowingMessageHandler(EventHandler handler) { showingMessage += handler; }
