@@ -1,6 +1,6 @@
 // The host example (PLAN.md §3): does PowerPoint's part and no more. It makes the Office stand-in's application with
-// one presentation, window and slide, shows the add-in's ribbon tab as buttons, the slide and the task pane area, and
-// raises the add-in's events in PowerPoint's order.
+// one presentation, window and slide, shows the add-in's ribbon tab as buttons, the slide and the task pane area, a slide
+// show (F5, Esc ends it) and the Office theme (File > Office Theme), and raises the add-in's events in PowerPoint's order.
 using System;
 using System.Drawing;
 using System.Linq;
@@ -27,12 +27,12 @@ static class Program
     }
 }
 
-/// <summary>PowerPoint's window: the ribbon tab, the slide and the task pane area.</summary>
+/// <summary>PowerPoint's window: the Office theme menu, the ribbon tab, the slide and the task pane area.</summary>
 sealed class HostForm : Form
 {
     readonly _Application app;
     readonly DocumentWindow window;
-    readonly FlowLayoutPanel ribbon = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 84, BackColor = Color.WhiteSmoke };
+    readonly FlowLayoutPanel ribbon = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, BackColor = Color.WhiteSmoke };
     readonly Panel panes = new Panel { Dock = DockStyle.Right, Width = 320 };
     readonly SlideView view;
     readonly Timer refresh = new Timer { Interval = 250 };
@@ -50,6 +50,7 @@ sealed class HostForm : Form
         Controls.Add(view);
         Controls.Add(panes);
         Controls.Add(ribbon);
+        Controls.Add(OfficeThemeMenu());
         refresh.Tick += (s, e) => { window.SlideOrigin = view.PointToScreen(Point.Empty); UpdateRibbon(); view.Invalidate(); };
     }
 
@@ -86,6 +87,31 @@ sealed class HostForm : Form
         base.OnFormClosing(e);
     }
 
+    /// <summary>File > Office Theme: the colour scheme of PowerPoint's options, passed to the add-in when chosen.</summary>
+    MenuStrip OfficeThemeMenu()
+    {
+        var theme = new ToolStripMenuItem("Office Theme");
+        foreach (OfficeColorScheme scheme in Enum.GetValues(typeof(OfficeColorScheme)))
+            theme.DropDownItems.Add(scheme.ToString(), null, (s, e) => module.RaiseOfficeColorSchemeChanged(scheme));
+        theme.DropDownOpening += (s, e) => { foreach (ToolStripMenuItem item in theme.DropDownItems) item.Checked = item.Text == module.OfficeColorScheme.ToString(); };
+        return new MenuStrip { Items = { new ToolStripMenuItem("File", null, theme) } };
+    }
+
+    /// <summary>F5 starts a full-screen slide show; the document window is deactivated while it runs, as in PowerPoint.</summary>
+    protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+    {
+        if (keyData != Keys.F5 || module == null) return base.ProcessCmdKey(ref msg, keyData);
+        var show = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = Screen.FromControl(this).Bounds, KeyPreview = true };
+        show.Controls.Add(new SlideView(window, true) { Dock = DockStyle.Fill, Enabled = false, BackColor = Color.Black });
+        show.KeyDown += (s, e) => { if (e.KeyCode == Keys.Escape) show.Close(); };
+        show.FormClosed += (s, e) => { events.RaiseSlideShowEnd(window.Presentation); events.RaiseWindowActivate(window.Presentation, window); UpdateRibbon(); };
+        events.RaiseWindowDeactivate(window.Presentation, window);
+        events.RaiseSlideShowBegin(new SlideShowWindow());
+        UpdateRibbon();
+        show.Show(this);
+        return true;
+    }
+
     /// <summary>The tab's groups and buttons in order; a button shows the image the add-in supplies.</summary>
     void BuildRibbon()
     {
@@ -119,21 +145,23 @@ sealed class HostForm : Form
     }
 }
 
-/// <summary>The slide: shapes drawn; click and shift-click select, drag moves, the bottom right corner resizes, Ctrl+G groups.</summary>
+/// <summary>The slide (in a slide show, filling the window): shapes drawn; click and shift-click select, drag moves, the bottom right corner resizes, Ctrl+G groups.</summary>
 sealed class SlideView : Control
 {
     readonly DocumentWindow window;
+    readonly bool show;
     Point last;
     bool resizing, dragging;
 
-    public SlideView(DocumentWindow window)
+    public SlideView(DocumentWindow window, bool show = false)
     {
         this.window = window;
+        this.show = show;
         DoubleBuffered = true;
         BackColor = Color.Gray;
     }
 
-    float Scale => window.View.Zoom / 100f * 96f / 72f;
+    float Scale => show ? Math.Min(Width / window.Presentation.PageSetup.SlideWidth, Height / window.Presentation.PageSetup.SlideHeight) : window.View.Zoom / 100f * 96f / 72f;
     Shapes Shapes => ((Slide)window.View.Slide).Shapes;
     Shape[] Selected => window.Selection.Type == PpSelectionType.ppSelectionNone ? new Shape[0] : window.Selection.ShapeRange.Cast<Shape>().ToArray();
 
@@ -144,7 +172,7 @@ sealed class SlideView : Control
         var page = window.Presentation.PageSetup;
         g.FillRectangle(Brushes.White, 0, 0, page.SlideWidth, page.SlideHeight);
         foreach (Shape shape in Shapes) Draw(g, shape);
-        using (var pen = new Pen(Color.DodgerBlue, 2 / Scale) { DashStyle = System.Drawing.Drawing2D.DashStyle.Dash })
+        if (!show) using (var pen = new Pen(Color.DodgerBlue, 2 / Scale) { DashStyle = System.Drawing.Drawing2D.DashStyle.Dash })
             foreach (var shape in Selected) g.DrawRectangle(pen, shape.Left, shape.Top, shape.Width, shape.Height);
     }
 

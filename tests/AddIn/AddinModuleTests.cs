@@ -117,5 +117,31 @@ namespace Lantevex.QuataTor.Tests.AddIn
             // The hidden presentation it was read through is closed again.
             Assert.Equal(1, App.Presentations.Count);
         }
+
+        [Fact]
+        public void FullScreenSlideShowHidesThePaneUntilItEnds()
+        {
+            var events = Module.GetContainer().Components.OfType<ADXPowerPointAppEvents>().Single();
+            DocumentWindow window = App.ActiveWindow;
+            Module.RaiseTaskPanesCreate(window);
+            ADXTaskPane.ADXCustomTaskPaneInstance pane = Module.TaskPanes[0][window];
+            events.RaiseWindowActivate(window.Presentation, window);
+            pane.Visible = true; // the user's saved choice
+            // PowerPoint deactivates the document window when the show's window takes over.
+            events.RaiseWindowDeactivate(window.Presentation, window);
+
+            events.RaiseSlideShowBegin(new SlideShowWindow());
+            Assert.False(pane.Visible);
+            events.RaiseSlideShowEnd(window.Presentation);
+            Assert.True(pane.Visible);
+        }
+
+        [Fact]
+        public void OfficeColorSchemeSetsThePalette()
+        {
+            Module.RaiseOfficeColorSchemeChanged(OfficeColorScheme.Black);
+
+            Assert.IsType<DarkPalette>(KryptonManager.CurrentGlobalPalette);
+        }
     }
 }
