@@ -310,6 +310,16 @@ namespace ComponentFactory.Krypton.Toolkit
         public PaletteBack StateCommon { get; } = new PaletteBack();
         public void BeginInit() { }
         public void EndInit() { }
+
+        /// <summary>Counts the widths of children docked Top or Bottom, which Mono leaves out of a panel's preferred size.</summary>
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            Size size = base.GetPreferredSize(proposedSize);
+            foreach (Control child in Controls)
+                if (child.Visible && child.AutoSize && (child.Dock == DockStyle.Top || child.Dock == DockStyle.Bottom))
+                    size.Width = Math.Max(size.Width, child.PreferredSize.Width + Padding.Horizontal);
+            return size;
+        }
     }
 
     public class KryptonGroupPanel : KryptonPanel { }

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -11,6 +12,8 @@ using Lantevex.QuataTor.Tests.Core;
 using Lantevex.QuataTor.UI.About;
 using Lantevex.QuataTor.UI.Account;
 using Lantevex.QuataTor.UI.Licensing;
+using Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls.Forms;
+using Lantevex.QuataTor.UI.SmartExtension.SmartResize;
 using Xunit;
 
 namespace Lantevex.QuataTor.Tests.UI
@@ -95,6 +98,26 @@ namespace Lantevex.QuataTor.Tests.UI
                 Assert.True(clicked);
                 Assert.Contains(All<Label>(form), l => l.Text.StartsWith(Strings.LicenseTrial));
             }
+        }
+
+        [Fact]
+        public void DialogsOpenAsWideAsTheTextsAndButtonsTheyShow()
+        {
+            Form[] forms =
+            {
+                new AboutForm(new AppLicenseManager(new FakeSettingsRepository())), new AccountForm(), new AddOnlineLibraryForm(null),
+                new SmartResizeShapeGroupSettingsForm(), new TrialNoteForm(), new EnterLicenseForm()
+            };
+            foreach (Form form in forms)
+                using (form)
+                {
+                    form.Show();
+                    foreach (Control c in All<Control>(form).Where(c => c.Visible && (c is ButtonBase || c is Label && c.AutoSize)))
+                    {
+                        Rectangle bounds = form.RectangleToClient(c.RectangleToScreen(c.ClientRectangle));
+                        Assert.True(form.ClientRectangle.Contains(bounds) && c.Width >= (c is Label ? c.PreferredSize : TextRenderer.MeasureText(c.Text, c.Font)).Width, form.GetType().Name + " cuts " + c.Text);
+                    }
+                }
         }
 
         private static T Field<T>(object owner, string name)

@@ -18,7 +18,7 @@ using Lantevex.QuataTor.Common.Model.Account;
 
 namespace Lantevex.QuataTor.UI.Account
 {
-  public partial class AccountForm : Form
+  public partial class AccountForm : AutoSizeForm
   {
     private IAccountManager _accountManager;
     private readonly object _requestSync = new object();

@@ -84,7 +84,10 @@ namespace Lantevex.QuataTor.UI.Licensing
             ButtonTablePanel layout = new ButtonTablePanel { ColumnCount = 2, AutoSize = true, Dock = DockStyle.Fill, Padding = new Padding(10) };
             FlowLayoutPanel buttonPanel = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Dock = DockStyle.Fill };
             for (int i = buttons.Length - 1; i >= 0; i--)
+            {
+                buttons[i].AutoSize = true;
                 buttonPanel.Controls.Add(buttons[i]);
+            }
             foreach (Control[] row in rows)
             {
                 layout.Controls.Add(row[0]);

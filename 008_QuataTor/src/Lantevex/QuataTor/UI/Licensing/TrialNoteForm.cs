@@ -17,7 +17,7 @@ namespace Lantevex.QuataTor.UI.Licensing
     /// Trial notice dialog. OK closes it with DialogResult.Cancel from both Enter and Esc, while
     /// the buy and enter-code buttons leave it open.
     /// </summary>
-    public class TrialNoteForm : Form
+    public class TrialNoteForm : AutoSizeForm
     {
         private EventHandler enterLicenseCodeClick;
 

@@ -6,7 +6,7 @@ using ComponentFactory.Krypton.Toolkit;
 
 namespace Lantevex.QuataTor.UI.SmartExtension.SmartResize
 {
-    public partial class SmartResizeShapeGroupSettingsForm : Form
+    public partial class SmartResizeShapeGroupSettingsForm : AutoSizeForm
     {
         protected override void Dispose(bool disposing)
         {

@@ -4,7 +4,7 @@ using ComponentFactory.Krypton.Toolkit;
 
 namespace Lantevex.QuataTor.UI.SmartExtension.SmartResize
 {
-    public partial class SmartResizeShapeGroupSettingsForm : Form
+    public partial class SmartResizeShapeGroupSettingsForm : AutoSizeForm
     {
         public SmartResizeShapeGroupSettingsForm()
         {
