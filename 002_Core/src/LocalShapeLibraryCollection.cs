@@ -4,6 +4,7 @@ using Lantevex.QuataTor.Common.Model.ShapeLibrary;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary.Local;
 using Lantevex.QuataTor.Common.Utilities;
 using Lantevex.QuataTor.Common.Utilities.Logging;
+using Lantevex.QuataTor.Common.Utilities.Requests;
 using Lantevex.QuataTor.Data.ShapeLibrary.Local;
 
 /// <summary>
@@ -54,7 +55,13 @@ internal sealed class LocalShapeLibraryCollection : ShapeLibraryCollectionBase, 
 
         for (int i = 0; i < shapeLibraryArchives.Count; i++)
         {
-            this.libraries.Add(this.CreateShapeLibrary(shapeLibraryArchives[i]));
+            // Each library reads its categories within its share of the 5-99% band.
+            ShapeLibraryBase shapeLibrary = this.CreateShapeLibrary(shapeLibraryArchives[i]);
+            IRequest loadRequest = shapeLibrary.Load();
+            double start = 0.05f + (i / (double)shapeLibraryArchives.Count) * 0.94f;
+            loadRequest.Progress += (sender, e) => span = progress.Invoke(start + e.Progress / shapeLibraryArchives.Count * 0.94f, span);
+            loadRequest.Execute();
+            this.libraries.Add(shapeLibrary);
             span = progress.Invoke(0.05f + ((i + 1) / (double)shapeLibraryArchives.Count) * 0.94f, span);
         }
 

@@ -776,7 +776,9 @@ internal abstract class ZipStore : ArchiveFile
         while (path1.EndsWith("/"))
             path1 = path1.Remove(path1.Length - 1);
 
-        foreach (ZipEntry entry in zip.SelectEntries(path.TrimStart('/')))
+        // The pattern is quoted, as DotNetZip takes names with spaces; a quote inside a name would end it, so it
+        // matches as '?', and the folder check below keeps only the entries of path1.
+        foreach (ZipEntry entry in zip.SelectEntries("name = '" + path.TrimStart('/').Replace('\'', '?') + "'"))
         {
             string p = zipPathFolder(entry);
 

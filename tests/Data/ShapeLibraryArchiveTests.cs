@@ -16,6 +16,25 @@ namespace Lantevex.QuataTor.Tests.Data
                 Directory.Delete(directory, true);
         }
 
+        /// <summary>Adds entries to an archive by hand, as CategoryArchive and ShapeArchive name them.</summary>
+        internal static void AddEntries(string file, string password, Action<ZipFile> add)
+        {
+            using (var zip = File.Exists(file) ? ZipFile.Read(file) : new ZipFile(file))
+            {
+                zip.Password = password;
+                add(zip);
+                zip.Save();
+            }
+        }
+
+        /// <summary>A category's Config.plist as CategoryConfigSerializer reads it: its element names are the hidden
+        /// strings' placeholders, its icon size "32x32" (the add-in writes the size in a hidden format).</summary>
+        internal static string CategoryConfig(string name)
+        {
+            return string.Format("<{0} {1}=\"1.0\"><{2}>{4}</{2}><{3}>32x32</{3}></{0}>", ResourceStrings.Get(1128348358),
+                ResourceStrings.Get(1128347545), ResourceStrings.Get(1128348096), ResourceStrings.Get(1128347739), name);
+        }
+
         [Fact]
         public void AddedLibraryIsListedWithItsConfig()
         {
@@ -41,14 +60,12 @@ namespace Lantevex.QuataTor.Tests.Data
             string file = collection.AddShapeLibrary("Arrows", "lib1").ArchiveFileName;
             // Category and shape entries as CategoryArchive and ShapeArchive name them; their configs' contents are
             // hidden strings, so they are written here.
-            using (var zip = ZipFile.Read(file))
+            AddEntries(file, "pw", zip =>
             {
-                zip.Password = "pw";
                 zip.AddEntry("Basic/Config.plist", "-");
                 zip.AddEntry("Basic/Shapes/Arrow/config.xml", "-");
                 zip.AddEntry("Basic/Shapes/Arrow/icon.jpg", new byte[] { 1, 2, 3 });
-                zip.Save();
-            }
+            });
 
             ICategoryArchive category = Assert.Single(Assert.Single(collection.GetShapeLibraries()).GetCategories());
             IShapeArchive shape = Assert.Single(category.GetShapes());

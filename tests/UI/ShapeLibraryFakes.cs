@@ -144,7 +144,7 @@ namespace Lantevex.QuataTor.Tests.UI
         public IRequest<T> GetProperty<T>(ShapeProperty property) => throw new NotSupportedException();
         public IRequest SetProperty(ShapeProperty property, object value) => throw new NotSupportedException();
         public IRequest SetProperties(Dictionary<ShapeProperty, object> properties) => throw new NotSupportedException();
-        public IRequest<IShape> CopyTo(ICategory category) => throw new NotSupportedException();
+        public IRequest<IShape> CopyTo(ICategory category) => category.AddShape(null, null, null, DataFormat, null, null, Name, Tags);
         public IRequest<bool> MoveTo(ICategory category) => throw new NotSupportedException();
         public void Dispose() { }
     }

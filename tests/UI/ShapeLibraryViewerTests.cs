@@ -55,9 +55,10 @@ namespace Lantevex.QuataTor.Tests.UI
         }
 
         [Fact]
-        public void PaneAddsTheSelectedSlideShapeToTheLibrary()
+        public void PaneAddsTheSelectedSlideShapeToTheLibraryAndTheCategoryMenuPastesIt()
         {
             ICategory category = library.Add("Arrows");
+            ICategory empty = library.Add("Empty");
             ShapeLibraryTaskPane pane = new ShapeLibraryTaskPane();
             pane.Dock = DockStyle.Fill;
             form.Controls.Add(pane);
@@ -78,6 +79,25 @@ namespace Lantevex.QuataTor.Tests.UI
 
             WaitFor(() => category.Shapes.Count == 1);
             Assert.Equal("Star", category.Shapes[0].Name);
+
+            // The menu of a category that holds no shape offers Paste (item 2) once a shape is copied.
+            BusyIndicator indicator = ((ShapeLibraryPanel2)typeof(ShapeLibraryTaskPane).GetMethod("GetShapeLibraryViewControl",
+                BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(IShapeLibrary) }, null).Invoke(pane, new object[] { library })).GetLoadingForm();
+            ContextMenuStrip strip = (ContextMenuStrip)typeof(BusyIndicator).GetField("categoryMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(indicator);
+            Action showMenu = () =>
+            {
+                typeof(BusyIndicator).GetMethod("ShowMenuAt", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(indicator, new object[] { indicator.GetCategoryControl(empty), Point.Empty });
+                strip.Close();
+            };
+            WaitFor(() => !indicator.IsBusy());
+            showMenu();
+            Assert.False(strip.Items[2].Available);
+            collection.Clipboard.SetShape(category.Shapes[0], false);
+            showMenu();
+            // A click as the strip reports it (Mono's PerformClick does not raise ItemClicked).
+            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(strip, new object[] { new ToolStripItemClickedEventArgs(strip.Items[2]) });
+            WaitFor(() => empty.Shapes.Count == 1);
+            Assert.Equal("Star", empty.Shapes[0].Name);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -28,6 +29,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
         private readonly ContextMenuStrip categoryMenu = new ContextMenuStrip();
         private readonly ToolStripMenuItem addCategoryItem = new ToolStripMenuItem(Strings.AddRootCategoryMenu);
         private readonly ToolStripMenuItem addSubCategoryItem = new ToolStripMenuItem(Strings.AddSubCategoryMenu);
+        private readonly ToolStripMenuItem pasteCategoryItem = new ToolStripMenuItem(Strings.PasteCategoryMenu) { ToolTipText = Strings.PasteCategoryMenuTooltip };
         private readonly ToolStripMenuItem removeCategoryItem = new ToolStripMenuItem(Strings.RemoveCategoryMenu);
         private readonly CommitTextBox renameBox = new CommitTextBox();
         private readonly ShapeLabelElement emptyLabel;
@@ -46,6 +48,8 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
         private EventHandler layoutChanged;
         private EventHandler<ItemEventArgs<TrialShapeControl>> shapeDragRequested;
         private EventHandler<ItemEventArgs<TrialShapeControl>> shapeDoubleClick;
+        private CancelEventHandler pasteCategoryCancelling;
+        private EventHandler<ItemEventArgs<ICategory>> pasteCategoryClicked;
 
         public BusyIndicator(IShapeCanvas canvas)
         {
@@ -59,7 +63,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
             shapeMenu = new ShapeContextMenu(this);
             shapeMenu.SubscribeRenameShapeClicked((s, e) => BeginRename(shapeMenu.GetSelectedShape()));
 
-            categoryMenu.Items.AddRange(new ToolStripItem[] { addCategoryItem, addSubCategoryItem, removeCategoryItem });
+            categoryMenu.Items.AddRange(new ToolStripItem[] { addCategoryItem, addSubCategoryItem, pasteCategoryItem, removeCategoryItem });
             categoryMenu.ItemClicked += CategoryMenuItemClicked;
 
             emptyLabel = new ShapeLabelElement(this, canvas.GetSelector().GetTextRenderer());
@@ -77,6 +81,8 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
         public void RemoveShapeDragRequested(EventHandler<ItemEventArgs<TrialShapeControl>> handler) { shapeDragRequested -= handler; }
         public void AddShapeDoubleClick(EventHandler<ItemEventArgs<TrialShapeControl>> handler) { shapeDoubleClick += handler; }
         public void RemoveShapeDoubleClick(EventHandler<ItemEventArgs<TrialShapeControl>> handler) { shapeDoubleClick -= handler; }
+        public void AddPasteCategoryCancelling(CancelEventHandler handler) { pasteCategoryCancelling += handler; }
+        public void AddPasteCategoryClicked(EventHandler<ItemEventArgs<ICategory>> handler) { pasteCategoryClicked += handler; }
 
         public ShapeContextMenu GetShapeMenu()
         {
@@ -262,7 +268,14 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
             menuCategory = item != null ? ((CategoryControl)item).GetCategory() : null;
             addCategoryItem.Enabled = !library.IsReadOnly;
             addSubCategoryItem.Visible = removeCategoryItem.Visible = menuCategory != null;
-            addSubCategoryItem.Enabled = removeCategoryItem.Enabled = menuCategory != null && !menuCategory.IsReadOnly;
+            addSubCategoryItem.Enabled = removeCategoryItem.Enabled = pasteCategoryItem.Enabled = menuCategory != null && !menuCategory.IsReadOnly;
+            // Paste shows over a category while the listeners let it (the clipboard holds a shape).
+            CancelEventArgs paste = new CancelEventArgs(menuCategory == null || pasteCategoryCancelling == null);
+            if (!paste.Cancel)
+            {
+                pasteCategoryCancelling(this, paste);
+            }
+            pasteCategoryItem.Visible = !paste.Cancel;
             categoryMenu.Show(this, location);
         }
 
@@ -509,8 +522,8 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
         }
 
         /// <summary>
-        /// Adds a root or a sub category with the default name, or removes the category after the
-        /// user confirms.
+        /// Adds a root or a sub category with the default name, asks for a paste into the category, or
+        /// removes the category after the user confirms.
         /// </summary>
         private void CategoryMenuItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
@@ -522,6 +535,10 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
             else if (e.ClickedItem == addSubCategoryItem)
             {
                 SetWork(menuCategory.AddCategory(Strings.SubCategoryDefaultName), Strings.AddCategoryStatus, Strings.AddCategoryFailure, null, false);
+            }
+            else if (e.ClickedItem == pasteCategoryItem && pasteCategoryClicked != null)
+            {
+                pasteCategoryClicked(this, new ItemEventArgs<ICategory>(menuCategory));
             }
             else if (e.ClickedItem == removeCategoryItem &&
                 Dialogs.ShowQuestionMessageBox(this, Strings.RemoveCategoryConfirmation, MessageBoxButtons.YesNo) == DialogResult.Yes)

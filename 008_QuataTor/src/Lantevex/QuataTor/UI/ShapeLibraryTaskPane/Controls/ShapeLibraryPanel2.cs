@@ -69,6 +69,8 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
             menu.SubscribePasteShapeClicked((s, e) => Paste(menu.GetSelectedShape().GetShape().Category));
             menu.SubscribeRemoveShapeClicked((s, e) => RemoveShape(menu.GetSelectedShape().GetShape()));
             menu.SubscribeShapeSettingsClicked((s, e) => ShowShapeSettings(menu.GetSelectedShape().GetShape()));
+            viewer.AddPasteCategoryCancelling((s, e) => e.Cancel = GetClipboard() == null || !GetClipboard().ContainsShape() || Cancelled(pasteShapeRequesting));
+            viewer.AddPasteCategoryClicked((s, e) => Paste(e.Item));
         }
 
         public IShapeLibrary GetShapeLibrary() { return viewer.GetLibrary(); }
