@@ -125,12 +125,14 @@ internal sealed class DefaultProcessor : PaletteRenderBase, ILayoutMetrics
 
 /// <summary>
 /// Gives the task pane and its tab strip the palette's background.
+/// It reads the global palette itself: its owner asks for a repaint before this view's own handler
+/// of the palette change has run.
 /// </summary>
 internal sealed class NavigatorView : PaletteRenderBase, INavigator
 {
     public Color GetBackColor()
     {
-        return Lantevex.QuataTor.UI.Themes.ThemeManager.GetBackgroundColor(Palette);
+        return Lantevex.QuataTor.UI.Themes.ThemeManager.GetBackgroundColor(KryptonManager.CurrentGlobalPalette);
     }
 
     /// <summary>
@@ -138,7 +140,7 @@ internal sealed class NavigatorView : PaletteRenderBase, INavigator
     /// </summary>
     public bool TryDrawBackground(Graphics g, Rectangle bounds)
     {
-        if (!(Palette is CustomPalette))
+        if (!(KryptonManager.CurrentGlobalPalette is CustomPalette))
             return false;
         using (Brush brush = new SolidBrush(GetBackColor()))
             g.FillRectangle(brush, bounds);

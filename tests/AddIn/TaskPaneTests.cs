@@ -108,6 +108,19 @@ namespace Lantevex.QuataTor.Tests.AddIn
             }
         }
 
+        [Fact]
+        public void PaneTakesTheChosenOfficeSchemeAtOnce()
+        {
+            var taskPane = (global::Lantevex.QuataTor.UI.ShapeLibraryTaskPane.ShapeLibraryTaskPane)pane.Controls[0];
+
+            Module.RaiseOfficeColorSchemeChanged(OfficeColorScheme.Black);
+            Assert.Equal(new DarkPalette().GetBackgroundColor(), taskPane.BackColor);
+
+            Module.RaiseOfficeColorSchemeChanged(OfficeColorScheme.Blue);
+            // An Office palette, which has no background of its own: the system's light one.
+            Assert.Equal(SystemColors.Control, taskPane.BackColor);
+        }
+
         /// <summary>An interface whose property getters answer from a dictionary.</summary>
         private sealed class ShapeStub : RealProxy
         {
