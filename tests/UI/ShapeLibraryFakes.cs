@@ -111,7 +111,16 @@ namespace Lantevex.QuataTor.Tests.UI
 
         public IRequest<ICategory> AddCategory(string name) => throw new NotSupportedException();
         public IRequest<bool> RemoveCategory(ICategory category) => throw new NotSupportedException();
-        public IRequest<bool> RemoveShape(IShape shape) => throw new NotSupportedException();
+        public IRequest<bool> RemoveShape(IShape shape)
+        {
+            return new Request<bool>(() =>
+            {
+                lock (SyncRoot) Shapes.Remove(shape);
+                ShapeRemoved?.Invoke(this, new ItemEventArgs<IShape>(shape));
+                return true;
+            }, null);
+        }
+
         public IRequest<ICategory> CopyTo(ICategory newParent, Action<ICategory> beforeWriting) => throw new NotSupportedException();
         public IRequest<ICategory> CopyTo(IShapeLibrary newLibrary, Action<ICategory> beforeWriting = null, bool merge = false) => throw new NotSupportedException();
         public IRequest<bool> MoveTo(ICategory newParent) => throw new NotSupportedException();

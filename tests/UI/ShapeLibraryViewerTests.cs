@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using ComponentFactory.Krypton.Toolkit;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary.Properties;
 using Lantevex.QuataTor.UI.ShapeLibraryTaskPane;
@@ -138,6 +139,22 @@ namespace Lantevex.QuataTor.Tests.UI
 
             indicator.ShowLoading(true);
             Assert.Equal(new[] { true, true }, available(third));
+        }
+
+        [Fact]
+        public void OrderLinkShowsAsSoonAsWorkLeavesAShapeLockedAndHidesWhenNoneIs()
+        {
+            ICategory category = library.Add("A", "1", "2", "3", "4");
+            ShapeLibraryPanel2 viewer = ShowViewer();
+            BusyIndicator indicator = viewer.GetLoadingForm();
+            KryptonLinkLabel orderLink = viewer.Controls.OfType<KryptonLinkLabel>().Single();
+            Assert.False(orderLink.Visible);
+
+            indicator.SetWork(category.AddShape(null, null, new MemoryStream(), "fmt", null, null, "5"), "adding", "failed", null, true);
+            WaitFor(() => orderLink.Visible);
+
+            indicator.SetWork(category.RemoveShape(category.Shapes[4]), "removing", "failed", null, true);
+            WaitFor(() => !orderLink.Visible);
         }
 
         [Fact]

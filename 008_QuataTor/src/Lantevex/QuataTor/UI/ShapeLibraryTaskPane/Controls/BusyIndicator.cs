@@ -176,9 +176,14 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
             return loading;
         }
 
+        /// <summary>
+        /// Lays the viewer out again: the trial locks, and with them the page's order link, count
+        /// only while it is idle.
+        /// </summary>
         public void ShowLoading(bool value)
         {
             loading = value;
+            PerformLayout();
             Invalidate();
         }
 
