@@ -1,5 +1,6 @@
 // Stand-in for the Krypton toolkit (ComponentFactory.Krypton.Toolkit), written from the callers: the controls, as
-// thin subclasses of the Windows Forms ones whose State* bags take effect where Windows Forms has the property.
+// thin subclasses of the Windows Forms ones whose State* bags take effect where Windows Forms has the property, and
+// which take the global palette's colours for what their bags leave unset.
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -24,9 +25,34 @@ namespace ComponentFactory.Krypton.Toolkit
             }
         }
 
-        internal static void ApplyContent(Control control, Applied applied, PaletteContent content, Font styleFont, Color back)
+        /// <summary>
+        /// A bag's colour, or else the one a KryptonPalette gives the style. The system palettes answer Empty: their colours
+        /// are the Windows Forms ones, which the controls already have, along with those their callers gave them.
+        /// </summary>
+        internal static Color Text(Color own, PaletteContentStyle style, PaletteState state = PaletteState.Normal)
         {
-            applied.Apply(control, content.ShortText.Font ?? styleFont, content.ShortText.Color1, back);
+            KryptonPalette palette = KryptonManager.CurrentGlobalPalette as KryptonPalette;
+            return own.IsEmpty && palette != null ? palette.GetContentShortTextColor1(style, state) : own;
+        }
+
+        internal static Color Back(Color own, PaletteBackStyle style)
+        {
+            KryptonPalette palette = KryptonManager.CurrentGlobalPalette as KryptonPalette;
+            return own.IsEmpty && palette != null ? palette.GetBackColor1(style, PaletteState.Normal) : own;
+        }
+
+        /// <summary>Applies the control's state again once its handle exists and whenever the global palette changes.</summary>
+        internal static void FollowPalette(Control control, Action apply)
+        {
+            EventHandler handler = (s, e) => apply();
+            control.HandleCreated += handler;
+            KryptonManager.GlobalPaletteChanged += handler;
+            control.Disposed += (s, e) => KryptonManager.GlobalPaletteChanged -= handler;
+        }
+
+        internal static void ApplyContent(Control control, Applied applied, PaletteContent content, Font styleFont, PaletteContentStyle style, Color back)
+        {
+            applied.Apply(control, content.ShortText.Font ?? styleFont, Text(content.ShortText.Color1, style), back);
             if (content.Padding != Storage.Unset) control.Padding = Positive(content.Padding);
         }
 
@@ -57,18 +83,21 @@ namespace ComponentFactory.Krypton.Toolkit
 
     /// <summary>
     /// Puts a bag's font and colours on a control. A value is written while set and once more when it is cleared, which
-    /// gives the control back its inherited value; values the bag never set are left as the caller put them.
+    /// gives the control back its inherited font, or the colour it had before; values never set are left as the caller
+    /// put them.
     /// </summary>
     internal sealed class Applied
     {
         Font _font;
-        Color _fore, _back;
+        Color _fore, _back, _ownFore, _ownBack;
 
         internal void Apply(Control control, Font font, Color fore, Color back)
         {
             if (font != null || _font != null) control.Font = font;
-            if (!fore.IsEmpty || !_fore.IsEmpty) control.ForeColor = fore;
-            if (!back.IsEmpty || !_back.IsEmpty) control.BackColor = back;
+            if (_fore.IsEmpty) _ownFore = control.ForeColor;
+            if (_back.IsEmpty) _ownBack = control.BackColor;
+            if (!fore.IsEmpty || !_fore.IsEmpty) control.ForeColor = fore.IsEmpty ? _ownFore : fore;
+            if (!back.IsEmpty || !_back.IsEmpty) control.BackColor = back.IsEmpty ? _ownBack : back;
             _font = font; _fore = fore; _back = back;
         }
     }
@@ -104,6 +133,7 @@ namespace ComponentFactory.Krypton.Toolkit
             AutoSize = true;
             Values = new LabelValues(this);
             StateCommon.Changed += ApplyState;
+            Styling.FollowPalette(this, ApplyState);
         }
 
         public LabelValues Values { get; }
@@ -115,7 +145,7 @@ namespace ComponentFactory.Krypton.Toolkit
 
         internal virtual void ApplyState()
         {
-            Styling.ApplyContent(this, Applied, StateCommon, Styling.StyleFont(this, _labelStyle), Color.Empty);
+            Styling.ApplyContent(this, Applied, StateCommon, Styling.StyleFont(this, _labelStyle), PaletteContentStyle.LabelNormalControl, Color.Empty);
             if (StateCommon.ShortText.TextH == PaletteRelativeAlign.Center) TextAlign = ContentAlignment.MiddleCenter;
             Invalidate();
         }
@@ -155,7 +185,7 @@ namespace ComponentFactory.Krypton.Toolkit
         }
     }
 
-    /// <summary>A label that raises LinkClicked on click, in the link colours of its Override bags.</summary>
+    /// <summary>A label that raises LinkClicked on click, in the link colours of its Override bags or else the palette's.</summary>
     public class KryptonLinkLabel : KryptonLabel
     {
         KryptonLinkBehavior _linkBehavior;
@@ -179,6 +209,7 @@ namespace ComponentFactory.Krypton.Toolkit
             base.ApplyState();
             Color pressed = OverridePressed.ShortText.Color1, normal = OverrideNotVisited.ShortText.Color1;
             Color color = _pressed && !pressed.IsEmpty ? pressed : !normal.IsEmpty ? normal : StateCommon.ShortText.Color1;
+            color = Styling.Text(color, PaletteContentStyle.LabelNormalControl, PaletteState.LinkNotVisitedOverride);
             Applied.Apply(this, _linkBehavior == KryptonLinkBehavior.AlwaysUnderline ? new Font(Font, Font.Style | FontStyle.Underline) : Font,
                 color.IsEmpty ? SystemColors.HotTrack : color, Color.Empty);
         }
@@ -213,6 +244,7 @@ namespace ComponentFactory.Krypton.Toolkit
         {
             AutoSize = true;
             StateCommon.Changed += ApplyState;
+            Styling.FollowPalette(this, ApplyState);
         }
 
         public PaletteWrapLabel StateCommon { get; } = new PaletteWrapLabel();
@@ -220,7 +252,7 @@ namespace ComponentFactory.Krypton.Toolkit
 
         void ApplyState()
         {
-            _applied.Apply(this, StateCommon.Font ?? Styling.StyleFont(this, _labelStyle), StateCommon.TextColor, Color.Empty);
+            _applied.Apply(this, StateCommon.Font ?? Styling.StyleFont(this, _labelStyle), Styling.Text(StateCommon.TextColor, PaletteContentStyle.LabelNormalControl), Color.Empty);
         }
     }
 
@@ -231,7 +263,10 @@ namespace ComponentFactory.Krypton.Toolkit
             Applied applied = new Applied();
             Values = new ButtonValues(this);
             TextImageRelation = TextImageRelation.ImageBeforeText;
-            StateCommon.Changed += () => Styling.ApplyContent(this, applied, StateCommon.Content, null, StateCommon.Back.Color1);
+            Action apply = () => Styling.ApplyContent(this, applied, StateCommon.Content, null, PaletteContentStyle.ButtonStandalone,
+                Styling.Back(StateCommon.Back.Color1, PaletteBackStyle.ButtonStandalone));
+            StateCommon.Changed += apply;
+            Styling.FollowPalette(this, apply);
         }
 
         public ButtonValues Values { get; }
@@ -279,7 +314,14 @@ namespace ComponentFactory.Krypton.Toolkit
 
     public class KryptonCheckBox : CheckBox
     {
-        public KryptonCheckBox() { AutoSize = true; Values = new LabelValues(this); }
+        public KryptonCheckBox()
+        {
+            Applied applied = new Applied();
+            AutoSize = true;
+            Values = new LabelValues(this);
+            Styling.FollowPalette(this, () => applied.Apply(this, null, Styling.Text(Color.Empty, PaletteContentStyle.LabelNormalControl), Color.Empty));
+        }
+
         public LabelValues Values { get; }
     }
 
@@ -290,7 +332,9 @@ namespace ComponentFactory.Krypton.Toolkit
             Applied applied = new Applied();
             AutoSize = true;
             Values = new LabelValues(this);
-            StateCommon.Changed += () => Styling.ApplyContent(this, applied, StateCommon, null, Color.Empty);
+            Action apply = () => Styling.ApplyContent(this, applied, StateCommon, null, PaletteContentStyle.LabelNormalControl, Color.Empty);
+            StateCommon.Changed += apply;
+            Styling.FollowPalette(this, apply);
         }
 
         public LabelValues Values { get; }
@@ -304,7 +348,10 @@ namespace ComponentFactory.Krypton.Toolkit
         public KryptonPanel()
         {
             Applied applied = new Applied();
-            StateCommon.Changed += () => applied.Apply(this, null, Color.Empty, StateCommon.Draw == InheritBool.False ? Color.Transparent : StateCommon.Color1);
+            Action apply = () => applied.Apply(this, null, Color.Empty,
+                StateCommon.Draw == InheritBool.False ? Color.Transparent : Styling.Back(StateCommon.Color1, PaletteBackStyle.PanelClient));
+            StateCommon.Changed += apply;
+            Styling.FollowPalette(this, apply);
         }
 
         public PaletteBack StateCommon { get; } = new PaletteBack();

@@ -113,12 +113,22 @@ namespace Lantevex.QuataTor.Tests.AddIn
         {
             var taskPane = (global::Lantevex.QuataTor.UI.ShapeLibraryTaskPane.ShapeLibraryTaskPane)pane.Controls[0];
 
+            // The download strip's link and the Shared tab's options, as drawn on the pane's background.
+            var link = All<KryptonLinkLabel>(All<DownloadLinkPanel>(taskPane).First()).Single();
+            var option = All<KryptonRadioButton>(All<SharedShapesView>(taskPane).Single()).First();
+            Color optionColor = option.ForeColor;
+
             Module.RaiseOfficeColorSchemeChanged(OfficeColorScheme.Black);
             Assert.Equal(new DarkPalette().GetBackgroundColor(), taskPane.BackColor);
+            Color lightText = Color.FromArgb(218, 218, 218);
+            Assert.Equal(lightText.ToArgb(), link.ForeColor.ToArgb());
+            Assert.Equal(lightText.ToArgb(), option.ForeColor.ToArgb());
 
             Module.RaiseOfficeColorSchemeChanged(OfficeColorScheme.Blue);
             // An Office palette, which has no background of its own: the system's light one.
             Assert.Equal(SystemColors.Control, taskPane.BackColor);
+            Assert.Equal(SystemColors.ControlText.ToArgb(), link.ForeColor.ToArgb());
+            Assert.Equal(optionColor, option.ForeColor);
         }
 
         /// <summary>An interface whose property getters answer from a dictionary.</summary>

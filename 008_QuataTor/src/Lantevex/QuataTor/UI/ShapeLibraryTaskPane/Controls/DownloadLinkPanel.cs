@@ -27,6 +27,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
             expandButton.Click += (s, e) => Expanded = !Expanded;
             Controls.Add(link);
             Controls.Add(expandButton);
+            styler.RepaintRequested += (s, e) => ApplyState();
             ApplyState();
         }
 
