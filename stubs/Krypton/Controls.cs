@@ -83,8 +83,8 @@ namespace ComponentFactory.Krypton.Toolkit
 
     /// <summary>
     /// Puts a bag's font and colours on a control. A value is written while set and once more when it is cleared, which
-    /// gives the control back its inherited font, or the colour it had before; values never set are left as the caller
-    /// put them.
+    /// gives the control back its inherited font, or the colour it had before (a back colour it shared with its parent is
+    /// inherited again); values never set are left as the caller put them.
     /// </summary>
     internal sealed class Applied
     {
@@ -95,7 +95,7 @@ namespace ComponentFactory.Krypton.Toolkit
         {
             if (font != null || _font != null) control.Font = font;
             if (_fore.IsEmpty) _ownFore = control.ForeColor;
-            if (_back.IsEmpty) _ownBack = control.BackColor;
+            if (_back.IsEmpty) _ownBack = control.Parent != null && control.BackColor == control.Parent.BackColor ? Color.Empty : control.BackColor;
             if (!fore.IsEmpty || !_fore.IsEmpty) control.ForeColor = fore.IsEmpty ? _ownFore : fore;
             if (!back.IsEmpty || !_back.IsEmpty) control.BackColor = back.IsEmpty ? _ownBack : back;
             _font = font; _fore = fore; _back = back;
@@ -349,7 +349,7 @@ namespace ComponentFactory.Krypton.Toolkit
         {
             Applied applied = new Applied();
             Action apply = () => applied.Apply(this, null, Color.Empty,
-                StateCommon.Draw == InheritBool.False ? Color.Transparent : Styling.Back(StateCommon.Color1, PaletteBackStyle.PanelClient));
+                StateCommon.Draw == InheritBool.False ? Color.Empty : Styling.Back(StateCommon.Color1, PaletteBackStyle.PanelClient));
             StateCommon.Changed += apply;
             Styling.FollowPalette(this, apply);
         }

@@ -111,24 +111,39 @@ namespace Lantevex.QuataTor.Tests.AddIn
         [Fact]
         public void PaneTakesTheChosenOfficeSchemeAtOnce()
         {
+            using var form = new Form { Controls = { pane } };
+            form.Show();
             var taskPane = (global::Lantevex.QuataTor.UI.ShapeLibraryTaskPane.ShapeLibraryTaskPane)pane.Controls[0];
 
-            // The download strip's link and the Shared tab's options, as drawn on the pane's background.
+            // The download strip's link and button and the Shared tab's options, as drawn on the pane's background.
             var link = All<KryptonLinkLabel>(All<DownloadLinkPanel>(taskPane).First()).Single();
+            var button = All<KryptonButton>(All<DownloadLinkPanel>(taskPane).First()).Single();
+            Color buttonColor = button.BackColor;
             var option = All<KryptonRadioButton>(All<SharedShapesView>(taskPane).Single()).First();
             Color optionColor = option.ForeColor;
+            // A library's viewer: its painters take the new palette after the pane has handled the change, so the viewer
+            // has to be drawn again once the change is done.
+            var viewer = All<BusyIndicator>(taskPane).First();
+            bool painted = false;
+            viewer.Paint += (s, e) => painted = true;
+            WaitFor(() => painted);
 
+            painted = false;
             Module.RaiseOfficeColorSchemeChanged(OfficeColorScheme.Black);
+            Assert.True(WaitFor(() => painted));
             Assert.Equal(new DarkPalette().GetBackgroundColor(), taskPane.BackColor);
             Color lightText = Color.FromArgb(218, 218, 218);
             Assert.Equal(lightText.ToArgb(), link.ForeColor.ToArgb());
             Assert.Equal(lightText.ToArgb(), option.ForeColor.ToArgb());
 
+            painted = false;
             Module.RaiseOfficeColorSchemeChanged(OfficeColorScheme.Blue);
+            Assert.True(WaitFor(() => painted));
             // An Office palette, which has no background of its own: the system's light one.
             Assert.Equal(SystemColors.Control, taskPane.BackColor);
             Assert.Equal(SystemColors.ControlText.ToArgb(), link.ForeColor.ToArgb());
             Assert.Equal(optionColor, option.ForeColor);
+            Assert.Equal(buttonColor, button.BackColor);
         }
 
         /// <summary>An interface whose property getters answer from a dictionary.</summary>
