@@ -116,8 +116,9 @@ namespace Lantevex.QuataTor.Tests.AddIn
             var taskPane = (global::Lantevex.QuataTor.UI.ShapeLibraryTaskPane.ShapeLibraryTaskPane)pane.Controls[0];
 
             // The download strip's link and button and the Shared tab's options, as drawn on the pane's background.
-            var link = All<KryptonLinkLabel>(All<DownloadLinkPanel>(taskPane).First()).Single();
-            var button = All<KryptonButton>(All<DownloadLinkPanel>(taskPane).First()).Single();
+            var strip = All<DownloadLinkPanel>(taskPane).First();
+            var link = All<KryptonLinkLabel>(strip).Single();
+            var button = All<KryptonButton>(strip).Single();
             Color buttonColor = button.BackColor;
             var option = All<KryptonRadioButton>(All<SharedShapesView>(taskPane).Single()).First();
             Color optionColor = option.ForeColor;
