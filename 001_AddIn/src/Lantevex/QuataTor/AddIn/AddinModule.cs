@@ -684,14 +684,14 @@ namespace Lantevex.QuataTor.AddIn
 
             var succeeded = false;
 
-            // Registry values under ClassesRoot need administrative rights. Without them, or if
+            // Registry values under LocalMachine need administrative rights. Without them, or if
             // the keys are missing, the per-user hive below is used instead.
             if (Common.Utilities.Utils.IsAdminUser())
             {
                 Common.Utilities.Logging.Logger.Verbose("User has Administrative rights - try to set platform independent version.");
                 try
                 {
-                    using (var rootKey = Common.Utilities.Registry.RegistryKeyExtensions.OpenBaseKey(Microsoft.Win32.RegistryHive.ClassesRoot, registryView))
+                    using (var rootKey = Common.Utilities.Registry.RegistryKeyExtensions.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, registryView))
                     {
                         var keyPath = @"Software\Microsoft\Office\PowerPoint\Addins\" + typeGuid.ToString("B");
                         using (var key = rootKey.OpenSubKey(keyPath, true))
