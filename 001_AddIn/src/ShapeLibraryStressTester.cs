@@ -390,13 +390,14 @@ internal sealed class ShapeLibraryStressTester
                 // Check stream for null bytes.
                 if (stream != null)
                 {
-                    // A leading zero byte is only logged here. The stream is still used, and it is
-                    // left positioned after that first byte.
+                    // A leading zero byte is only logged here. The stream is still used, from its
+                    // start.
                     stream.Seek(0, SeekOrigin.Begin);
                     if (stream.ReadByte() == 0)
                     {
                         Logger.Warn("Seems to be internal error of PowerPoint, using safe workaround.");
                     }
+                    stream.Seek(0, SeekOrigin.Begin);
                 }
 
                 if (eventArgs.Data == null)

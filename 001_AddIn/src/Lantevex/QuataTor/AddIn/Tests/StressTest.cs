@@ -272,7 +272,7 @@ namespace Lantevex.QuataTor.AddIn.Tests
             Shape resultShape = null;
 
             // Get max shape type index.
-            int maxShapeTypeIndex = 12 - (includeGroupShapes ? 2 : 0);
+            int maxShapeTypeIndex = 12 - (includeGroupShapes ? 0 : 2);
 
             // Select a shape type.
             int shapeTypeIndex = _random.Next(0, maxShapeTypeIndex);
@@ -332,8 +332,8 @@ namespace Lantevex.QuataTor.AddIn.Tests
                 case 10:
                     List<Shape> shapesInGroup = new List<Shape>();
                     // The bound is drawn again on every pass, as in CreateRandomString. The
-                    // recursive call with true can never itself produce a group (see the note on
-                    // the shape type bound).
+                    // recursive call with true can itself produce a nested group (see the shape
+                    // type bound).
                     for (int i = 0; i < _random.Next(2, 10); i++)
                     {
                         shapesInGroup.Add(CreateRandomShape(true));
@@ -491,6 +491,7 @@ namespace Lantevex.QuataTor.AddIn.Tests
                         {
                             Logger.Warn("First byte read from 'shapeData' stream is '\0'.");
                         }
+                        shapeData.Seek(0, IO.SeekOrigin.Begin);
                     }
 
                     if (e.Data == null)
