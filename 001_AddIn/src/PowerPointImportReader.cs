@@ -6,6 +6,7 @@ using Microsoft.Office.Interop.PowerPoint;
 using System.Threading;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary.Local.Import;
 using Lantevex.QuataTor.Data.ShapeLibrary.Local.Import;
 using Lantevex.QuataTor.Common.Utilities;
@@ -51,6 +52,7 @@ internal sealed class PowerPointImportReader : ImportReader
 
     // All PowerPoint calls run synchronously on the given context, whose thread must be able to
     // use the PowerPoint object model; Send blocks until the slides are done.
+    ExceptionDispatchInfo failure = null;
     m_context.Send(delegate
     {
 
@@ -212,11 +214,17 @@ internal sealed class PowerPointImportReader : ImportReader
       }
       catch (Exception ex)
       {
-        // Any COM or open failure inside the callback is logged and not rethrown, so Read then
-        // still reports full progress unless aborted.
+        // Any COM or open failure inside the callback is logged and rethrown once Send returns,
+        // so Read does not report full progress.
         Logger.Error("Import exception", ex);
+        failure = ExceptionDispatchInfo.Capture(ex);
       }
     }, null);
+
+    if (failure != null)
+    {
+      failure.Throw();
+    }
 
     if (isAborted.Value)
     {

@@ -116,6 +116,17 @@ namespace Lantevex.QuataTor.Tests.AddIn
             Assert.Equal(new[] { Path.GetFileNameWithoutExtension(file) + "|PowerPoint 12.0 Internal Shapes|True|" }, read);
             // The hidden presentation it was read through is closed again.
             Assert.Equal(1, App.Presentations.Count);
+
+            // A presentation that cannot be opened fails the import instead of ending it as done.
+            File.WriteAllText(file, "not a presentation");
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => new PowerPointImportReader(file, new SynchronizationContext()).Read());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
