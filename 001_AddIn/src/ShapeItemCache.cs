@@ -74,7 +74,7 @@ internal sealed class ShapeItemCache
             if (item != null)
             {
                 // Store item id in tags.
-                itemId = Utils.ComputeSha256Hash(shape.AlternativeText);
+                itemId = Guid.NewGuid().ToString("N");
                 tags = shape.Tags;
                 try
                 {

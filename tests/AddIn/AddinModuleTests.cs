@@ -96,6 +96,20 @@ namespace Lantevex.QuataTor.Tests.AddIn
         }
 
         [Fact]
+        public void ShapesWithTheSameAlternativeTextKeepTheirOwnAnchors()
+        {
+            Shape a = Slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 0, 0, 100, 50);
+            Shape b = Slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 100, 0, 100, 50);
+            new SmartResizeShapeSettings(a) { AnchorLeft = ShapeAnchor.Absolute };
+            new SmartResizeShapeSettings(b) { AnchorRight = ShapeAnchor.Absolute };
+            var items = new ShapeItemCache();
+            items.GetPlainItem(a);
+            items.GetPlainItem(b);
+
+            Assert.Equal(ShapeAnchor.Absolute, items.GetPlainItem(b).es().Right);
+        }
+
+        [Fact]
         public void PictureFileIsImportedAsAShapeNamedAfterIt()
         {
             string file = Path.Combine(Path.GetTempPath(), "Picture" + Guid.NewGuid().ToString("N") + ".png");
