@@ -449,6 +449,23 @@ internal sealed class SmartOptionsManager : IDisposable
             {
                 Logger.Warn(StringResolver.ResolveString(-1104236248), e,
                     shapeRange.Name);
+                try
+                {
+                    AppDomain.Unload(domain);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Warn(StringResolver.ResolveString(-1104236097), ex);
+                }
+                try
+                {
+                    File.Delete(compileResult.Path());
+                }
+                catch (Exception ex)
+                {
+                    Logger.Warn(StringResolver.ResolveString(-1104234886), ex,
+                        compileResult.Path());
+                }
                 return null;
             }
 
