@@ -108,7 +108,8 @@ static class ShapeRotation
         if (corners.Contains(Corner.LT) && corners.Contains(Corner.RT))
         {
           // The top edge faces left, so the horizontal extent is driven by the frame's height.
-          m.Left -= left - r.Left;
+          m.Left -= left - r.Left - (r.Width - width) / 2;
+          m.Top -= (r.Width - width) / 2;
           m.Height += r.Width - width;
         }
         else if (corners.Contains(Corner.LT) && corners.Contains(Corner.LB))
@@ -119,12 +120,13 @@ static class ShapeRotation
         else if (corners.Contains(Corner.RT) && corners.Contains(Corner.RB))
         {
           // The right edge faces left, so it is anchored on the right side of r.
-          m.Left += r.Right - right;
+          m.Left += r.Right - right - (r.Width - width);
           m.Width += r.Width - width;
         }
         else if (corners.Contains(Corner.LB) && corners.Contains(Corner.RB))
         {
-          m.Left += r.Right - right;
+          m.Left += r.Right - right - (r.Width - width) / 2;
+          m.Top -= (r.Width - width) / 2;
           m.Height += r.Width - width;
         }
       }
@@ -144,19 +146,21 @@ static class ShapeRotation
         }
         if (corners.Contains(Corner.LT) && corners.Contains(Corner.LB))
         {
-          m.Top -= top - r.Top;
+          m.Top -= top - r.Top - (r.Height - height) / 2;
+          m.Left -= (r.Height - height) / 2;
           m.Width += r.Height - height;
           return;
         }
         if (corners.Contains(Corner.RT) && corners.Contains(Corner.RB))
         {
-          m.Top += r.Bottom - bottom;
+          m.Top += r.Bottom - bottom - (r.Height - height) / 2;
+          m.Left -= (r.Height - height) / 2;
           m.Width += r.Height - height;
           return;
         }
         if (corners.Contains(Corner.LB) && corners.Contains(Corner.RB))
         {
-          m.Top += r.Bottom - bottom;
+          m.Top += r.Bottom - bottom - (r.Height - height);
           m.Height += r.Height - height;
           return;
         }

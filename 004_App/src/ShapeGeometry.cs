@@ -94,7 +94,8 @@ internal static partial class ShapeGeometry
                 var firstXKeys = (from item in byXSorts.Take(2) select item.Key).ToList();
                 if (firstXKeys.Contains(Corner.Left_Top) && firstXKeys.Contains(Corner.Right_Top))
                 {
-                    shape.Left = shape.Left - (xMin - newBounds.Left);
+                    shape.Left = shape.Left - (xMin - newBounds.Left) + (newBounds.Width - width) / 2;
+                    shape.Top = shape.Top - (newBounds.Width - width) / 2;
                     shape.Height = shape.Height + (newBounds.Width - width);
                 }
                 else if (firstXKeys.Contains(Corner.Left_Top) && firstXKeys.Contains(Corner.Left_Bottom))
@@ -104,12 +105,13 @@ internal static partial class ShapeGeometry
                 }
                 else if (firstXKeys.Contains(Corner.Right_Top) && firstXKeys.Contains(Corner.Right_Bottom))
                 {
-                    shape.Left = shape.Left + (newBounds.Right - xMax);
+                    shape.Left = shape.Left + (newBounds.Right - xMax) - (newBounds.Width - width);
                     shape.Width = shape.Width + (newBounds.Width - width);
                 }
                 else if (firstXKeys.Contains(Corner.Left_Bottom) && firstXKeys.Contains(Corner.Right_Bottom))
                 {
-                    shape.Left = shape.Left + (newBounds.Right - xMax);
+                    shape.Left = shape.Left + (newBounds.Right - xMax) - (newBounds.Width - width) / 2;
+                    shape.Top = shape.Top - (newBounds.Width - width) / 2;
                     shape.Height = shape.Height + (newBounds.Width - width);
                 }
             }
@@ -126,17 +128,19 @@ internal static partial class ShapeGeometry
                 }
                 else if (firstYKeys.Contains(Corner.Left_Top) && firstYKeys.Contains(Corner.Left_Bottom))
                 {
-                    shape.Top = shape.Top - (yMin - newBounds.Top);
+                    shape.Top = shape.Top - (yMin - newBounds.Top) + (newBounds.Height - height) / 2;
+                    shape.Left = shape.Left - (newBounds.Height - height) / 2;
                     shape.Width = shape.Width + (newBounds.Height - height);
                 }
                 else if (firstYKeys.Contains(Corner.Right_Top) && firstYKeys.Contains(Corner.Right_Bottom))
                 {
-                    shape.Top = shape.Top + (newBounds.Bottom - yMax);
+                    shape.Top = shape.Top + (newBounds.Bottom - yMax) - (newBounds.Height - height) / 2;
+                    shape.Left = shape.Left - (newBounds.Height - height) / 2;
                     shape.Width = shape.Width + (newBounds.Height - height);
                 }
                 else if (firstYKeys.Contains(Corner.Left_Bottom) && firstYKeys.Contains(Corner.Right_Bottom))
                 {
-                    shape.Top = shape.Top + (newBounds.Bottom - yMax);
+                    shape.Top = shape.Top + (newBounds.Bottom - yMax) - (newBounds.Height - height);
                     shape.Height = shape.Height + (newBounds.Height - height);
                 }
             }

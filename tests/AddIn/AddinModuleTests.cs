@@ -75,12 +75,17 @@ namespace Lantevex.QuataTor.Tests.AddIn
             Assert.NotNull(shown);
         }
 
-        [Fact]
-        public void SelectedFixedSizeGroupKeepsItsAnchoredShapeWhenResized()
+        // Anchored to the right only, a shape keeps its size at the right edge; anchored to both sides, a shape turned
+        // upside down stretches between them.
+        [Theory]
+        [InlineData(0f, ShapeAnchor.None, 300f, 100f)]
+        [InlineData(180f, ShapeAnchor.Absolute, 100f, 300f)]
+        public void SelectedFixedSizeGroupKeepsItsAnchoredShapeWhenResized(float rotation, ShapeAnchor left, float x, float width)
         {
             Shape a = Slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 0, 0, 100, 50);
             Shape b = Slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 100, 0, 100, 50);
-            new SmartResizeShapeSettings(b) { AnchorLeft = ShapeAnchor.None, AnchorRight = ShapeAnchor.Absolute, AnchorTop = ShapeAnchor.Absolute, AnchorBottom = ShapeAnchor.Absolute };
+            b.Rotation = rotation;
+            new SmartResizeShapeSettings(b) { AnchorLeft = left, AnchorRight = ShapeAnchor.Absolute, AnchorTop = ShapeAnchor.Absolute, AnchorBottom = ShapeAnchor.Absolute };
             Shape group = Slide.Shapes.Range().Group();
             // Fixed size as older versions stored it, in a tag (name and value through the hidden-string stand-in): the
             // current storage is found by a hidden marker that the placeholders never match.
@@ -88,10 +93,10 @@ namespace Lantevex.QuataTor.Tests.AddIn
 
             group.Select(MsoTriState.msoTrue);
             group.Width = 400;
-            WaitFor(() => b.Left == 300);
+            WaitFor(() => b.Left == x);
 
-            // PowerPoint scaled both; smart resize put the right-anchored shape back to its size at the right edge.
-            Assert.Equal(new RectangleF(300, 0, 100, 50), new RectangleF(b.Left, b.Top, b.Width, b.Height));
+            // PowerPoint scaled both; smart resize put the anchored shape back in its place.
+            Assert.Equal(new RectangleF(x, 0, width, 50), new RectangleF(b.Left, b.Top, b.Width, b.Height));
             Assert.Equal(new RectangleF(0, 0, 200, 50), new RectangleF(a.Left, a.Top, a.Width, a.Height));
         }
 
