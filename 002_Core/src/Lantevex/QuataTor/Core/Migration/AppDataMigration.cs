@@ -79,13 +79,13 @@ namespace Lantevex.QuataTor.Core.Migration
 						});
 
 					// Move cache files to new directory
-					MigrateCacheDirectory(OldLogFilesDirectory, onCacheProgress);
+					MigrateCacheDirectory(OldCacheDirectory, onCacheProgress);
 
 					lastReportedProgress = onProgress.Invoke(0.98f * weight, lastReportedProgress);
 
-					// This passes the old Settings.xml path, which MigrateLogFileData only handles
-					// if a directory of that name exists.
-					MigrateLogFileData(OldBasicSettingsFile);
+					// This passes the old log files directory, which MigrateLogFileData only handles
+					// if it exists.
+					MigrateLogFileData(OldLogFilesDirectory);
 
 					lastReportedProgress = onProgress.Invoke(0.99f * weight, lastReportedProgress);
 
