@@ -167,7 +167,13 @@ internal abstract class RequestRunner : IDisposable
             {
                 action.BeginInvoke(new AsyncCallback(res =>
                     {
-                        action.EndInvoke(res);
+                        try
+                        {
+                            action.EndInvoke(res);
+                        }
+                        catch (Exception)
+                        {
+                        }
                         StartNextWork();
                     }), null);
             }

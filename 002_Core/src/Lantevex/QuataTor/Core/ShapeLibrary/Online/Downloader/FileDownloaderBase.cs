@@ -168,7 +168,13 @@ namespace Lantevex.QuataTor.Core.ShapeLibrary.Online.Downloader
 					getNextQueuedItem.BeginInvoke(
 						ar =>
 						{
-							getNextQueuedItem.EndInvoke(ar);
+							try
+							{
+								getNextQueuedItem.EndInvoke(ar);
+							}
+							catch (Exception)
+							{
+							}
 							DownloadNextQueued();
 						},
 						null);
