@@ -81,7 +81,8 @@ internal abstract class ShapeLibraryCollectionBase: IShapeLibraryCollection
       a.BeginInvoke(new AsyncCallback(c => 
          {
             if (callback != null) callback();
-            a.EndInvoke(c);
+            try { a.EndInvoke(c); }
+            catch (Exception e) { System.Diagnostics.Trace.TraceError(e.ToString()); }
          }), null);
    }
 
