@@ -385,9 +385,20 @@ internal sealed class HttpApiRequest
             return;
         }
 
-        // An empty group, as in "bytes=500-", makes Convert.ToInt32 throw a FormatException.
-        // Values above int range throw an OverflowException.
+        // An empty start, as in "bytes=-500", asks for the last bytes. An empty end, as in
+        // "bytes=500-", asks for everything from the start. Values above int range throw an
+        // OverflowException.
+        if (match.Groups[1].Value.Length == 0)
+        {
+            request.AddRange(-Convert.ToInt32(match.Groups[2].Value));
+            return;
+        }
         var start = Convert.ToInt32(match.Groups[1].Value);
+        if (match.Groups[2].Value.Length == 0)
+        {
+            request.AddRange(start);
+            return;
+        }
         var end = Convert.ToInt32(match.Groups[2].Value);
         request.AddRange(start, end);
     }
