@@ -281,7 +281,7 @@ namespace Lantevex.QuataTor.Data.Common.Archive {
 						// added, which limits memory held by the MemoryStreams.
 						if (bytes > MaxSizeToCacheZipInMemory) {
 							SaveZipFile(otherZtw, entriesWritten, saveProgress);
-							if (otherZtw == zip && usingTempFile) {
+							if (otherZtw == zip && usingTempFile && otherZtw != thisZtw) {
 								zip.Dispose();
 								zip = OpenZipFileToWrite();
 								otherZtw = zip;
@@ -402,7 +402,7 @@ namespace Lantevex.QuataTor.Data.Common.Archive {
 							lastWriteFlag = true;
 							writtenSize = 0;
 						}
-						foreach (ZipEntry e in from e in zipToExport.SelectEntries(filter) where !e.IsDirectory select e) {
+						foreach (ZipEntry e in from e in zipToExport.SelectEntries(filter) where !e.IsDirectory && (path.Length == 0 || e.FileName.StartsWith(path + DirectorySeparator, StringComparison.InvariantCultureIgnoreCase)) select e) {
 							var e1 = e;
 							// Drops the path and its separator, so "a/x.png" is stored as "x.png"
 							// in the export.
