@@ -117,7 +117,14 @@ internal abstract class RequestBase2<T> : RequestBase<T>
         // escape.
         action.BeginInvoke(delegate(IAsyncResult ar)
         {
-            action.EndInvoke(ar);
+            try
+            {
+                action.EndInvoke(ar);
+            }
+            catch (Exception)
+            {
+                // An exception left unhandled on the pool thread would end the process.
+            }
         }, null);
     }
 
