@@ -202,7 +202,7 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
 
                         using (var zipFileStream = new FileStream(testFile, FileMode.Open, FileAccess.Read))
                         {
-                            var headerBuffer = new byte[25];
+                            var headerBuffer = new byte[24];
                             fasooDrmState.Value = zipFileStream.Read(headerBuffer, 0, headerBuffer.Length) == headerBuffer.Length
                                                   && Encoding.UTF8.GetString(headerBuffer) ==
                                                   "Fasoo position mark file";
