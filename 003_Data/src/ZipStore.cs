@@ -410,13 +410,14 @@ internal abstract class ZipStore : ArchiveFile
                     {
                         MemoryStream stream = new MemoryStream();
 
-                        entry.Extract(stream);
+                        // After this archive is recreated, the entry is looked up again in the new ZipFile.
+                        (other1 == null && zy != zx ? zy[entry.FileName] : entry).Extract(stream);
                         stream.Seek(0, SeekOrigin.Begin);
 
                         // With an empty path1 a separator is inserted, and a leading '/' is then
                         // removed, so entry names never begin with '/'.
                         string path = path2 + (path1.Length == 0 ?
-                            other.GetDirectorySeparator() + entry.FileName :
+                            GetDirectorySeparator() + entry.FileName :
                             entry.FileName.Remove(0, path1.Length));
 
                         if (path.StartsWith("/"))
