@@ -23,6 +23,7 @@ internal static class PropertyValues
     internal static Image AlignLeftImage() => Get();
     internal static Image AlignLeftImage2013() => Get();
     internal static Image AlignRightImage() => Get();
+    internal static Image AlignRightImage2013() => Get();
     internal static Image Choice1Image() => Get();
     internal static Image Choice1ImageFlat() => Get();
     internal static Image Choice2Image() => Get();

@@ -340,7 +340,7 @@ internal sealed partial class TripleToggleTab
             if (global::Lantevex.QuataTor.App.Common.VersionManager.PowerPointMajorVersion < 15)
                 e.Value = PropertyValues.AlignRightImage();
             else
-                e.Value = PropertyValues.AlignCenterImage2013();
+                e.Value = PropertyValues.AlignRightImage2013();
         }
     }
 
