@@ -160,7 +160,8 @@ internal abstract class ZipStoreBase : IStreamStore
             using (ZipFile opened = (this.IsOpen) ? null : this.OpenArchive())
             {
                 ZipFile z = opened ?? this.Archive;
-                z.RemoveSelectedEntries("name", entryName);
+                var entry = z[entryName];
+                if (entry != null) z.RemoveEntry(entry);
                 z.Save();
             }
         }
@@ -181,7 +182,7 @@ internal abstract class ZipStoreBase : IStreamStore
                 ZipFile z = opened ?? this.Archive;
                 // Only the projection to names is deferred. It runs when the caller enumerates,
                 // after the lock is released.
-                c = from entry in z.SelectEntries("name", glob)
+                c = from entry in z.SelectEntries("name = " + glob)
                     select entry.FileName;
             }
         }
