@@ -51,7 +51,7 @@ sealed partial class AbortDialog
         this.m_tlMain.ColumnCount = 2;
         this.m_tlMain.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 100F));
         this.m_tlMain.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle());
-        this.m_tlMain.Controls.Add(this.m_btnAbort, 0, 0);
+        this.m_tlMain.Controls.Add(this.m_btnAbort, 1, 0);
         this.m_tlMain.Controls.Add(this.m_lblText, 0, 0);
         this.m_tlMain.Dock = System.Windows.Forms.DockStyle.Fill;
         this.m_tlMain.Location = new System.Drawing.Point(0, 0);
