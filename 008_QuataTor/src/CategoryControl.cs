@@ -159,6 +159,12 @@ internal sealed class CategoryControl : WidgetBase
 	public override void Dispose()
 	{
 		RemoveEvents();
+		var indicator = GetParentControl() as BusyIndicator;
+		if (indicator != null)
+		{
+			indicator.RemoveContentChanged(new EventHandler(HandleSearchFilterChanged));
+			indicator.RemoveLayoutChanged(new EventHandler(HandleParentLayoutChanged));
+		}
 		_categoryHeaderElement.Dispose();
 		_categoryPlaceholderElement.Dispose();
 		foreach (KeyValuePair<ICategory, CategoryControl> categoryElement in _categoryElements)
