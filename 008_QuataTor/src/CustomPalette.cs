@@ -94,8 +94,8 @@ internal class CustomPalette : KryptonPalette
         base.ToolMenuStatus.Menu.MenuBorder = Color.FromArgb(198, 198, 198);
         base.ToolMenuStatus.Menu.MenuItemText = Color.FromArgb(51, 51, 51);
         // The base palette and mode are set last, after the overrides above.
-        base.BasePalette = new PaletteBase();
-        base.BasePaletteMode = PaletteMode.SparkleBlue;
+        base.BasePalette = null;
+        base.BasePaletteMode = PaletteMode.ProfessionalSystem;
     }
 
     /// <summary>
