@@ -346,6 +346,13 @@ namespace Lantevex.QuataTor.App.UI.StencilView
             // Safe to call twice; the button is released once and the field then set to null.
             if(this.InnerButton != null)
             {
+                if (this.model != null)
+                {
+                    this.model.NameChanged -= new EventHandler(this.Model_NameChanged);
+                    this.model.IconChanged -= new EventHandler(this.Model_IconChanged);
+                    this.model.TagsChanged -= new EventHandler(this.Model_TagsChanged);
+                    this.model.Category.IsUserDefinedChanged -= new EventHandler(this.Category_IsUserDefinedChanged);
+                }
                 this.InnerButton.Dispose();
                 this.innerButton = null;
             }
