@@ -23,7 +23,7 @@ internal sealed class MouseWheelFilter : IMessageFilter
         {
             // The wheel message carries the screen cursor position packed in LParam, low word X
             // and high word Y.
-            Point pt = new Point(m.LParam.ToInt32());
+            Point pt = new Point(unchecked((int)m.LParam.ToInt64()));
             IntPtr handle = WindowHelper.WindowFromPoint(new WindowHelper.POINT(pt));
 
             // If the window that received it is not the window under the cursor...
