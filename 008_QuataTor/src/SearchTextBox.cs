@@ -124,7 +124,19 @@ internal sealed class SearchTextBox : KryptonTextBox
             if (String.IsNullOrEmpty(Text) && !Focused)
                 SetDefaultTextState();
             else
+            {
+                if (StateCommon.Content.Font != null)
+                {
+                    Font fontToDispose = StateCommon.Content.Font;
+                    StateCommon.Content.Font = null;
+                    fontToDispose.Dispose();
+                }
+
+                if (StateCommon.Content.Color1 != Color.Empty)
+                    StateCommon.Content.Color1 = Color.Empty;
+
                 UpdateButtons();
+            }
             base.OnTextChanged(e);
         }
     }
