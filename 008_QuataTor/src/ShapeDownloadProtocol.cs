@@ -217,8 +217,8 @@ sealed class ShapeDownloadProtocol : IInternetProtocol, IInternetProtocolInfo, I
         string combinedUrl = CreateUrl(pwzBaseUrl, pwzRelativeUrl);
 
         // cchResult counts characters including the terminator. A string that exactly fills the
-        // buffer passes this check even though the terminator still needs room.
-        if (combinedUrl.Length > cchResult)
+        // buffer fails this check because the terminator still needs room.
+        if (combinedUrl.Length >= cchResult)
         {
             pcchResult = 0;
             return HRESULT.S_FALSE;
@@ -226,7 +226,7 @@ sealed class ShapeDownloadProtocol : IInternetProtocol, IInternetProtocolInfo, I
 
         Marshal.Copy(combinedUrl.ToCharArray(), 0, pwzResult, combinedUrl.Length);
         // Writes a UTF-16 terminator after the copied characters at byte offset Length*2.
-        Marshal.WriteInt32(pwzResult, combinedUrl.Length * 2, 0);
+        Marshal.WriteInt16(pwzResult, combinedUrl.Length * 2, 0);
 
         pcchResult = (uint)(combinedUrl.Length + 1);
 
