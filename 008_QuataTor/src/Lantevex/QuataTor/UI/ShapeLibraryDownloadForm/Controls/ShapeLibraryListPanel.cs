@@ -456,9 +456,9 @@ internal sealed class ShapeLibraryListPanel : ItemPanel
           }
         }
 
-        // Removes panels whose library is no longer in the collection. Removal changes the map
-        // while its Keys are being enumerated.
-        foreach (var group in this.librariesMap.Keys)
+        // Removes panels whose library is no longer in the collection. The Keys are copied first
+        // because removal changes the map.
+        foreach (var group in this.librariesMap.Keys.ToList())
         {
           if (!this.libraries.Contains(group))
           {
