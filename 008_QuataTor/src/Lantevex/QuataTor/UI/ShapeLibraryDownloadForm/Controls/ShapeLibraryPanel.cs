@@ -190,6 +190,10 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 					((IOnlineShapeLibrary)this.GetShapeLibrary()).UpdateEnd -= this.OnUpdateEnd;
 					((IOnlineShapeLibrary)this.GetShapeLibrary()).UpdateError -= this.OnUpdateError;
 				}
+				foreach (ICategory category in this.GetShapeLibrary().Categories)
+				{
+					category.PropertiesChanged -= this.OnShapeLibraryCategoryPropertyChanged;
+				}
 			}
 		}
 		
