@@ -4,7 +4,7 @@ using System.IO;
 
 namespace Lantevex.QuataTor.Common
 {
-    /// <summary>Application name, folders under the user's application-data folder, log files and web pages (PLAN.md §5.3).</summary>
+    /// <summary>Application name, folders under the user's application-data folder, log files and web pages.</summary>
     public static class Consts
     {
         public const string AppName = "QuataTor";

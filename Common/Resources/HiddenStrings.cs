@@ -1,4 +1,4 @@
-// Stand-in for the hidden-string tables (PLAN.md §4): every lookup returns a placeholder made from the number alone,
+// Stand-in for the hidden-string tables: every lookup returns a placeholder made from the number alone,
 // "s" + "high.low" (the two 16-bit halves, invariant culture). It reads no table and carries no text. The leading
 // letter lets the code use the answer as an XML element or attribute name and as an XPath name test, as it does in its
 // files. The two ids that the code parses as version numbers (new Version(...) in AccountRepository,

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-// Releases a COM object (PLAN.md §5.1): Marshal.ReleaseComObject throws for objects that are not COM objects (the
+// Releases a COM object: Marshal.ReleaseComObject throws for objects that are not COM objects (the
 // stand-ins' objects, under Mono), so those are left alone. Global namespace, so that every caller reaches it unchanged.
 public static class ComHelper
 {

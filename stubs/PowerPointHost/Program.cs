@@ -1,4 +1,4 @@
-// The host example (PLAN.md §3): does PowerPoint's part and no more. It makes the Office stand-in's application with
+// The host example: does PowerPoint's part and no more. It makes the Office stand-in's application with
 // one presentation, window and slide, shows the add-in's ribbon tab as buttons, the slide and the task pane area, a slide
 // show (F5, Esc ends it) and the Office theme (File > Office Theme), and raises the add-in's events in PowerPoint's order.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the maker's web API (PLAN.md §3), which cannot be had: a console program on http://127.0.0.1:PORT/
+// Stand-in for the maker's web API, which cannot be had: a console program on http://127.0.0.1:PORT/
 // that answers the routes and bodies 003_Data's client builds and reads (ServiceEndpoints, ShapeLibraryUrlBuilder,
 // ShapeLibraryArchiveRoutes), with errors as ApiClient maps them. Accounts and online shape libraries live in memory,
 // made from what clients send; the download catalogue is read from a folder of category archives.

@@ -58,7 +58,7 @@ namespace Lantevex.QuataTor.Tests.AddIn
 
             Assert.Equal(shape.Name, copied);
             // The library then cannot take it: a new category's config is written with its icon size in a hidden format
-            // (PLAN.md section 4) and refused when read back, which the pane reports.
+            // and refused when read back, which the pane reports.
             Assert.True(failed);
         }
 

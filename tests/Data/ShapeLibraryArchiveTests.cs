@@ -50,7 +50,7 @@ namespace Lantevex.QuataTor.Tests.Data
             Assert.Equal("Arrows", config.Name);
             Assert.Equal("lib1", config.Id);
             Assert.Empty(listed.GetCategories());
-            // Adding a category stops here: its Config.plist element names are hidden strings (PLAN.md §4).
+            // Adding a category stops here: its Config.plist element names are hidden strings.
         }
 
         [Fact]

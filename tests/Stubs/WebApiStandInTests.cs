@@ -87,7 +87,7 @@ namespace Lantevex.QuataTor.Tests.Stubs
             Assert.Equal("Team shapes", synced.Name);
             Assert.Equal(ShapeLibraryAccessRights.Administer, synced.AccessRights);
             // Categories and shapes stop in the client: a local category's config is written with a hidden format
-            // (the icon size) and cannot be read back (PLAN.md §4), so they are checked through the repository below.
+            // (the icon size) and cannot be read back, so they are checked through the repository below.
         }
 
         [Fact]
@@ -154,7 +154,7 @@ namespace Lantevex.QuataTor.Tests.Stubs
             Assert.Equal(1, catalogue.Categories["flags"].ShapeCount);
             Assert.Equal(File.ReadAllBytes(file), ((MemoryStream)repository.GetRootCategoryArchiveFile("catalogue", "flags", new AccountCredentials()).Execute()).ToArray());
             // The categories' names are in their configs, which the archive classes cannot read back (the icon size's
-            // hidden format, PLAN.md §4), so the download collection cannot list them yet.
+            // hidden format), so the download collection cannot list them yet.
         }
     }
 }

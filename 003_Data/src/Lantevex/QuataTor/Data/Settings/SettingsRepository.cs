@@ -109,7 +109,7 @@ namespace Lantevex.QuataTor.Data.Settings
         }
 
         /// <summary>
-        /// The web API's base address (PLAN.md §5.3), so a run can point it at a server of its own. Null when
+        /// The web API's base address, so a run can point it at a server of its own. Null when
         /// the value is not set.
         /// </summary>
         public string GetWebApiUrl()
