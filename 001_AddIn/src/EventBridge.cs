@@ -222,7 +222,7 @@ sealed class EventBridge : IDisposable
 										// A drop in the count since the last tick is taken as an
 										// undo, so the saved bounds are just refreshed instead of
 										// resizing again.
-										if (PowerPointHelper.GetComboBoxItemCount() < lastItemCount)
+										if (PowerPointHelper.GetUndoListCount() < lastItemCount)
 										{
 											oNotify = BoundsFlags.Location | BoundsFlags.Size;
 											break;
@@ -309,7 +309,7 @@ sealed class EventBridge : IDisposable
                             // check compares against the last tracked tick.
                             if(nodes.Count > 0)
                             {
-							    lastItemCount = PowerPointHelper.GetComboBoxItemCount();
+							    lastItemCount = PowerPointHelper.GetUndoListCount();
                             }
 						}
 						catch (Exception oError)
@@ -391,14 +391,14 @@ sealed class EventBridge : IDisposable
 			RectangleF oOldSource = ShapeRotation.GetRotatedBounds(oItem.GetBounds(), oItem.GetShape().Rotation);
 			RectangleF oDestination = oSource;
 
-			switch (oShapeAnchors.es().Left)
+			switch (oShapeAnchors.GetAnchors().Left)
 			{
 				case ShapeAnchor.Absolute:
 					// Absolute on the left keeps the left-edge distance to the parent's left edge.
 					oDestination.X = oItem.GetParent().GetShape().Left + (oOldSource.Left - oItem.GetParent().GetLeft());
 					break;
 				case ShapeAnchor.None:
-					switch (oShapeAnchors.es().Right)
+					switch (oShapeAnchors.GetAnchors().Right)
 					{
 						case ShapeAnchor.Absolute:
 							// Keeps the distance from the child's left edge to the parent's right
@@ -416,13 +416,13 @@ sealed class EventBridge : IDisposable
 					break;
 			}
 
-			switch (oShapeAnchors.es().Top)
+			switch (oShapeAnchors.GetAnchors().Top)
 			{
 				case ShapeAnchor.Absolute:
 					oDestination.Y = oItem.GetParent().GetShape().Top + (oOldSource.Top - oItem.GetParent().GetTop());
 					break;
 				case ShapeAnchor.None:
-					switch (oShapeAnchors.es().Bottom)
+					switch (oShapeAnchors.GetAnchors().Bottom)
 					{
 						case ShapeAnchor.Absolute:
 							oDestination.Y = oItem.GetParent().GetShape().Top + oItem.GetParent().GetShape().Height - (oItem.GetParent().GetTop() + oItem.GetParent().GetHeight() - oOldSource.Top);
@@ -438,7 +438,7 @@ sealed class EventBridge : IDisposable
 					break;
 			}
 
-			switch (oShapeAnchors.es().Right)
+			switch (oShapeAnchors.GetAnchors().Right)
 			{
 				case ShapeAnchor.Absolute:
 					// Right edge keeps its distance to the parent's right edge; the width absorbs
@@ -450,7 +450,7 @@ sealed class EventBridge : IDisposable
 					break;
 			}
 
-			switch (oShapeAnchors.es().Bottom)
+			switch (oShapeAnchors.GetAnchors().Bottom)
 			{
 				case ShapeAnchor.Absolute:
 					oDestination.Height = oItem.GetParent().GetShape().Top + oItem.GetParent().GetShape().Height - oItem.GetParent().GetTop() - (oItem.GetParent().GetHeight() - (oOldSource.Top + oOldSource.Height)) - oDestination.Y;
@@ -605,7 +605,7 @@ sealed class EventBridge : IDisposable
 	{
 		// The baseline count is reset on every selection change so the undo check compares within
 		// one selection.
-		lastItemCount = PowerPointHelper.GetComboBoxItemCount();
+		lastItemCount = PowerPointHelper.GetUndoListCount();
 		UpdateSelection(Selection as PowerPoint.Selection);
 	}
 	#endregion

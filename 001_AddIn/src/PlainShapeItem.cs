@@ -13,7 +13,7 @@ internal sealed class PlainShapeItem : ShapeDataStore
     public PlainShapeItem()
         : base() { }
 
-    public ShapeAnchors es()
+    public ShapeAnchors GetAnchors()
     {
         return this._anchors;
     }

@@ -616,9 +616,9 @@ internal static class PowerPointHelper
     }
 
     /// <summary>
-    /// Gets the number of list items of the command bar control with id 128.
+    /// Gets the number of entries in the undo list, the command bar control with id 128.
     /// </summary>
-    public static int GetComboBoxItemCount()
+    public static int GetUndoListCount()
     {
         int count = 0;
         try
@@ -626,17 +626,17 @@ internal static class PowerPointHelper
             CommandBars commandBars = GetApplication().CommandBars;
             if (commandBars != null) {
                 try {
-                    CommandBarComboBox langCombo = commandBars.FindControl(MsoControlType.msoControlSplitDropdown, 0x80, Type.Missing, false) as CommandBarComboBox;
-                    if (langCombo != null) {
+                    CommandBarComboBox undoList = commandBars.FindControl(MsoControlType.msoControlSplitDropdown, 0x80, Type.Missing, false) as CommandBarComboBox;
+                    if (undoList != null) {
                         try {
-                            try { count = langCombo.ListCount; } catch { }
+                            try { count = undoList.ListCount; } catch { }
                         }
                         finally {
-                            ComHelper.ReleaseComObject(langCombo);
+                            ComHelper.ReleaseComObject(undoList);
                         }
                     }
                     else {
-                        Logger.Verbose("GetCustomLanguagesCount: Couldn't find the language combo control.");
+                        Logger.Verbose("GetUndoListCount: Couldn't find the undo list control.");
                     }
                 } finally {
                     ComHelper.ReleaseComObject(commandBars);
@@ -645,7 +645,7 @@ internal static class PowerPointHelper
         }
         catch (Exception ex)
         {
-            Logger.Error("GetCustomLanguagesCount: Couldn't find the language combo control.", ex);
+            Logger.Error("GetUndoListCount: Couldn't find the undo list control.", ex);
         }
 
         return count;

@@ -195,7 +195,7 @@ internal sealed class SmartOptionsManager : IDisposable
     public void HideOptions()
     {
         SmartOptionsForm form = null;
-        _smartOptionsAppDomains.TryGetValue(PowerPointHelper.GetWindowHandle(),
+        _smartOptionsFormsByWindow.TryGetValue(PowerPointHelper.GetWindowHandle(),
             out form);
         if (form != null && form.Visible)
         {
@@ -233,10 +233,10 @@ internal sealed class SmartOptionsManager : IDisposable
             DeleteAppDomain(domainInfo);
         }
 
-        while (_smartOptionsAppDomains.Count > 0)
+        while (_smartOptionsFormsByWindow.Count > 0)
         {
             SmartOptionsForm form =
-                _smartOptionsAppDomains.First().Value;
+                _smartOptionsFormsByWindow.First().Value;
             DeleteForm(form);
         }
 
@@ -304,12 +304,12 @@ internal sealed class SmartOptionsManager : IDisposable
     }
 
     /// <summary>
-    /// Despite its name, the argument is source text and is compiled straight from memory. Warnings
+    /// The source text is compiled straight from memory. Warnings
     /// are dropped; only real errors are formatted and returned. The output assembly path is
     /// returned even when errors exist, so callers must check Errors first.
     /// </summary>
-    private static CompiledScript CompileAssemblyFromCodePath(
-        string codePath)
+    private static CompiledScript CompileAssemblyFromSource(
+        string source)
     {
         System.CodeDom.Compiler.CodeDomProvider provider =
             System.CodeDom.Compiler.CodeDomProvider.CreateProvider(
@@ -332,12 +332,9 @@ internal sealed class SmartOptionsManager : IDisposable
             StringResolver.ResolveString(-1104236428));
         parameters.ReferencedAssemblies.Add(
             StringResolver.ResolveString(-1104236467));
-        System.CodeDom.Compiler.CodeDomProvider providerToUse = provider;
-        System.CodeDom.Compiler.CompilerParameters parametersToUse =
-            parameters;
         System.CodeDom.Compiler.CompilerResults compilerResult =
-            providerToUse.CompileAssemblyFromSource(parametersToUse,
-            new string[] {codePath});
+            provider.CompileAssemblyFromSource(parameters,
+            new string[] {source});
 
         List<string> errors = new List<string>();
         if (compilerResult.Errors.HasErrors)
@@ -410,7 +407,7 @@ internal sealed class SmartOptionsManager : IDisposable
         else
         {
             CompiledScript compileResult =
-                CompileAssemblyFromCodePath(selectedText);
+                CompileAssemblyFromSource(selectedText);
             if (compileResult.Errors().Count() > 0)
             {
                 StringBuilder log = new StringBuilder();
@@ -499,7 +496,7 @@ internal sealed class SmartOptionsManager : IDisposable
         // Panels are keyed by the active window handle, so each window gets its own panel and its
         // own LRU position.
         int activeWindowHandle = PowerPointHelper.GetWindowHandle();
-        if (_smartOptionsAppDomains.TryGetValue(activeWindowHandle, out form))
+        if (_smartOptionsFormsByWindow.TryGetValue(activeWindowHandle, out form))
         {
             _smartOptionsLruList.Remove(form);
             _smartOptionsLruList.AddFirst(form);
@@ -568,7 +565,7 @@ internal sealed class SmartOptionsManager : IDisposable
 
             form.ShapeSelectionRequested += handler;
 
-            _smartOptionsAppDomains.Add(activeWindowHandle, form);
+            _smartOptionsFormsByWindow.Add(activeWindowHandle, form);
             _smartOptionsLruList.AddFirst(form);
             // Keeps panels for at most 10 windows. The eleventh window's panel pushes out and
             // disposes the panel used longest ago.
@@ -631,13 +628,12 @@ internal sealed class SmartOptionsManager : IDisposable
     /// </summary>
     private void DeleteForm(SmartOptionsForm form)
     {
-        SmartOptionsForm formToClose = form;
         KeyValuePair<int, SmartOptionsForm> current =
-            _smartOptionsAppDomains.FirstOrDefault(pair => pair.Value == formToClose);
+            _smartOptionsFormsByWindow.FirstOrDefault(pair => pair.Value == form);
         if (current.Value != null)
         {
             _smartOptionsLruList.Remove(current.Value);
-            _smartOptionsAppDomains.Remove(current.Key);
+            _smartOptionsFormsByWindow.Remove(current.Key);
             current.Value.Dispose();
         }
     }
@@ -654,7 +650,7 @@ internal sealed class SmartOptionsManager : IDisposable
     /// </summary>
     private Dictionary<string, LoadedDomain> _appDomainsByHash =
         new Dictionary<string, LoadedDomain>();
-    private Dictionary<int, SmartOptionsForm> _smartOptionsAppDomains =
+    private Dictionary<int, SmartOptionsForm> _smartOptionsFormsByWindow =
         new Dictionary<int, SmartOptionsForm>();
     private LinkedList<LoadedDomain> _appDomainsLruList =
         new LinkedList<LoadedDomain>();

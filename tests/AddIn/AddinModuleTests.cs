@@ -111,7 +111,7 @@ namespace Lantevex.QuataTor.Tests.AddIn
             items.GetPlainItem(a);
             items.GetPlainItem(b);
 
-            Assert.Equal(ShapeAnchor.Absolute, items.GetPlainItem(b).es().Right);
+            Assert.Equal(ShapeAnchor.Absolute, items.GetPlainItem(b).GetAnchors().Right);
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace Lantevex.QuataTor.AddIn
 
         private const int UpdateRibbonMessage = 1025;
 
-        private readonly List<int> _docWindowsWithSelection = new List<int>();
+        private readonly List<int> _activatedDocWindows = new List<int>();
 
         private bool _registerMessageReceived;
         private UI.Themes.ThemeManager _themeManager;
@@ -1710,7 +1710,7 @@ namespace Lantevex.QuataTor.AddIn
             // the last window closing (zero windows), counts as the user hiding the pane. Other
             // hide events, such as a window being torn down, are only logged, so the saved
             // visibility is not switched off by accident.
-            if (customTaskPane.Visible || _docWindowsWithSelection.Contains(hwnd) || PowerPointHelper.GetWindowCount() == 0)
+            if (customTaskPane.Visible || _activatedDocWindows.Contains(hwnd) || PowerPointHelper.GetWindowCount() == 0)
             {
                 ribbonButtonQuataTor.Pressed = customTaskPane.Visible;
 
@@ -1724,7 +1724,7 @@ namespace Lantevex.QuataTor.AddIn
                 // The saved setting is written only for a show, or for a hide in a tracked window.
                 // A hide when no windows remain changes the panes and the button but keeps the
                 // stored choice, so the next window opens the pane again.
-                if (customTaskPane.Visible || _docWindowsWithSelection.Contains(hwnd))
+                if (customTaskPane.Visible || _activatedDocWindows.Contains(hwnd))
                 {
                     _settings.TaskPaneSettings.Visible = customTaskPane.Visible;
                 }
@@ -1862,9 +1862,9 @@ namespace Lantevex.QuataTor.AddIn
 
                 // The list keeps each window handle at most once. A failed handle read (-1) is
                 // never added, so the visibility check cannot match it.
-                if (hwnd != -1 && !_docWindowsWithSelection.Contains(hwnd))
+                if (hwnd != -1 && !_activatedDocWindows.Contains(hwnd))
                 {
-                    _docWindowsWithSelection.Add(hwnd);
+                    _activatedDocWindows.Add(hwnd);
                 }
             }
         }
@@ -1888,7 +1888,7 @@ namespace Lantevex.QuataTor.AddIn
                 // matching activate is harmless.
                 if (hwnd != -1)
                 {
-                    _docWindowsWithSelection.Remove(hwnd);
+                    _activatedDocWindows.Remove(hwnd);
                 }
             }
         }
