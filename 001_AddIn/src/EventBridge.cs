@@ -63,11 +63,9 @@ sealed class EventBridge : IDisposable
 
 	public void SetRunning(bool enabled)
 	{
-		object oLock;
 		// Only the flag change is locked; a repeated call with the same state returns without
 		// starting a second loop or clearing twice.
-		Monitor.Enter(oLock = isRunning.LockToken);
-		try
+		lock (isRunning.LockToken)
 		{
 			if (isRunning.Value == enabled)
 			{
@@ -75,10 +73,6 @@ sealed class EventBridge : IDisposable
 			}
 
 			isRunning.Value = enabled;
-		}
-		finally
-		{
-			Monitor.Exit(oLock);
 		}
 
 		if (enabled)
@@ -581,19 +575,13 @@ sealed class EventBridge : IDisposable
 
 	private void ClearItems()
 	{
-		object oLock;
-		Monitor.Enter(oLock = syncRoot);
-		try
+		lock (syncRoot)
 		{
 			foreach (ShapeNode oItem in nodes)
 			{
 				oItem.Dispose();
 			}
 			nodes.Clear();
-		}
-		finally
-		{
-			Monitor.Exit(oLock);
 		}
 	}
 

@@ -17,9 +17,7 @@ internal sealed class ArchiveReader : ZipStore, IDisposable
 
 	public void Dispose()
 	{
-		object obj;
-		Monitor.Enter(obj = this.GetSyncRoot());
-		try
+		lock (this.GetSyncRoot())
 		{
 			if (this.innerStream != null)
 			{
@@ -27,19 +25,13 @@ internal sealed class ArchiveReader : ZipStore, IDisposable
 				this.innerStream = null;
 			}
 		}
-		finally
-		{
-			Monitor.Exit(obj);
-		}
 	}
 
 	public override void ExtractEntry(string entryName, string extractPath)
 	{
 		if (string.IsNullOrEmpty(entryName))
 		{
-			object obj;
-			Monitor.Enter(obj = this.GetSyncRoot());
-			try
+			lock (this.GetSyncRoot())
 			{
 				FileStream fileStream = File.Create(extractPath);
 				try
@@ -54,10 +46,6 @@ internal sealed class ArchiveReader : ZipStore, IDisposable
 					}
 				}
 				return;
-			}
-			finally
-			{
-				Monitor.Exit(obj);
 			}
 		}
 		base.ExtractEntry(entryName, extractPath);

@@ -46,8 +46,7 @@ internal abstract class RequestBase2<T> : RequestBase<T>
         {
             // The client is swapped under the same lock AbortApiClient takes, so an abort never
             // sees a half-assigned client.
-            object @lock = this.lockToken;
-            lock (@lock)
+            lock (this.lockToken)
             {
                 this.archiveObj = this.abortableObj.CreateClient();
             }
@@ -95,21 +94,19 @@ internal abstract class RequestBase2<T> : RequestBase<T>
             {
                 result = this.Execute(func);
             }
-            catch (Exception obj2)
+            catch (Exception ex)
             {
-                Action<Exception> action3 = exceptionHandler;
-                if (action3 != null)
+                if (exceptionHandler != null)
                 {
-                    action3(obj2);
+                    exceptionHandler(ex);
                     return;
                 }
                 // With no exception handler the exception is rethrown on the pool thread.
                 throw;
             }
-            Action<T> action2 = resultHandler;
-            if (action2 != null)
+            if (resultHandler != null)
             {
-                action2(result);
+                resultHandler(result);
             }
         };
 
@@ -130,8 +127,7 @@ internal abstract class RequestBase2<T> : RequestBase<T>
 
     private void AbortApiClient()
     {
-        object @lock = this.lockToken;
-        lock (@lock)
+        lock (this.lockToken)
         {
             if (this.archiveObj != null)
             {

@@ -152,8 +152,7 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 	protected bool GetNeedsRelayout()
 	{
 		bool _result;
-		object _lock; // Type: object
-		lock (_lock = this.syncRoot)
+		lock (this.syncRoot)
 		{
 			_result = this.needsRelayout;
 		}
@@ -162,8 +161,7 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 	
 	protected void SetNeedsRelayout(bool value)
 	{
-		object _lock; // Type: object
-		lock (_lock = this.syncRoot)
+		lock (this.syncRoot)
 		{
 			this.needsRelayout = value;
 		}
