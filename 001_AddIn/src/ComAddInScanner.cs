@@ -9,9 +9,9 @@ internal static class ComAddInScanner
     /// Reads both the current-user and local-machine hives; a failure in one is logged and does not
     /// stop the other.
     /// </summary>
-    public static IList<ShapeInfo> GetComAddIns()
+    public static IList<ComAddInInfo> GetComAddIns()
     {
-        List<ShapeInfo> list = new List<ShapeInfo>();
+        List<ComAddInInfo> list = new List<ComAddInInfo>();
         try
         {
             using (RegistryKey c = Registry.CurrentUser.OpenSubKey(StringResolver.ResolveString(-1104246940), false))
@@ -47,13 +47,13 @@ internal static class ComAddInScanner
         // Returns early below verbose level so the registry is only scanned when the output would
         // be logged.
         if (Logger.LogLevel < System.Diagnostics.TraceLevel.Verbose) return;
-        IList<ShapeInfo> list = GetComAddIns();
+        IList<ComAddInInfo> list = GetComAddIns();
         if (list.Count > 0)
         {
-            foreach (ShapeInfo info in list)
+            foreach (ComAddInInfo info in list)
             {
                 Logger.Verbose(StringResolver.ResolveString(-1104246841),
-                    info.GetTitle(), info.GetAuthor(), info.GetVersion(), info.GetIsHidden());
+                    info.GetProgId(), info.GetAuthor(), info.GetVersion(), info.GetIsCurrentUser());
             }
         }
         else
@@ -61,19 +61,18 @@ internal static class ComAddInScanner
             Logger.Verbose(StringResolver.ResolveString(-1104246903));
         }
     }
-    private static IList<ShapeInfo> FetchAddInList(RegistryKey rootKey, bool isCurrentUser)
+    private static IList<ComAddInInfo> FetchAddInList(RegistryKey rootKey, bool isCurrentUser)
     {
         if (rootKey == null) throw new ArgumentNullException();
-        List<ShapeInfo> list = new List<ShapeInfo>();
+        List<ComAddInInfo> list = new List<ComAddInInfo>();
         try
         {
             string[] progids = rootKey.GetSubKeyNames();
             foreach (string progid in progids)
             {
-                ShapeInfo info = new ShapeInfo();
-                info.SetTitle(progid);
-                // The flag stores whether the entry came from the current-user hive.
-                info.SetIsHidden(isCurrentUser);
+                ComAddInInfo info = new ComAddInInfo();
+                info.SetProgId(progid);
+                info.SetIsCurrentUser(isCurrentUser);
                 try
                 {
                     using (RegistryKey ak = rootKey.OpenSubKey(progid, false))
@@ -86,23 +85,23 @@ internal static class ComAddInScanner
                         // The cast assumes the value is stored as a DWORD; any other type throws
                         // and the entry is dropped by the catch below.
                         info.SetVersion((int)ak.GetValue(StringResolver.ResolveString(-1104247728), 0));
-                        info.SetNotes((string)ak.GetValue(StringResolver.ResolveString(-1104247769), string.Empty));
+                        info.SetDescription((string)ak.GetValue(StringResolver.ResolveString(-1104247769), string.Empty));
                     }
                     // With no description in the add-in key, the text is looked up through the
                     // ProgID's class id under the classes root.
-                    if (string.IsNullOrEmpty(info.GetNotes()))
+                    if (string.IsNullOrEmpty(info.GetDescription()))
                     {
-                        using (RegistryKey ck = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(string.Format(StringResolver.ResolveString(-1104247754), info.GetTitle()), false))
+                        using (RegistryKey ck = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(string.Format(StringResolver.ResolveString(-1104247754), info.GetProgId()), false))
                         {
                             // These continue statements skip the entry entirely, so an add-in
                             // whose class lookup fails is not listed at all.
                             if (ck == null) continue;
-                            info.SetCategory((string)ck.GetValue(string.Empty, string.Empty));
-                            if (string.IsNullOrEmpty(info.GetCategory())) continue;
-                            using (RegistryKey cs = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(string.Format(StringResolver.ResolveString(-1104247802), info.GetCategory())))
+                            info.SetClassId((string)ck.GetValue(string.Empty, string.Empty));
+                            if (string.IsNullOrEmpty(info.GetClassId())) continue;
+                            using (RegistryKey cs = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(string.Format(StringResolver.ResolveString(-1104247802), info.GetClassId())))
                             {
                                 if (cs == null) continue;
-                                info.SetNotes((string)cs.GetValue(string.Empty, string.Empty));
+                                info.SetDescription((string)cs.GetValue(string.Empty, string.Empty));
                             }
                         }
                     }
