@@ -28,9 +28,6 @@ internal static class PowerPointHelper
                            PointF point, PastePlacement positioningMode,
                            bool avoidOverlap, bool applyDefaultLanguage, string linkedShapeName, Control callingControl)
     {
-        // Store the control for use in the callback
-        var control = callingControl;
-
         if (PresentationIsFinal(window))
         {
             Logger.Verbose(StringResolver.ResolveString(-1104246053));
@@ -57,7 +54,7 @@ internal static class PowerPointHelper
             // Give PowerPoint time to finish processing the shape
             Thread.Sleep(100);
             // Reset cursor on the UI thread
-            ControlUtils.ExecuteThreadSafeAsync(control, () => Cursor.Current = Cursors.Default);
+            ControlUtils.ExecuteThreadSafeAsync(callingControl, () => Cursor.Current = Cursors.Default);
         });
 
         // Start the cursor reset action asynchronously
@@ -129,11 +126,8 @@ internal static class PowerPointHelper
     /// </summary>
     public static DocumentWindow GetDocumentWindowFromHandle(IntPtr handle)
     {
-        const uint NativeObjectModelId = 0xFFFFFFF0;
-
         DocumentWindow window = null;
-        Guid interfaceId = NativeMethods.AccessibleInterfaceId;
-        int result = NativeMethods.AccessibleObjectFromWindow(handle, NativeObjectModelId, interfaceId.ToByteArray(), ref window);
+        int result = NativeMethods.AccessibleObjectFromWindow(handle, Lantevex.QuataTor.AddIn.Utilities.PptNativeMethods.OBJID_NATIVEOM, NativeMethods.AccessibleInterfaceId.ToByteArray(), ref window);
         if (result >= 0)
         {
             return window;

@@ -322,10 +322,10 @@ internal sealed class SmartOptionsManager : IDisposable
         // The script is compiled against the assemblies that define ISmartOptions, the Office core
         // types and the PowerPoint interop. Two more references are resolved by name.
         parameters.ReferencedAssemblies.Add(iSmartOptionsAssemblyLocation);
-        string msoDisplayUnitsAssemblyLocation =
+        string officeCoreAssemblyLocation =
             typeof(MsoTriState).Assembly.Location;
         parameters.ReferencedAssemblies.Add(
-            msoDisplayUnitsAssemblyLocation);
+            officeCoreAssemblyLocation);
         string shapeAssemblyLocation = typeof(Shape).Assembly.Location;
         parameters.ReferencedAssemblies.Add(shapeAssemblyLocation);
         parameters.ReferencedAssemblies.Add(

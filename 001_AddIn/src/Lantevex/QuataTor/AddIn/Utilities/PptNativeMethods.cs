@@ -13,7 +13,7 @@ namespace Lantevex.QuataTor.AddIn.Utilities
         /// The object ID for AccessibleObjectFromWindow that requests the application's native
         /// object model rather than an accessibility object.
         /// </summary>
-        public const uint OBJID_NATIVEOM = (uint)(0xFFFFFFF0);
+        public const uint OBJID_NATIVEOM = 0xFFFFFFF0;
         /// <summary>
         /// The well-known COM interface ID for IDispatch. It is passed as its byte array to the
         /// riid argument.
