@@ -70,7 +70,7 @@ internal abstract class ApiClient
         {
             if (this.request != null)
             {
-                this.request.Abort2();
+                this.request.Abort();
             }
         }
     }

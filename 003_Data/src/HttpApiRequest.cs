@@ -306,7 +306,7 @@ internal sealed class HttpApiRequest
         return this.PrepareResponse(this._request);
     }
 
-    public void Abort2()
+    public void Abort()
     {
         if (this._request != null)
         {

@@ -14,7 +14,7 @@ using Lantevex.QuataTor.Data.ShapeLibrary.Local.Config;
 internal sealed class LocalShapeLibraryArchive : IShapeLibraryArchive
 {
     private readonly bool isSingleFile;
-    private readonly string tempDir = string.Empty;
+    private readonly string categoryFileExtension = string.Empty;
     private readonly string password;
     private readonly IConfigRepository<IShapeLibraryConfig> shapeLibraryConfigRepo;
     private readonly IConfigRepository<ICategoryConfig> categoryConfigRepo;
@@ -31,12 +31,12 @@ internal sealed class LocalShapeLibraryArchive : IShapeLibraryArchive
     /// Creates the archive's directory if it is missing, so later saves of a new library have
     /// somewhere to write.
     /// </summary>
-    public LocalShapeLibraryArchive(string archiveFileName, string password, bool isSingleFile, string tempDir)
+    public LocalShapeLibraryArchive(string archiveFileName, string password, bool isSingleFile, string categoryFileExtension)
     {
         if (archiveFileName == null) throw new ArgumentNullException("archiveFileName");
-        if (tempDir == null) throw new ArgumentNullException("tempDir");
+        if (categoryFileExtension == null) throw new ArgumentNullException("categoryFileExtension");
 
-        this.tempDir = tempDir;
+        this.categoryFileExtension = categoryFileExtension;
         this.isSingleFile = isSingleFile;
         this.password = password;
 
@@ -72,7 +72,7 @@ internal sealed class LocalShapeLibraryArchive : IShapeLibraryArchive
             {
                 // In multi-file mode each category gets its own zip file next to the library file,
                 // with a unique name so existing categories are never overwritten.
-                var destFile = Utils.GenerateUniqueFileName(conf.Name, tempDir, Path.GetDirectoryName(_archive.FilePath), string.Empty);
+                var destFile = Utils.GenerateUniqueFileName(conf.Name, categoryFileExtension, Path.GetDirectoryName(_archive.FilePath), string.Empty);
 
                 // Passing the shared sync root keeps the new category file under the same lock as
                 // the library.
@@ -103,7 +103,7 @@ internal sealed class LocalShapeLibraryArchive : IShapeLibraryArchive
                 var archiveDirectory = Path.GetDirectoryName(_archive.FilePath);
 
                 if (Directory.Exists(archiveDirectory))
-                    libraryArchiveFileNames = Directory.GetFiles(archiveDirectory, "*" + tempDir).Where(x =>
+                    libraryArchiveFileNames = Directory.GetFiles(archiveDirectory, "*" + categoryFileExtension).Where(x =>
                     {
                         var name = Path.GetFileName(x);
                         return name != "config.json";

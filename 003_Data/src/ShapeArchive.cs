@@ -17,7 +17,7 @@ internal sealed class ShapeArchive : IShapeArchive
 
     private ICategoryArchive categoryArchive;
 
-    private IConfigRepository<IShapeConfig> confiRepository;
+    private IConfigRepository<IShapeConfig> configRepository;
 
     internal ShapeArchive(ArchiveFile zipFile, ICategoryArchive categoryArchive, string directory, IConfigRepository<IShapeConfig> configRepository)
     {
@@ -40,7 +40,7 @@ internal sealed class ShapeArchive : IShapeArchive
         this.zipFile = zipFile;
         this.categoryArchive = categoryArchive;
         this.directory = directory;
-        this.confiRepository = configRepository;
+        this.configRepository = configRepository;
     }
 
     public string ArchiveFileName
@@ -122,7 +122,7 @@ internal sealed class ShapeArchive : IShapeArchive
                 {
                     throw new FileNotFoundException(string.Format("Shape config '{0}' doesn't exist.", entryName));
                 }
-                result = this.confiRepository.Load(stream);
+                result = this.configRepository.Load(stream);
             }
         }
         return result;
@@ -136,7 +136,7 @@ internal sealed class ShapeArchive : IShapeArchive
             this.RenameDirectory(shapeConfig.Name);
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                this.confiRepository.Save(shapeConfig, memoryStream);
+                this.configRepository.Save(shapeConfig, memoryStream);
                 string fileName = this.Directory + this.zipFile.GetDirectorySeparator() + "config.xml";
                 this.zipFile.AddEntryFromStream(fileName, memoryStream);
             }
@@ -211,7 +211,7 @@ internal sealed class ShapeArchive : IShapeArchive
                 // category doesn't overwrite the source.
                 string directory = ZipNameHelper.MakeUniqueName(destZip, shapeConfig.Name, destCategory.ShapesDirectory, null);
                 this.zipFile.ImportEntries(this.Directory, destCategory.ShapesDirectory + this.zipFile.GetDirectorySeparator() + directory, destZip, null);
-                result = new ShapeArchive(destZip, destCategory, directory, this.confiRepository);
+                result = new ShapeArchive(destZip, destCategory, directory, this.configRepository);
             }
             return result;
         }

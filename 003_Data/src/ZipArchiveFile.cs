@@ -96,19 +96,19 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
 
     public override void AddEntryFromStream(string fileName, Stream content)
     {
-        MoveToFileDirectory(Path.GetDirectoryName(_fn));
+        ThrowIfFasooDrmInstalled(Path.GetDirectoryName(_fn));
         base.AddEntryFromStream(fileName, content);
     }
 
     public override void RemoveEntry(string fileName)
     {
-        MoveToFileDirectory(Path.GetDirectoryName(_fn));
+        ThrowIfFasooDrmInstalled(Path.GetDirectoryName(_fn));
         base.RemoveEntry(fileName);
     }
 
     public override void RenameEntries(string oldFileName, string newFileName)
     {
-        MoveToFileDirectory(Path.GetDirectoryName(_fn));
+        ThrowIfFasooDrmInstalled(Path.GetDirectoryName(_fn));
         base.RenameEntries(oldFileName, newFileName);
     }
 
@@ -117,13 +117,13 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
         // Imports are checked against the destination archive's directory when that archive is a
         // zip file, because that is where the write happens.
         if (destArchive == null || destArchive is ZipArchiveFile)
-            MoveToFileDirectory(Path.GetDirectoryName(destArchive == null ? _fn : ((ZipArchiveFile)destArchive)._fn));
+            ThrowIfFasooDrmInstalled(Path.GetDirectoryName(destArchive == null ? _fn : ((ZipArchiveFile)destArchive)._fn));
         base.ImportEntries(entryName, destDirectory, destArchive, progressDelegate);
     }
 
     public override void RemoveEntries(string entryName)
     {
-        MoveToFileDirectory(Path.GetDirectoryName(_fn));
+        ThrowIfFasooDrmInstalled(Path.GetDirectoryName(_fn));
         base.RemoveEntries(entryName);
     }
 
@@ -149,7 +149,7 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
             }
         else
         {
-            MoveToFileDirectory(Path.GetDirectoryName(_fn));
+            ThrowIfFasooDrmInstalled(Path.GetDirectoryName(_fn));
             base.CopyFile(sourceFile, newFileEntryName);
         }
     }
@@ -180,7 +180,7 @@ internal sealed class ZipArchiveFile : ZipStore, IArchiveFile, ArchiveFile
     /// password-protected zip in archiveDir and reading back its header; a match with the agent's
     /// marker text means files are being rewritten on save.
     /// </summary>
-    private static void MoveToFileDirectory(string archiveDir)
+    private static void ThrowIfFasooDrmInstalled(string archiveDir)
     {
         lock (fasooDrmState.LockToken)
         {

@@ -29,7 +29,7 @@ internal abstract class ZipStore : ArchiveFile
     /// Bytes of entries added to Archive since the last save; compared with StagedSizeLimit and
     /// reset to zero whenever the archive is saved.
     /// </summary>
-    private long _newEntries;
+    private long _stagedBytes;
     private object _locker;
     /// <summary>
     /// False while Archive holds added entries not yet written; every operation that reads or lists
@@ -72,7 +72,7 @@ internal abstract class ZipStore : ArchiveFile
                 Archive = CreateZip();
                 IsArchiveOpen = true;
 
-                _newEntries = 0;
+                _stagedBytes = 0;
             }
         }
     }
@@ -113,7 +113,7 @@ internal abstract class ZipStore : ArchiveFile
                     }
 
                     _saved = true;
-                    _newEntries = 0;
+                    _stagedBytes = 0;
                 }
 
                 Archive.Dispose();
@@ -143,7 +143,7 @@ internal abstract class ZipStore : ArchiveFile
 
                 // With no open archive, or when staging this stream would pass the size limit, the
                 // entry is written to disk now instead of being staged.
-                if (!IsArchiveOpen || _newEntries + stream.Length > StagedSizeLimit)
+                if (!IsArchiveOpen || _stagedBytes + stream.Length > StagedSizeLimit)
                 {
                     z.UpdateEntry(path, stream);
                     z.Save();
@@ -159,7 +159,7 @@ internal abstract class ZipStore : ArchiveFile
                     }
 
                     _saved = true;
-                    _newEntries = 0;
+                    _stagedBytes = 0;
                 }
                 else
                 {
@@ -171,7 +171,7 @@ internal abstract class ZipStore : ArchiveFile
                     z.UpdateEntry(path, copy);
 
                     _saved = false;
-                    _newEntries += copy.Length;
+                    _stagedBytes += copy.Length;
                 }
             }
             finally
@@ -210,7 +210,7 @@ internal abstract class ZipStore : ArchiveFile
                     }
 
                     _saved = true;
-                    _newEntries = 0;
+                    _stagedBytes = 0;
                 }
 
                 // process with zip
@@ -262,7 +262,7 @@ internal abstract class ZipStore : ArchiveFile
                     }
 
                     _saved = true;
-                    _newEntries = 0;
+                    _stagedBytes = 0;
                 }
 
                 ZipEntry entry = z[path];
@@ -282,7 +282,7 @@ internal abstract class ZipStore : ArchiveFile
                     }
 
                     _saved = true;
-                    _newEntries = 0;
+                    _stagedBytes = 0;
                 }
             }
             finally
@@ -309,7 +309,7 @@ internal abstract class ZipStore : ArchiveFile
                 Archive.Save();
                 Archive.Dispose();
                 _saved = true;
-                _newEntries = 0;
+                _stagedBytes = 0;
 
                 Archive = CreateZip();
             }
@@ -392,7 +392,7 @@ internal abstract class ZipStore : ArchiveFile
                         }
 
                         _saved = true;
-                        _newEntries = 0;
+                        _stagedBytes = 0;
                     }
 
                     // Entries are read from zx and written to zy; zy falls back to zx when both
@@ -510,7 +510,7 @@ internal abstract class ZipStore : ArchiveFile
                     }
 
                     _saved = true;
-                    _newEntries = 0;
+                    _stagedBytes = 0;
                 }
 
                 // Selects the folder's entries on all levels; a path with no entries leaves the
@@ -674,7 +674,7 @@ internal abstract class ZipStore : ArchiveFile
                         }
 
                         _saved = true;
-                        _newEntries = 0;
+                        _stagedBytes = 0;
                     }
 
                     // copy here

@@ -479,7 +479,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
             {
                 string category;
                 string categoryDirectory;
-                ICategoryArchive ICategoryArchive;
+                ICategoryArchive categoryArchive;
                 string directorySearch = directory.Replace("\\", "/") + zipArchive.GetDirectorySeparator() + "*" + zipArchive.GetDirectorySeparator() + "Config.plist";
                 foreach (string file in zipArchive.FindEntries(directorySearch))
                 {
@@ -505,8 +505,8 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
                             categoryDirectory = file.Substring(0, file.Length - 1 - 12);
                         }
 
-                        ICategoryArchive = new CategoryArchive(zipArchive, parentShapeLibraryArchive, parentCategoryArchive, categoryDirectory, categoryConfigRepository, shapeConfigRepository);
-                        categories.Add(ICategoryArchive);
+                        categoryArchive = new CategoryArchive(zipArchive, parentShapeLibraryArchive, parentCategoryArchive, categoryDirectory, categoryConfigRepository, shapeConfigRepository);
+                        categories.Add(categoryArchive);
                     }
                 }
             }
