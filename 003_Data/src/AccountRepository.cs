@@ -135,14 +135,11 @@ internal sealed class AccountRepository : IAccountRepository
 
 	public IRequest<string> AddAccount(string email, string name, string password)
 	{
-		string email2 = email;
-		string name2 = name;
-		string password2 = password;
 		return new DelegateRequest<string>(this.requestOptions, (ApiClient client) => client.Post<CreatedAccount>(new Uri(this.endpoints.GetAddAccountUrl()), new AccountInfo
 		{
-			EmailAddress = email2,
-			Name = name2,
-			Password = password2
+			EmailAddress = email,
+			Name = name,
+			Password = password
 		}, string.Empty, string.Empty).Id, 0.44999998807907104, 0.10000000149011612);
 	}
 
@@ -153,8 +150,7 @@ internal sealed class AccountRepository : IAccountRepository
 
 	public IRequest<IEnumerable<ShapeLibraryItem>> GetShapeLibraries(AccountCredentials accountCredentials)
 	{
-		AccountCredentials accountCredentials2 = accountCredentials;
-		return new DelegateRequest<IEnumerable<ShapeLibraryItem>>(this.requestOptions, (ApiClient client) => client.Get<List<ShapeLibraryItem>>(new Uri(this.endpoints.GetShapeLibrariesUrl()), accountCredentials2.Username, accountCredentials2.Password), 0.44999998807907104, 0.10000000149011612);
+		return new DelegateRequest<IEnumerable<ShapeLibraryItem>>(this.requestOptions, (ApiClient client) => client.Get<List<ShapeLibraryItem>>(new Uri(this.endpoints.GetShapeLibrariesUrl()), accountCredentials.Username, accountCredentials.Password), 0.44999998807907104, 0.10000000149011612);
 	}
 
 	protected static XmlDocument LoadConfig(string path)

@@ -369,16 +369,16 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
                 lock (this.GetStore().GetSyncRoot())
                 {
                     ICategoryConfig categoryConfig = this.LoadCategoryConfig();
-                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, ((double)0.01F), lastPercent);
+                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, 0.01F, lastPercent);
                     // The target library creates the category and picks its unique directory. The
                     // cast assumes AddCategory returns a CategoryArchive.
                     CategoryArchive newCategory = (CategoryArchive)shapeLibraryArchive.AddCategory(categoryConfig.Name, categoryConfig.LastModifiedBy);
-                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, ((double)0.02F), lastPercent);
+                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, 0.02F, lastPercent);
                     this.GetStore().ImportEntries(this.Directory, newCategory.Directory, newCategory.GetStore(), percent =>
                     {
                         // Import progress from 0 to 1 is mapped onto 0.02 to 1.0. For example, an
                         // import at 0.5 reports 0.02 + 0.49 = 0.51.
-                        lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, ((double)0.02F) + percent * ((double)0.98F), lastPercent);
+                        lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, 0.02F + percent * 0.98F, lastPercent);
                     });
                     lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, 1d, lastPercent);
                     return newCategory;
@@ -402,7 +402,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
                 {
                     ArchiveFile destinationZipArchive = categoryArchiveC.GetStore();
                     ICategoryConfig categoryConfig = this.LoadCategoryConfig();
-                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, ((double)0.01F), lastPercent);
+                    lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, 0.01F, lastPercent);
                     // Uniqueness is checked against the destination store, not this one, because
                     // the entries are written there.
                     string categoryDirectory = ZipNameHelper.MakeUniqueName(destinationZipArchive, categoryConfig.Name, categoryArchive.SubCategoriesDirectory, null);
@@ -410,7 +410,7 @@ namespace Lantevex.QuataTor.Data.ShapeLibrary.Local
                     {
                         // Here import progress maps onto 0.01 to 0.99. For example, 0.5 reports
                         // 0.50. The final call then jumps to 1.
-                        lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, ((double)0.01F) + percent * ((double)0.98F), lastPercent);
+                        lastPercent = ProgressDelegateExtensions.Invoke(onProgressCopy, 0.01F + percent * 0.98F, lastPercent);
                     });
 
                     // The destination category becomes the parent, so the new object's Directory
