@@ -69,11 +69,11 @@ internal sealed class OnlineShapeLibraryCollection : ShapeLibraryCollectionBase,
         this.savePreviewImages = savePreviewImages;
         this.saveDataFiles = saveDataFiles;
 
-        // One ShapeFilter over the repository creates both downloaders, and every library in this
+        // One FileDownloadManager over the repository creates both downloaders, and every library in this
         // collection shares them through CreateShapeLibrary.
-        ShapeFilter cache = new ShapeFilter(shapeLibraryRepository);
-        this.categoryDownloader = cache.CreateCategoryDownloader();
-        this.itemDownloader = cache.CreateItemDownloader();
+        FileDownloadManager downloadManager = new FileDownloadManager(shapeLibraryRepository);
+        this.categoryDownloader = downloadManager.CreateCategoryDownloader();
+        this.itemDownloader = downloadManager.CreateItemDownloader();
     }
     #endregion
 

@@ -52,10 +52,10 @@ internal sealed class RootCategoryImageQueue : RequestRunner, IDisposable, ICate
             _actions.Add(new KeyValuePair<OnlineCategory, Action>(category, () =>
             {
                 IRequest<System.IO.Stream> request = repository.GetRootCategoryIconFile(((OnlineShapeLibrary)category.ShapeLibrary).Id, category.Id, credentials);
-                // The subscription check is evaluated when the request runs, not when it is
+                // The abort check is evaluated when the request runs, not when it is
                 // queued.
-                Func<bool> hasSubscription = () => { var filter = manager as ShapeFilter; return filter != null && filter.mp(category); };
-                ExecuteRequest<System.IO.Stream>(category, request, hasSubscription, readAction, doneAction, error);
+                Func<bool> shouldAbortDownloadIcon = () => { var downloadManager = manager as FileDownloadManager; return downloadManager != null && downloadManager.ShouldAbortDownloadIcon(category); };
+                ExecuteRequest<System.IO.Stream>(category, request, shouldAbortDownloadIcon, readAction, doneAction, error);
             }));
         StartNextWork();
     }

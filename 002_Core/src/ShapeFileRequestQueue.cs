@@ -52,9 +52,9 @@ internal sealed class ShapeFileRequestQueue : RequestRunner, IItemDownloader, ID
             iconRequests.Add(new KeyValuePair<OnlineShape, Action>(item, delegate
             {
                 var request = repository.GetShapeIconFile(((OnlineShapeLibrary)item.Category.ShapeLibrary).Id, ((OnlineCategory)item.Category.RootCategory).Id, ((OnlineCategory)item.Category).GetCategoryPath(), item.GetShapeId(), accountCredentials);
-                // This predicate can be true only when the manager is a ShapeFilter and its mo
-                // returns true for the item. Any other manager gets false.
-                ExecuteRequest(item, request, () => { ShapeFilter shapeFilter = manager as ShapeFilter; return (shapeFilter != null) && shapeFilter.mo(item); }, onLoaded, onFinished, onError);
+                // This predicate can be true only when the manager is a FileDownloadManager and its
+                // ShouldAbortDownloadIcon returns true for the item. Any other manager gets false.
+                ExecuteRequest(item, request, () => { FileDownloadManager downloadManager = manager as FileDownloadManager; return (downloadManager != null) && downloadManager.ShouldAbortDownloadIcon(item); }, onLoaded, onFinished, onError);
             }));
         }
         StartNextWork();

@@ -6,7 +6,7 @@ using Lantevex.QuataTor.Data.ShapeLibrary.Online;
 /// Creates the download queues of an online collection, limits how many downloads run at once and lets listeners
 /// cancel queued icon downloads.
 /// </summary>
-internal sealed class ShapeFilter : IShapeLibraryManager
+internal sealed class FileDownloadManager : IShapeLibraryManager
 {
 	private readonly IShapeLibraryRepository _repository;
 	private ICategoryDownloader _categoryDownloader;
@@ -18,7 +18,7 @@ internal sealed class ShapeFilter : IShapeLibraryManager
 	private EventHandler<CancelItemEventArgs<OnlineShape>> _itemCancel;
 	private EventHandler<CancelItemEventArgs<OnlineCategory>> _categoryCancel;
 
-	public ShapeFilter(IShapeLibraryRepository repository)
+	public FileDownloadManager(IShapeLibraryRepository repository)
 	{
 		_repository = repository;
 	}
@@ -52,7 +52,7 @@ internal sealed class ShapeFilter : IShapeLibraryManager
 	/// <summary>
 	/// Asks the listeners whether the queued icon download of the shape is to be dropped.
 	/// </summary>
-	internal bool mo(OnlineShape shape)
+	internal bool ShouldAbortDownloadIcon(OnlineShape shape)
 	{
 		return IsCancelled(_itemCancel, shape);
 	}
@@ -60,7 +60,7 @@ internal sealed class ShapeFilter : IShapeLibraryManager
 	/// <summary>
 	/// Asks the listeners whether the queued icon download of the root category is to be dropped.
 	/// </summary>
-	internal bool mp(OnlineCategory category)
+	internal bool ShouldAbortDownloadIcon(OnlineCategory category)
 	{
 		return IsCancelled(_categoryCancel, category);
 	}
