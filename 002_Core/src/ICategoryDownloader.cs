@@ -17,7 +17,7 @@ internal interface ICategoryDownloader : IDisposable
 	/// <summary>
 	/// Each download reports through exactly one of the completion, cancel or error callbacks.
 	/// </summary>
-	void DownloadCategoryData(OnlineCategory category, Action<Stream> onCompleted, Action onCancelled, Action<Exception> onError, AccountCredentials accountCredentials);
+	void DownloadCategoryIcon(OnlineCategory category, Action<Stream> onCompleted, Action onCancelled, Action<Exception> onError, AccountCredentials accountCredentials);
 
-	void DownloadCategoryPreview(OnlineCategory category, Action<Stream> onCompleted, Action onCancelled, Action<Exception> onError, AccountCredentials accountCredentials);
+	void DownloadCategoryScreenshot(OnlineCategory category, Action<Stream> onCompleted, Action onCancelled, Action<Exception> onError, AccountCredentials accountCredentials);
 }

@@ -20,7 +20,7 @@ internal interface IItemDownloader : IDisposable
 	/// <summary>
 	/// Each download reports through exactly one of the completion, cancel or error callbacks.
 	/// </summary>
-	void DownloadItemData(OnlineShape shape, Action<Stream> onCompleted, Action onCancelled, Action<Exception> onError, AccountCredentials accountCredentials);
+	void DownloadItemIcon(OnlineShape shape, Action<Stream> onCompleted, Action onCancelled, Action<Exception> onError, AccountCredentials accountCredentials);
 
 	void DownloadItemPreview(OnlineShape shape, Action<Stream> onCompleted, Action onCancelled, Action<Exception> onError, AccountCredentials accountCredentials);
 

@@ -48,9 +48,9 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
 
     private readonly bool _saveDataFiles;
 
-    private bool _iconUpdateAfterUploadNeeded;
+    private bool _isIconDownloadInProgress;
 
-    private bool _screenshotUpdateAfterUploadNeeded;
+    private bool _isScreenshotDownloadInProgress;
 
     private bool _iconChanged;
 
@@ -132,14 +132,14 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
                 // download starts, so concurrent getters start at most one download. The getter
                 // returns the current image at once; the downloaded icon arrives later through
                 // UpdateProperty.
-                if (_iconUpdateAfterUploadNeeded || _iconHashOnline == null || _iconHash == _iconHashOnline)
+                if (_isIconDownloadInProgress || _iconHashOnline == null || _iconHash == _iconHashOnline)
                     return result;
-                _iconUpdateAfterUploadNeeded = true;
+                _isIconDownloadInProgress = true;
             }
             Logger.Verbose("Downloading icon for '{0}'", _id);
             // The flag is cleared only in the completion callback. If that callback is not called
             // after a failure, later reads do not retry until the flag is reset elsewhere.
-            _categoryDownloader.DownloadCategoryData(this, stream =>
+            _categoryDownloader.DownloadCategoryIcon(this, stream =>
             {
                 try
                 {
@@ -153,7 +153,7 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
             {
                 lock (SyncRoot)
                 {
-                    _iconUpdateAfterUploadNeeded = false;
+                    _isIconDownloadInProgress = false;
                 }
             }, ex =>
             {
@@ -174,12 +174,12 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
             {
                 // Same rule as for Icon: download only when an online screenshot hash is known,
                 // differs from the local one, and no download is already in flight.
-                if (_screenshotUpdateAfterUploadNeeded || _screenshotHashOnline == null || _screenshotHash == _screenshotHashOnline)
+                if (_isScreenshotDownloadInProgress || _screenshotHashOnline == null || _screenshotHash == _screenshotHashOnline)
                     return result;
-                _screenshotUpdateAfterUploadNeeded = true;
+                _isScreenshotDownloadInProgress = true;
             }
             Logger.Verbose("Downloading preview image for '{0}'", _id);
-            _categoryDownloader.DownloadCategoryPreview(this, stream =>
+            _categoryDownloader.DownloadCategoryScreenshot(this, stream =>
             {
                 try
                 {
@@ -193,7 +193,7 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
             {
                 lock (SyncRoot)
                 {
-                    _screenshotUpdateAfterUploadNeeded = false;
+                    _isScreenshotDownloadInProgress = false;
                 }
             }, ex =>
             {
@@ -219,7 +219,7 @@ internal sealed class OnlineCategory : CategoryBase, IOnlineCategory
         get
         {
             lock (SyncRoot)
-                return _screenshotUpdateAfterUploadNeeded;
+                return _isScreenshotDownloadInProgress;
         }
     }
 

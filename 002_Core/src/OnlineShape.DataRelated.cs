@@ -289,11 +289,11 @@ partial class OnlineShape
     internal void AbortPendingRequests()
     {
         List<IRequestBase> requests;
-        lock (_allRequests.LockToken)
+        lock (_isAborted.LockToken)
         {
             // The flag is set under the lock, so requests that start later refuse to run and this
             // snapshot misses none that registered earlier.
-            _allRequests.Value = true;
+            _isAborted.Value = true;
             requests = new List<IRequestBase>(_requests);
         }
 
@@ -334,7 +334,7 @@ partial class OnlineShape
                     _isIconDownloadInProgress = true;
                 }
                 Logger.Verbose("Starting asynchronous download of shape 'icon' property, shape id: {0}", _id);
-                _downloader.DownloadItemData(this,
+                _downloader.DownloadItemIcon(this,
                                              stream =>
                                                  {
                                                      try
@@ -644,11 +644,11 @@ partial class OnlineShape
         bool cancel = false;
         request = new Request<Image>(() =>
         {
-            lock (_allRequests.LockToken)
+            lock (_isAborted.LockToken)
             {
                 // Checked before registering, so a request started after an abort of all requests
                 // fails at once.
-                if (cancel || _allRequests.Value)
+                if (cancel || _isAborted.Value)
                     throw new RequestAbortedException();
                 _requests.Add(request);
             }
@@ -667,9 +667,9 @@ partial class OnlineShape
                             break;
                         }
                     }
-                    lock (_allRequests.LockToken)
+                    lock (_isAborted.LockToken)
                     {
-                        if (cancel || _allRequests.Value)
+                        if (cancel || _isAborted.Value)
                             throw new RequestAbortedException();
                     }
                     Thread.Sleep(1);
@@ -689,9 +689,9 @@ partial class OnlineShape
                             return icon;
                     }
 
-                    lock (_allRequests.LockToken)
+                    lock (_isAborted.LockToken)
                     {
-                        if (cancel || _allRequests.Value)
+                        if (cancel || _isAborted.Value)
                             throw new RequestAbortedException();
                     }
 
@@ -726,9 +726,9 @@ partial class OnlineShape
                         }
                     }
 
-                    lock (_allRequests.LockToken)
+                    lock (_isAborted.LockToken)
                     {
-                        if (cancel || _allRequests.Value)
+                        if (cancel || _isAborted.Value)
                             throw new RequestAbortedException();
                     }
 
@@ -740,9 +740,9 @@ partial class OnlineShape
                     if (mustDownload)
                     {
                         Logger.Verbose(SR.RSID_TRACE_SHAPE_DOWNLOAD_ASYNC, this.Name);
-                        lock (_allRequests.LockToken)
+                        lock (_isAborted.LockToken)
                         {
-                            if (cancel || _allRequests.Value)
+                            if (cancel || _isAborted.Value)
                                 throw new RequestAbortedException();
                         }
                         download =
@@ -773,14 +773,14 @@ partial class OnlineShape
             }
             finally
             {
-                lock (_allRequests.LockToken)
+                lock (_isAborted.LockToken)
                 {
                     _requests.Remove(request);
                 }
             }
         }, () =>
         {
-            lock (_allRequests.LockToken)
+            lock (_isAborted.LockToken)
             {
                 // Set under the same lock as the download is created, so an abort either sees the
                 // download and stops it or makes the next check throw.
@@ -806,9 +806,9 @@ partial class OnlineShape
         bool cancel = false;
         request = new Request<Image>(() =>
         {
-            lock (_allRequests.LockToken)
+            lock (_isAborted.LockToken)
             {
-                if (cancel || _allRequests.Value)
+                if (cancel || _isAborted.Value)
                     throw new RequestAbortedException();
                 _requests.Add(request);
             }
@@ -843,9 +843,9 @@ partial class OnlineShape
                     Logger.Verbose(SR.RSID_TRACE_SHAPE_DOWNLOAD_ASYNC, Name);
                     try
                     {
-                        lock (_allRequests.LockToken)
+                        lock (_isAborted.LockToken)
                         {
-                            if (cancel || _allRequests.Value)
+                            if (cancel || _isAborted.Value)
                                 throw new RequestAbortedException();
                             // The download is created under the request lock, so a concurrent
                             // abort cannot miss it.
@@ -873,14 +873,14 @@ partial class OnlineShape
             }
             finally
             {
-                lock (_allRequests.LockToken)
+                lock (_isAborted.LockToken)
                 {
                     _requests.Remove(request);
                 }
             }
         }, () =>
         {
-            lock (_allRequests.LockToken)
+            lock (_isAborted.LockToken)
             {
                 cancel = true;
                 if (download != null)
@@ -904,9 +904,9 @@ partial class OnlineShape
         bool cancel = false;
         request = new Request<Stream>(() =>
         {
-            lock (_allRequests.LockToken)
+            lock (_isAborted.LockToken)
             {
-                if (cancel || _allRequests.Value)
+                if (cancel || _isAborted.Value)
                     throw new RequestAbortedException();
                 _requests.Add(request);
             }
@@ -946,9 +946,9 @@ partial class OnlineShape
                     OnBeforeDataDownload();
                     try
                     {
-                        lock (_allRequests.LockToken)
+                        lock (_isAborted.LockToken)
                         {
-                            if (cancel || _allRequests.Value)
+                            if (cancel || _isAborted.Value)
                                 throw new RequestAbortedException();
                             download = _repository.GetShapeData(
                                 ((OnlineShapeLibrary) Category.ShapeLibrary).Id, ((OnlineCategory) Category.RootCategory).Id,
@@ -973,14 +973,14 @@ partial class OnlineShape
             }
             finally
             {
-                lock (_allRequests.LockToken)
+                lock (_isAborted.LockToken)
                 {
                     _requests.Remove(request);
                 }
             }
         }, () =>
         {
-            lock (_allRequests.LockToken)
+            lock (_isAborted.LockToken)
             {
                 cancel = true;
                 if (download != null)
@@ -1004,9 +1004,9 @@ partial class OnlineShape
             if (properties.Count == 0)
                 return new List<ShapeProperty>();
 
-            lock (_allRequests.LockToken)
+            lock (_isAborted.LockToken)
             {
-                if (cancel || _allRequests.Value)
+                if (cancel || _isAborted.Value)
                     throw new RequestAbortedException();
                 _requests.Add(request);
             }
@@ -1047,9 +1047,9 @@ partial class OnlineShape
                     if (properties.ContainsKey(ShapeProperty.EditShapeName))
                         shapeToUpdate.EditShapeName = (string) properties[ShapeProperty.EditShapeName];
 
-                    lock (_allRequests.LockToken)
+                    lock (_isAborted.LockToken)
                     {
-                        if (cancel || _allRequests.Value)
+                        if (cancel || _isAborted.Value)
                             throw new RequestAbortedException();
                         remoteRequest = _repository.UpdateShape(((OnlineShapeLibrary) Category.ShapeLibrary).Id,
                                                                 ((OnlineCategory) Category.RootCategory).Id,
@@ -1072,14 +1072,14 @@ partial class OnlineShape
             }
             finally
             {
-                lock (_allRequests.LockToken)
+                lock (_isAborted.LockToken)
                 {
                     _requests.Remove(request);
                 }
             }
         }, () =>
         {
-            lock (_allRequests.LockToken)
+            lock (_isAborted.LockToken)
             {
                 cancel = true;
                 if (remoteRequest != null)

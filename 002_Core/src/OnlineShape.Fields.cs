@@ -24,7 +24,7 @@ partial class OnlineShape
     /// Once true it is never reset in this class, so every later remote request on this shape is
     /// refused.
     /// </summary>
-    private readonly SynchronizedValue<bool> _allRequests = new SynchronizedValue<bool>(false);
+    private readonly SynchronizedValue<bool> _isAborted = new SynchronizedValue<bool>(false);
 
     /// <summary>
     /// Cached hashes are those reported by the server or last written; hashes computed from local

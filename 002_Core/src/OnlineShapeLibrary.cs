@@ -24,8 +24,8 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
 {
     private readonly IShapeLibraryRepository _repo;
     private readonly AccountCredentials _credentials;
-    private readonly ICategoryDownloader _workspace;
-    private readonly IItemDownloader _iconProvider;
+    private readonly ICategoryDownloader _categoryDownloader;
+    private readonly IItemDownloader _itemDownloader;
     private readonly bool _savePreviewImages;
     private readonly bool _saveDataFiles;
     private readonly bool _isDownloadCollection;
@@ -49,8 +49,8 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                             int trialShapesPerCategory,
                             IShapeLibraryArchive archive,
                             IShapeLibraryRepository shapeLibraryRepository,
-                            ICategoryDownloader workspace,
-                            IItemDownloader iconProvider,
+                            ICategoryDownloader categoryDownloader,
+                            IItemDownloader itemDownloader,
                             ICategoryCacheProvider categoryCache,
                             IShapeCacheProvider shapeCache,
                             bool isDownloadCollection,
@@ -60,14 +60,14 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                             : base(parent, trialShapesTotal, trialShapesPerCategory, archive, categoryCache, shapeCache, null)
     {
         if (shapeLibraryRepository == null) throw new ArgumentNullException("shapeLibraryRepository");
-        if (workspace == null) throw new ArgumentNullException("workspace");
-        if (iconProvider == null) throw new ArgumentNullException("iconProvider");
+        if (categoryDownloader == null) throw new ArgumentNullException("categoryDownloader");
+        if (itemDownloader == null) throw new ArgumentNullException("itemDownloader");
         if (credentials == null) throw new ArgumentNullException("credentials");
 
         _repo = shapeLibraryRepository;
-        _workspace = workspace;
-        workspace.Manager.AddItemCancelHandler(Workspace_ShapeRemoved);
-        _iconProvider = iconProvider;
+        _categoryDownloader = categoryDownloader;
+        categoryDownloader.Manager.AddItemCancelHandler(Manager_ItemCancel);
+        _itemDownloader = itemDownloader;
         _isDownloadCollection = isDownloadCollection;
 
         _credentials = credentials;
@@ -86,8 +86,8 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                             string id,
                             IShapeLibraryArchive archive,
                             IShapeLibraryRepository shapeLibraryRepository,
-                            ICategoryDownloader workspace,
-                            IItemDownloader iconProvider,
+                            ICategoryDownloader categoryDownloader,
+                            IItemDownloader itemDownloader,
                             ICategoryCacheProvider categoryCache,
                             IShapeCacheProvider shapeCache,
                             bool isDownloadCollection,
@@ -98,8 +98,8 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                                                 trialShapesPerCategory,
                                                 archive,
                                                 shapeLibraryRepository,
-                                                workspace,
-                                                iconProvider,
+                                                categoryDownloader,
+                                                itemDownloader,
                                                 categoryCache,
                                                 shapeCache,
                                                 isDownloadCollection,
@@ -205,7 +205,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
 
     public override void Dispose()
     {
-        _workspace.Manager.RemoveItemCancelHandler(Workspace_ShapeRemoved);
+        _categoryDownloader.Manager.RemoveItemCancelHandler(Manager_ItemCancel);
         CancelAllRequests();
         lock (SyncRoot)
         {
@@ -302,7 +302,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
     public override IRequest<bool> RemoveCategory(ICategory categoryItem)
     {
         Request<bool> removeRequest = null;
-        IRequest stream = null;
+        IRequest deleteRequest = null;
         bool isAbort = false;
 
         removeRequest = new Request<bool>(() =>
@@ -314,18 +314,18 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                     throw new RequestAbortedException();
                 }
 
-                stream = _repo.DeleteRootCategory(_id, ((OnlineCategory)categoryItem).Id, _credentials);
+                deleteRequest = _repo.DeleteRootCategory(_id, ((OnlineCategory)categoryItem).Id, _credentials);
                 _requests.Add(removeRequest);
             }
 
-            stream.Progress += (s, a) => removeRequest.OnProgress(a.Progress);
+            deleteRequest.Progress += (s, a) => removeRequest.OnProgress(a.Progress);
 
             SuspendUpdate();
             bool result;
             try
             {
                 ((OnlineCategory)categoryItem).AbortAll();
-                stream.Execute();
+                deleteRequest.Execute();
 
                 // This will remove the category (and all subcategories) locally and publish event.
                 result = base.RemoveCategory(categoryItem).Execute();
@@ -345,9 +345,9 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
             lock (_cancel.LockToken)
             {
                 isAbort = true;
-                if (stream != null)
+                if (deleteRequest != null)
                 {
-                    stream.Abort(false);
+                    deleteRequest.Abort(false);
                 }
             }
         });
@@ -569,7 +569,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
     public IRequest ValidatePassword()
     {
         Request p = null;
-        IRequest<ShapeLibraryEntity> workspace = null;
+        IRequest<ShapeLibraryEntity> getShapeLibraryRequest = null;
         bool cancel = false;
 
         p = new Request(() =>
@@ -582,15 +582,15 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                     throw new RequestAbortedException();
                 }
 
-                workspace = _repo.GetShapeLibrary(_id, _revision, GetShapeLibraryIncludeOptions.None, _credentials);
+                getShapeLibraryRequest = _repo.GetShapeLibrary(_id, _revision, GetShapeLibraryIncludeOptions.None, _credentials);
                 _requests.Add(p);
             }
-            workspace.Progress += (s, a) => p.OnProgress(a.Progress);
+            getShapeLibraryRequest.Progress += (s, a) => p.OnProgress(a.Progress);
 
             SuspendUpdate();
             try
             {
-                response = workspace.Execute();
+                response = getShapeLibraryRequest.Execute();
                 if (response.AccessRights != null)
                 {
                     ShapeLibraryAccessRights? rights = ParseAccessRights(response.AccessRights);
@@ -613,9 +613,9 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
             lock (_cancel.LockToken)
             {
                 cancel = true;
-                if (workspace != null)
+                if (getShapeLibraryRequest != null)
                 {
-                    workspace.Abort(false);
+                    getShapeLibraryRequest.Abort(false);
                 }
             }
         });
@@ -625,15 +625,15 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
     /// <summary>
     /// Downloads the archive of an online root category and imports it into the given shape library.
     /// </summary>
-    public IRequest<ICategory> DownloadRootCategory(ICategory category, IShapeLibrary shapeLiberary, bool overwrite)
+    public IRequest<ICategory> DownloadRootCategory(ICategory category, IShapeLibrary shapeLibrary, bool overwrite)
     {
         if (category == null)
         {
             throw new ArgumentNullException("category");
         }
-        if (shapeLiberary == null)
+        if (shapeLibrary == null)
         {
-            throw new ArgumentNullException("shapeLiberary");
+            throw new ArgumentNullException("shapeLibrary");
         }
 
         var onlineCategory = category as OnlineCategory;
@@ -680,7 +680,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
                             throw new RequestAbortedException();
                         }
 
-                        importRequest = shapeLiberary.ImportShapesFile(archiveStream, StringTable.Get(-456605698), ClearOnlineConfig, overwrite);
+                        importRequest = shapeLibrary.ImportShapesFile(archiveStream, StringTable.Get(-456605698), ClearOnlineConfig, overwrite);
                     }
                     importRequest.Progress += (s, a) => lastProgress = ProgressDelegateExtensions.Invoke(reportProgress, 0.88 + a.Progress * 0.11, lastProgress);
 
@@ -809,7 +809,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
 
     internal override CategoryBase CreateCategory(ICategoryArchive archive)
     {
-        return new OnlineCategory(this, archive, _repo, _credentials, _workspace, _iconProvider, CategoryCacheProvider, ShapeCacheProvider, _savePreviewImages, _saveDataFiles);
+        return new OnlineCategory(this, archive, _repo, _credentials, _categoryDownloader, _itemDownloader, CategoryCacheProvider, ShapeCacheProvider, _savePreviewImages, _saveDataFiles);
     }
 
     internal void CancelAllRequests()
@@ -1198,7 +1198,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
             {
                 // Changes inside a category bump the library's revision count too, which lets a
                 // running sync notice them.
-                onlineItem.AddChangedHandler(_items_BubbleHasManyChanged);
+                onlineItem.AddChangedHandler(Category_Changed);
             }
         }
         base.OnCategoryAdded(item);
@@ -1212,7 +1212,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
             var onlineItem = item as OnlineCategory;
             if (onlineItem != null)
             {
-                onlineItem.RemoveChangedHandler(_items_BubbleHasManyChanged);
+                onlineItem.RemoveChangedHandler(Category_Changed);
             }
         }
         base.OnCategoryRemoved(item);
@@ -1385,9 +1385,9 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
     }
 
     /// <summary>
-    /// Handle workspace shape removal
+    /// Lets the library's listeners cancel a shape's queued icon download.
     /// </summary>
-    private void Workspace_ShapeRemoved(object sender, CancelItemEventArgs<OnlineShape> e)
+    private void Manager_ItemCancel(object sender, CancelItemEventArgs<OnlineShape> e)
     {
         if (e.Item.Category.ShapeLibrary == this)
         {
@@ -1401,7 +1401,7 @@ internal sealed class OnlineShapeLibrary : ShapeLibraryBase, IOnlineShapeLibrary
         ScheduleUpdate(false);
     }
 
-    private void _items_BubbleHasManyChanged(object sender, EventArgs e)
+    private void Category_Changed(object sender, EventArgs e)
     {
         lock (SyncRoot)
         {

@@ -14,19 +14,19 @@ internal sealed class RootCategoryImageQueue : RequestRunner, IDisposable, ICate
     /// <summary>
     /// Icon downloads.
     /// </summary>
-    private readonly List<KeyValuePair<OnlineCategory, Action>> _actions = new List<KeyValuePair<OnlineCategory, Action>>();
+    private readonly List<KeyValuePair<OnlineCategory, Action>> _iconsQueue = new List<KeyValuePair<OnlineCategory, Action>>();
 
     /// <summary>
     /// Screenshot downloads, which take priority.
     /// </summary>
-    private readonly List<KeyValuePair<OnlineCategory, Action>> _userActions = new List<KeyValuePair<OnlineCategory, Action>>();
+    private readonly List<KeyValuePair<OnlineCategory, Action>> _screenshotsQueue = new List<KeyValuePair<OnlineCategory, Action>>();
 
     #endregion
 
     #region Functions
 
-    public RootCategoryImageQueue(IShapeLibraryManager application, IShapeLibraryRepository library)
-        : base(application, library)
+    public RootCategoryImageQueue(IShapeLibraryManager manager, IShapeLibraryRepository repository)
+        : base(manager, repository)
     {
     }
 
@@ -39,7 +39,7 @@ internal sealed class RootCategoryImageQueue : RequestRunner, IDisposable, ICate
         AbortRequests(category);
     }
 
-    public void DownloadCategoryData(OnlineCategory category, Action<System.IO.Stream> readAction,
+    public void DownloadCategoryIcon(OnlineCategory category, Action<System.IO.Stream> readAction,
         Action doneAction, Action<Exception> error, AccountCredentials credentials)
     {
         // Only root categories are accepted. Icon files are requested by root category id.
@@ -49,7 +49,7 @@ internal sealed class RootCategoryImageQueue : RequestRunner, IDisposable, ICate
         // Queue changes are made under syncRoot because CreateWork and OnCancelling read and
         // change the same lists.
         lock (syncRoot)
-            _actions.Add(new KeyValuePair<OnlineCategory, Action>(category, () =>
+            _iconsQueue.Add(new KeyValuePair<OnlineCategory, Action>(category, () =>
             {
                 IRequest<System.IO.Stream> request = repository.GetRootCategoryIconFile(((OnlineShapeLibrary)category.ShapeLibrary).Id, category.Id, credentials);
                 // The abort check is evaluated when the request runs, not when it is
@@ -60,11 +60,11 @@ internal sealed class RootCategoryImageQueue : RequestRunner, IDisposable, ICate
         StartNextWork();
     }
 
-    public void DownloadCategoryPreview(OnlineCategory category, Action<System.IO.Stream> readAction, 
+    public void DownloadCategoryScreenshot(OnlineCategory category, Action<System.IO.Stream> readAction, 
         Action doneAction, Action<Exception> error, AccountCredentials credentials)
     {
         lock (syncRoot)
-            _userActions.Add(new KeyValuePair<OnlineCategory, Action>(category, () =>
+            _screenshotsQueue.Add(new KeyValuePair<OnlineCategory, Action>(category, () =>
             {
                 IRequest<System.IO.Stream> request = repository.GetRootCategoryScreenshotFile(((OnlineShapeLibrary)category.ShapeLibrary).Id, category.Id, credentials);
                 // Screenshot requests always report no subscription.
@@ -78,16 +78,16 @@ internal sealed class RootCategoryImageQueue : RequestRunner, IDisposable, ICate
     {
         Action action = null;
         lock (syncRoot)
-            if (_userActions.Count > 0)
+            if (_screenshotsQueue.Count > 0)
             {
-                var _user = _userActions[0];
+                var _user = _screenshotsQueue[0];
                 action = _user.Value;
-                _userActions.RemoveAt(0);
+                _screenshotsQueue.RemoveAt(0);
             }
-            else if (_actions.Count > 0)
+            else if (_iconsQueue.Count > 0)
             {
-                action = _actions[0].Value;
-                _actions.RemoveAt(0);
+                action = _iconsQueue[0].Value;
+                _iconsQueue.RemoveAt(0);
             }
 
         // A null result means both queues are empty.
@@ -101,13 +101,13 @@ internal sealed class RootCategoryImageQueue : RequestRunner, IDisposable, ICate
             {
                 // Keys are compared by reference, so only entries queued with this same category
                 // instance are removed.
-                _actions.RemoveAll(p => p.Key == key);
-                _userActions.RemoveAll(p => p.Key == key);
+                _iconsQueue.RemoveAll(p => p.Key == key);
+                _screenshotsQueue.RemoveAll(p => p.Key == key);
             }
             else
             {
-                _actions.Clear();
-                _userActions.Clear();
+                _iconsQueue.Clear();
+                _screenshotsQueue.Clear();
             }
     }
 

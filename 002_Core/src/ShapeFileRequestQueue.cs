@@ -45,7 +45,7 @@ internal sealed class ShapeFileRequestQueue : RequestRunner, IItemDownloader, ID
         StartNextWork();
     }
 
-    public void DownloadItemData(OnlineShape item, Action<Stream> onLoaded, Action onFinished, Action<Exception> onError, AccountCredentials accountCredentials)
+    public void DownloadItemIcon(OnlineShape item, Action<Stream> onLoaded, Action onFinished, Action<Exception> onError, AccountCredentials accountCredentials)
     {
         lock (syncRoot)
         {
