@@ -26,24 +26,24 @@ internal sealed class ShapeContextMenu : IDisposable
     /// <summary>
     /// Элемент управления, на котором отображается меню.
     /// </summary>
-    private BusyIndicator _сompositionControl;
+    private BusyIndicator _compositionControl;
 
     #region ".ctor"
 
     /// <summary>
     /// Конструктор класса.
     /// </summary>
-    /// <exception cref="System.ArgumentNullException"><paramref name="сompositionControl"/> равно null.</exception>
-    /// <param name="сompositionControl">Элемент управления для отображения меню.</param>
-    public ShapeContextMenu(BusyIndicator сompositionControl)
+    /// <exception cref="System.ArgumentNullException"><paramref name="compositionControl"/> равно null.</exception>
+    /// <param name="compositionControl">Элемент управления для отображения меню.</param>
+    public ShapeContextMenu(BusyIndicator compositionControl)
     {
         // The control is required because ShowAt positions the menu relative to it.
-        if (сompositionControl == null)
+        if (compositionControl == null)
         {
-            throw new ArgumentNullException("сompositionControl");
+            throw new ArgumentNullException("compositionControl");
         }
 
-        _сompositionControl = сompositionControl;
+        _compositionControl = compositionControl;
 
         // Layout is suspended while items are created and added, and resumed at the end of the
         // constructor. This avoids relayout on every AddRange entry.
@@ -863,7 +863,7 @@ internal sealed class ShapeContextMenu : IDisposable
         // Every item's Enabled and Visible state is set above, before the menu is shown. So
         // listeners can veto items through the cancelling events, and the menu never opens with a
         // stale state left over from a previous shape.
-        _contextMenu.Show(_сompositionControl, point);
+        _contextMenu.Show(_compositionControl, point);
     }
 
     #endregion
