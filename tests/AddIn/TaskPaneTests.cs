@@ -102,7 +102,7 @@ namespace Lantevex.QuataTor.Tests.AddIn
                 // As a click on the library's tab does: under Mono this re-entered the pane until the stack ran out.
                 navigator.SelectedPage = navigator.Pages[0];
 
-                Assert.True(WaitFor(() => All<ShapeLibraryPanel2>(taskPane).Any(v => v.ContainsFocus)));
+                Assert.True(WaitFor(() => All<ShapeLibraryViewControl>(taskPane).Any(v => v.ContainsFocus)));
                 // The pane gave the Shared tab its online collection: Create is offered at once.
                 Assert.True(All<KryptonButton>(All<SharedShapesView>(taskPane).Single()).Single(b => b.Text == Strings.ShapeLibraryCreateButton).Enabled);
             }

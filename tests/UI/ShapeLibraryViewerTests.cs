@@ -34,9 +34,9 @@ namespace Lantevex.QuataTor.Tests.UI
             renderer.Dispose();
         }
 
-        private ShapeLibraryPanel2 ShowViewer()
+        private ShapeLibraryViewControl ShowViewer()
         {
-            ShapeLibraryPanel2 viewer = new ShapeLibraryPanel2(renderer.GetOverlay());
+            ShapeLibraryViewControl viewer = new ShapeLibraryViewControl(renderer.GetOverlay());
             viewer.Dock = DockStyle.Fill;
             form.Controls.Add(viewer);
             form.Show();
@@ -82,8 +82,8 @@ namespace Lantevex.QuataTor.Tests.UI
             Assert.Equal("Star", category.Shapes[0].Name);
 
             // The menu of a category that holds no shape offers Paste (item 2) once a shape is copied.
-            BusyIndicator indicator = ((ShapeLibraryPanel2)typeof(ShapeLibraryTaskPane).GetMethod("GetShapeLibraryViewControl",
-                BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(IShapeLibrary) }, null).Invoke(pane, new object[] { library })).GetLoadingForm();
+            BusyIndicator indicator = ((ShapeLibraryViewControl)typeof(ShapeLibraryTaskPane).GetMethod("GetShapeLibraryViewControl",
+                BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(IShapeLibrary) }, null).Invoke(pane, new object[] { library })).GetViewer();
             ContextMenuStrip strip = (ContextMenuStrip)typeof(BusyIndicator).GetField("categoryMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(indicator);
             Action showMenu = () =>
             {
@@ -105,8 +105,8 @@ namespace Lantevex.QuataTor.Tests.UI
         public void SearchShowsTheShapesWhoseNameTagsOrCategoryMatchEveryTerm()
         {
             ICategory category = library.Add("Arrows", "red circle|round", "blue square");
-            ShapeLibraryPanel2 viewer = ShowViewer();
-            BusyIndicator indicator = viewer.GetLoadingForm();
+            ShapeLibraryViewControl viewer = ShowViewer();
+            BusyIndicator indicator = viewer.GetViewer();
             CategoryControl control = indicator.GetCategoryControl(category);
             Func<string, string[]> shown = text =>
             {
@@ -128,7 +128,7 @@ namespace Lantevex.QuataTor.Tests.UI
             ICategory first = library.Add("A", "1", "2", "3", "4", "5", "6");
             ICategory second = library.Add("B", "1", "2", "3", "4", "5", "6");
             ICategory third = library.Add("C", "1", "2");
-            BusyIndicator indicator = ShowViewer().GetLoadingForm();
+            BusyIndicator indicator = ShowViewer().GetViewer();
             Func<ICategory, bool[]> available = category =>
                 category.Shapes.Select(shape => indicator.GetCategoryControl(category).GetShapeControl(shape).IsAvailable()).ToArray();
 
@@ -145,8 +145,8 @@ namespace Lantevex.QuataTor.Tests.UI
         public void OrderLinkShowsAsSoonAsWorkLeavesAShapeLockedAndHidesWhenNoneIs()
         {
             ICategory category = library.Add("A", "1", "2", "3", "4");
-            ShapeLibraryPanel2 viewer = ShowViewer();
-            BusyIndicator indicator = viewer.GetLoadingForm();
+            ShapeLibraryViewControl viewer = ShowViewer();
+            BusyIndicator indicator = viewer.GetViewer();
             KryptonLinkLabel orderLink = viewer.Controls.OfType<KryptonLinkLabel>().Single();
             Assert.False(orderLink.Visible);
 
@@ -165,7 +165,7 @@ namespace Lantevex.QuataTor.Tests.UI
             limited.LastModifiedBy = unlimited.LastModifiedBy = CategoryPropertyValues.LANTEVEX_ADD_IN_OWNER;
             limited.TrialShapesPerCategory = 5;
             unlimited.TrialShapesPerCategory = -1;
-            BusyIndicator indicator = ShowViewer().GetLoadingForm();
+            BusyIndicator indicator = ShowViewer().GetViewer();
             Func<ICategory, int> available = category =>
                 category.Shapes.Count(shape => indicator.GetCategoryControl(category).GetShapeControl(shape).IsAvailable());
 
@@ -177,9 +177,9 @@ namespace Lantevex.QuataTor.Tests.UI
         public void ShapeMenuFollowsTheReadOnlyStateAndThePanesVetoes()
         {
             ICategory category = library.Add("A", "one");
-            ShapeLibraryPanel2 viewer = ShowViewer();
-            ShapeContextMenu menu = viewer.GetLoadingForm().GetShapeMenu();
-            TrialShapeControl tile = viewer.GetLoadingForm().GetCategoryControl(category).GetShapeControl(category.Shapes[0]);
+            ShapeLibraryViewControl viewer = ShowViewer();
+            ShapeContextMenu menu = viewer.GetViewer().GetShapeMenu();
+            TrialShapeControl tile = viewer.GetViewer().GetCategoryControl(category).GetShapeControl(category.Shapes[0]);
             ContextMenuStrip strip = (ContextMenuStrip)typeof(ShapeContextMenu).GetField("_contextMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
             Func<int, bool> enabled = index => strip.Items[index].Enabled;
             // Items: 0 add, 1 add shapes, 2 update, 4 add to slide, 6 cut, 7 copy, 8 paste, 10 rename, 11 remove.

@@ -73,7 +73,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
         private ButtonTablePanel mainTablePanel;
         private KryptonPage kryptonPage;
         private ButtonTablePanel sharedShapesTablePanel;
-        private SharedShapesView _shapeLibraryViewControl;
+        private SharedShapesView _sharedShapesView;
         private ToolStripMenuItem _addUserMenuItem;
         private ToolStripSeparator toolStripSeparatorUser;
         private KryptonWrapLabel _addLibraryLinkLabel;
@@ -111,8 +111,8 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             dragController.AddDroppedHandler(OnShapePanelViewerDropRequested);
             dragController.AddDragEndedHandler(OnShapePanelViewerDragEnd);
 
-            _shapeLibraryViewControl.AddItemAddedHandler(form_ItemAdded);
-            _shapeLibraryViewControl.AddShowingMessageHandler(form_ShowingMessage);
+            _sharedShapesView.AddItemAddedHandler(form_ItemAdded);
+            _sharedShapesView.AddShowingMessageHandler(form_ShowingMessage);
 
             UpdateTrixlets();
         }
@@ -253,11 +253,11 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
         {
             get
             {
-                return _shapeLibraryViewControl.GetAccountManager();
+                return _sharedShapesView.GetAccountManager();
             }
             set
             {
-               _shapeLibraryViewControl.SetAccountManager(value);
+               _sharedShapesView.SetAccountManager(value);
             }
         }
 
@@ -273,7 +273,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
                 {
                     isActivated = value;
 
-                    foreach (ShapeLibraryPanel2 viewer in GetShapeLibraryViewControls())
+                    foreach (ShapeLibraryViewControl viewer in GetShapeLibraryViewControls())
                     {
                         viewer.SetCanAddShapeToSlide(isActivated);
                     }
@@ -598,7 +598,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
         /// </summary>
         private void UpdateOnlineShapeLibraryPages()
         {
-            _shapeLibraryViewControl.SetOnlineShapeLibraries(onlineShapeLibraries);
+            _sharedShapesView.SetOnlineShapeLibraries(onlineShapeLibraries);
 
             if (onlineShapeLibraries != null)
             {
@@ -828,7 +828,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             page.Text = library.Name;
             page.Size = new Size(312, 350);
 
-            ShapeLibraryPanel2 viewer = new ShapeLibraryPanel2(renderer.GetOverlay());
+            ShapeLibraryViewControl viewer = new ShapeLibraryViewControl(renderer.GetOverlay());
             viewer.Dock = DockStyle.Fill;
             viewer.SetShapeLibrary(library);
             viewer.SetCanAddShapeToSlide(isActivated);
@@ -932,16 +932,16 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
 
             if (sourceLibrary != destinationLibrary)
             {
-                ShapeLibraryPanel2 viewer = GetShapeLibraryViewControl(sourceLibrary);
+                ShapeLibraryViewControl viewer = GetShapeLibraryViewControl(sourceLibrary);
 
                 if (viewer != null)
                 {
-                    BusyIndicator loadingForm = viewer.GetLoadingForm();
+                    BusyIndicator shapeViewer = viewer.GetViewer();
 
-                    if (loadingForm != null)
+                    if (shapeViewer != null)
                     {
-                        loadingForm.ShowLoading(busy);
-                        loadingForm.UseWaitCursor = busy;
+                        shapeViewer.ShowLoading(busy);
+                        shapeViewer.UseWaitCursor = busy;
                     }
                 }
             }
@@ -1065,19 +1065,19 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
                 {
                     var viewer = GetShapeLibraryViewControl(selectedLibrary);
 
-                    BusyIndicator progressForm = null;
+                    BusyIndicator shapeViewer = null;
                     if (viewer != null)
                     {
-                        progressForm = viewer.GetLoadingForm();
+                        shapeViewer = viewer.GetViewer();
                     }
 
                     IRequest<bool> request = onlineShapeLibraries.RemoveShapeLibraryCompletely(selectedLibrary);
 
                     try
                     {
-                        if (progressForm != null)
+                        if (shapeViewer != null)
                         {
-                            progressForm.SetWork(
+                            shapeViewer.SetWork(
                                 request,
                                 Strings.RemoveShapeLibraryStatus,
                                 Strings.RemoveShapeLibraryFailure,
@@ -1189,17 +1189,17 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             return null;
         }
 
-        private ShapeLibraryPanel2 GetShapeLibraryViewControl(KryptonPage page)
+        private ShapeLibraryViewControl GetShapeLibraryViewControl(KryptonPage page)
         {
             if (page.Controls.Count > 0)
             {
-                return page.Controls[0] as ShapeLibraryPanel2;
+                return page.Controls[0] as ShapeLibraryViewControl;
             }
 
             return null;
         }
 
-        private ShapeLibraryPanel2 GetShapeLibraryViewControl(IShapeLibrary library)
+        private ShapeLibraryViewControl GetShapeLibraryViewControl(IShapeLibrary library)
         {
             KryptonPage page;
             if (libraryPages.TryGetValue(library, out page))
@@ -1210,11 +1210,11 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             return null;
         }
 
-        private IEnumerable<ShapeLibraryPanel2> GetShapeLibraryViewControls()
+        private IEnumerable<ShapeLibraryViewControl> GetShapeLibraryViewControls()
         {
-            List<ShapeLibraryPanel2> result = new List<ShapeLibraryPanel2>();
+            List<ShapeLibraryViewControl> result = new List<ShapeLibraryViewControl>();
 
-            ShapeLibraryPanel2 viewer;
+            ShapeLibraryViewControl viewer;
 
             foreach (KeyValuePair<IShapeLibrary, KryptonPage> pair in libraryPages)
             {
@@ -1229,7 +1229,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             return result;
         }
 
-        private ShapeLibraryPanel2 GetSelectedShapeLibraryViewControl()
+        private ShapeLibraryViewControl GetSelectedShapeLibraryViewControl()
         {
             KryptonPage page = kryptonNavigatorMain.SelectedPage;
             if (page != null)
@@ -1264,7 +1264,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
         /// Only a changed name is sent as a property update. If the update fails, the method
         /// returns without refocusing the pane.
         /// </summary>
-        private void ShowShapeLibraryProperties(ShapeLibraryPanel2 viewer)
+        private void ShowShapeLibraryProperties(ShapeLibraryViewControl viewer)
         {
             IOnlineShapeLibrary shapeLibrary = viewer.GetShapeLibrary() as IOnlineShapeLibrary;
 
@@ -1328,7 +1328,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
 
         private void ShapeLibrarySettingsMenuItem_Click(object sender, EventArgs e)
         {
-            ShapeLibraryPanel2 viewer = GetSelectedShapeLibraryViewControl();
+            ShapeLibraryViewControl viewer = GetSelectedShapeLibraryViewControl();
 
             if (viewer != null)
             {
@@ -1347,7 +1347,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
 
         private void kryptonSearchTextBox_TextChanged(object sender, EventArgs e)
         {
-            ShapeLibraryPanel2 viewer = GetSelectedShapeLibraryViewControl();
+            ShapeLibraryViewControl viewer = GetSelectedShapeLibraryViewControl();
 
             if (viewer != null)
             {
@@ -1362,7 +1362,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
         /// </summary>
         private void kryptonNavigatorMain_SelectedPageChanged(object sender, EventArgs e)
         {
-            ShapeLibraryPanel2 viewer = GetSelectedShapeLibraryViewControl();
+            ShapeLibraryViewControl viewer = GetSelectedShapeLibraryViewControl();
 
             if (viewer != null)
             {
@@ -1371,7 +1371,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             }
             else if (kryptonNavigatorMain.SelectedPage == kryptonPage)
             {
-                _shapeLibraryViewControl.Select();
+                _sharedShapesView.Select();
             }
 
             selectedLibrary.Value = GetSelectedShapeLibrary();
@@ -1422,7 +1422,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             {
                 kryptonNavigatorMain.Pages.Remove(page);
 
-                ShapeLibraryPanel2 viewer = GetShapeLibraryViewControl(page);
+                ShapeLibraryViewControl viewer = GetShapeLibraryViewControl(page);
 
                 if (viewer != null)
                 {
@@ -1509,7 +1509,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
 
                     if (e.Cancel)
                     {
-                        ShapeLibraryPanel2 viewer = GetShapeLibraryViewControl(library);
+                        ShapeLibraryViewControl viewer = GetShapeLibraryViewControl(library);
 
                         if (viewer != null)
                         {
@@ -1729,7 +1729,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
         /// </summary>
         private void viewer_PasteShapeRequesting(object sender, CancelEventArgs e)
         {
-            ShapeLibraryPanel2 viewer = sender as ShapeLibraryPanel2;
+            ShapeLibraryViewControl viewer = sender as ShapeLibraryViewControl;
 
             if (viewer != null)
             {
@@ -1758,10 +1758,10 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
                 if (isAvailable &&
                     shape.Category.ShapeLibrary is IOnlineShapeLibrary)
                 {
-                    var loadingForm = e.GetShapeControl().GetParentControl() as BusyIndicator;
-                    if (loadingForm != null)
+                    var shapeViewer = e.GetShapeControl().GetParentControl() as BusyIndicator;
+                    if (shapeViewer != null)
                     {
-                        loadingForm.ShowLoading(true);
+                        shapeViewer.ShowLoading(true);
                     }
                     try
                     {
@@ -1769,9 +1769,9 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
                     }
                     finally
                     {
-                        if (loadingForm != null)
+                        if (shapeViewer != null)
                         {
-                            loadingForm.ShowLoading(false);
+                            shapeViewer.ShowLoading(false);
                         }
                     }
                 }
@@ -1816,7 +1816,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
         {
             if (e.KeyCode == Keys.Enter)
             {
-                ShapeLibraryPanel2 viewer = GetSelectedShapeLibraryViewControl();
+                ShapeLibraryViewControl viewer = GetSelectedShapeLibraryViewControl();
                 if (viewer != null)
                 {
                     e.Handled = viewer.AddSelectedShape();
@@ -1828,7 +1828,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             }
             else if (e.KeyCode == Keys.Escape && kryptonSearchTextBox.Text == string.Empty)
             {
-                ShapeLibraryPanel2 viewer = GetSelectedShapeLibraryViewControl();
+                ShapeLibraryViewControl viewer = GetSelectedShapeLibraryViewControl();
                 if (viewer != null)
                 {
                     viewer.Focus();
@@ -2083,7 +2083,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             this.kryptonPage = new KryptonPage();
             this.sharedShapesTablePanel = new ButtonTablePanel();
             this._addLibraryLinkLabel = new KryptonWrapLabel();
-            this._shapeLibraryViewControl = new SharedShapesView();
+            this._sharedShapesView = new SharedShapesView();
             this._shapeLibraryContextMenu.SuspendLayout();
             this.mainTablePanel.SuspendLayout();
             ((ISupportInitialize)(this.searchPanel)).BeginInit();
@@ -2289,7 +2289,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             this.sharedShapesTablePanel.ColumnCount = 1;
             this.sharedShapesTablePanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100F));
             this.sharedShapesTablePanel.Controls.Add(this._addLibraryLinkLabel, 0, 0);
-            this.sharedShapesTablePanel.Controls.Add(this._shapeLibraryViewControl, 0, 1);
+            this.sharedShapesTablePanel.Controls.Add(this._sharedShapesView, 0, 1);
             this.sharedShapesTablePanel.Dock = DockStyle.Top;
             this.sharedShapesTablePanel.Location = new Point(0, 0);
             this.sharedShapesTablePanel.Name = StringTable.GetString(1022589140);
@@ -2311,19 +2311,19 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
             this._addLibraryLinkLabel.Size = new Size(306, 42);
             this._addLibraryLinkLabel.Text = StringTable.GetString(1022589182);
             // 
-            // _shapeLibraryViewControl
+            // _sharedShapesView
             // 
-            this._shapeLibraryViewControl.SetAccountManager(null);
-            this._shapeLibraryViewControl.AutoSize = true;
-            this._shapeLibraryViewControl.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            this._shapeLibraryViewControl.BackColor = Color.Transparent;
-            this._shapeLibraryViewControl.Dock = DockStyle.Top;
-            this._shapeLibraryViewControl.Location = new Point(3, 45);
-            this._shapeLibraryViewControl.Name = StringTable.GetString(1022584810);
-            this._shapeLibraryViewControl.SetDisplayMode(SharedShapesView.DisplayMode.Default);
-            this._shapeLibraryViewControl.SetOnlineShapeLibraries(null);
-            this._shapeLibraryViewControl.Size = new Size(306, 120);
-            this._shapeLibraryViewControl.TabIndex = 0;
+            this._sharedShapesView.SetAccountManager(null);
+            this._sharedShapesView.AutoSize = true;
+            this._sharedShapesView.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            this._sharedShapesView.BackColor = Color.Transparent;
+            this._sharedShapesView.Dock = DockStyle.Top;
+            this._sharedShapesView.Location = new Point(3, 45);
+            this._sharedShapesView.Name = StringTable.GetString(1022584810);
+            this._sharedShapesView.SetDisplayMode(SharedShapesView.DisplayMode.Default);
+            this._sharedShapesView.SetOnlineShapeLibraries(null);
+            this._sharedShapesView.Size = new Size(306, 120);
+            this._sharedShapesView.TabIndex = 0;
             // 
             // ShapeLibraryTaskPane
             // 
@@ -2356,7 +2356,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane
 
         protected override void OnEnter(EventArgs e)
         {
-            ShapeLibraryPanel2 viewer = GetSelectedShapeLibraryViewControl();
+            ShapeLibraryViewControl viewer = GetSelectedShapeLibraryViewControl();
 
             if (viewer != null)
             {

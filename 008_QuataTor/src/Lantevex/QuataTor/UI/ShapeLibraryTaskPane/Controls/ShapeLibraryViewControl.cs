@@ -24,7 +24,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
     /// link. It turns the viewer's menu commands into model calls and asks the pane, through its
     /// events, for slide shapes and for vetoes.
     /// </summary>
-    internal sealed class ShapeLibraryPanel2 : UserControl
+    internal sealed class ShapeLibraryViewControl : UserControl
     {
         private readonly BusyIndicator viewer;
         private readonly KryptonLinkLabel orderLink = new KryptonLinkLabel();
@@ -41,7 +41,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
         private EventHandler<ItemRequestedEventArgs<string>> pasteShapeDataRequested;
         private EventHandler orderLinkClick;
 
-        public ShapeLibraryPanel2(IShapeCanvas canvas)
+        public ShapeLibraryViewControl(IShapeCanvas canvas)
         {
             viewer = new BusyIndicator(canvas);
             viewer.Dock = DockStyle.Fill;
@@ -76,7 +76,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
         public IShapeLibrary GetShapeLibrary() { return viewer.GetLibrary(); }
         public void SetShapeLibrary(IShapeLibrary library) { viewer.SetLibrary(library); }
         public void SetCanAddShapeToSlide(bool value) { canAddShapeToSlide = value; }
-        public BusyIndicator GetLoadingForm() { return viewer; }
+        public BusyIndicator GetViewer() { return viewer; }
         public void SetSearchText(string text) { viewer.SetFilter(text); }
         public void SelectCategory(ICategory category) { viewer.SelectCategory(category); }
 
