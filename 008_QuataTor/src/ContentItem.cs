@@ -50,7 +50,7 @@ internal interface ContentItem : IDisposable
     ContentItem FindNextFocusable(bool forward);
     ContentItem GetChildAt(Point location);
     IEnumerable<ContentItem> GetIntersectingWidgets(Rectangle bounds, bool recurseChildren);
-    bool IsDescendantOf(ContentItem descendant);
+    bool IsAncestorOf(ContentItem descendant);
 }
 
 /// <summary>

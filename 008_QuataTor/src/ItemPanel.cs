@@ -323,7 +323,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     }
 
 
-    public bool IsDescendantOf(ContentItem otherObject)
+    public bool IsAncestorOf(ContentItem otherObject)
     {
         if (otherObject == null)
             throw new ArgumentNullException("otherObject");
@@ -337,7 +337,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
             return true;
 
         // otherwise, recursively see if we're a higher level ancestor
-        return IsDescendantOf(otherObject.GetParent());
+        return IsAncestorOf(otherObject.GetParent());
     }
     #endregion
 
@@ -879,7 +879,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     protected void RaiseItemLeft(ContentItem item)
     {
         // If the focused item is leaving, find another item to take over the focus
-        if (FocusedItem == item || (FocusedItem != null && item.IsDescendantOf(FocusedItem)))
+        if (FocusedItem == item || (FocusedItem != null && item.IsAncestorOf(FocusedItem)))
         {
             ContentItem next = item;
             bool setForward = true;
@@ -897,7 +897,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
                     break;
                 }
                 // make sure we don't take an item that is leaving too
-                if (!item.IsDescendantOf(next) && next.CanReceiveFocus())
+                if (!item.IsAncestorOf(next) && next.CanReceiveFocus())
                     break;
             }
 

@@ -188,7 +188,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 			if (b != null)
 			{
 				ContentItem b2 = b.GetActiveChild();
-				if (b2 != null && IsDescendantOf(b2))
+				if (b2 != null && IsAncestorOf(b2))
 				{
 					return b2;
 				}
@@ -202,7 +202,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 			if (b != null)
 			{
 				ContentItem b2 = b.GetLastActiveChild();
-				if (b2 != null && IsDescendantOf(b2))
+				if (b2 != null && IsAncestorOf(b2))
 				{
 					return b2;
 				}
@@ -442,10 +442,10 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 		}
 
 		/// <summary>
-		/// Despite its name, returns true when the argument lies below this element, walking up the
-		/// argument's parent chain; the argument itself never counts.
+		/// Returns true when the argument lies below this element, walking up the argument's parent
+		/// chain; the argument itself never counts.
 		/// </summary>
-		public bool IsDescendantOf(ContentItem @descendant)
+		public bool IsAncestorOf(ContentItem @descendant)
 		{
 			if (@descendant == null)
 			{
@@ -462,7 +462,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 				return true;
 			}
 			
-			return IsDescendantOf(@descendant.GetParent());
+			return IsAncestorOf(@descendant.GetParent());
 		}
 
 		public void Suspend()
@@ -576,7 +576,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 			if (b != null)
 			{
 				ContentItem focusedElement = b.GetLastActiveChild();
-				if (focusedElement == @element || (focusedElement != null && @element.IsDescendantOf(focusedElement)))
+				if (focusedElement == @element || (focusedElement != null && @element.IsAncestorOf(focusedElement)))
 				{
 					ContentItem elementRelatedTo = @element;
 					bool forward = true;
@@ -597,7 +597,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 							// null.
 							break;
 						}
-						if (!@element.IsDescendantOf(elementRelatedTo) && elementRelatedTo.CanReceiveFocus())
+						if (!@element.IsAncestorOf(elementRelatedTo) && elementRelatedTo.CanReceiveFocus())
 						{
 							break;
 						}
