@@ -13,7 +13,7 @@ sealed partial class AbortDialog : Form
     /// <summary>
     /// Delegate for when the abort button is hit
     /// </summary>
-    EventHandler _deAborted;
+    EventHandler _aborted;
 
     /// <summary>
     /// Initializes a new instance of the AbortDialog class.
@@ -35,7 +35,7 @@ sealed partial class AbortDialog : Form
     public void AddAbortedHandler(EventHandler e)
     {
         // Hook thread safe
-        EventHandler currentEventHandler = _deAborted;
+        EventHandler currentEventHandler = _aborted;
         // Lock-free add: retry until no other thread swapped the delegate between the read and the
         // CompareExchange, otherwise a concurrent add or remove could be lost.
         EventHandler tempEventHandler;
@@ -43,7 +43,7 @@ sealed partial class AbortDialog : Form
         {
             tempEventHandler = currentEventHandler;
             EventHandler newEventHandler = (EventHandler)Delegate.Combine(tempEventHandler, e);
-            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _deAborted, newEventHandler, tempEventHandler);
+            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _aborted, newEventHandler, tempEventHandler);
         }
         while (currentEventHandler != tempEventHandler);
     }
@@ -55,7 +55,7 @@ sealed partial class AbortDialog : Form
     public void RemoveAbortedHandler(EventHandler e)
     {
         // Hook thread safe
-        EventHandler currentEventHandler = _deAborted;
+        EventHandler currentEventHandler = _aborted;
         // Same retry loop as adding; removing a handler that was never added leaves the list
         // unchanged and still ends the loop.
         EventHandler tempEventHandler;
@@ -63,7 +63,7 @@ sealed partial class AbortDialog : Form
         {
             tempEventHandler = currentEventHandler;
             EventHandler newEventHandler = (EventHandler)Delegate.Remove(tempEventHandler, e);
-            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _deAborted, newEventHandler, tempEventHandler);
+            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _aborted, newEventHandler, tempEventHandler);
         }
         while (currentEventHandler != tempEventHandler);
     }
@@ -91,9 +91,9 @@ sealed partial class AbortDialog : Form
     {
         // Reads the field twice, so a handler removed from another thread between the check and
         // the call could leave it null.
-        if (this._deAborted != null)
+        if (this._aborted != null)
         {
-            this._deAborted(this, EventArgs.Empty);
+            this._aborted(this, EventArgs.Empty);
         }
     }
 

@@ -224,7 +224,7 @@ internal sealed class CategoryControl : WidgetBase
 	/// 	Activates the first shape element in this element or its children that can receive the focus.
 	/// </summary>
 	/// <returns>Returns true if a shape element has been activated.</returns>
-	internal bool RemoveMarkedShape()
+	internal bool FocusFirstShape()
 	{
 		// Finds the first child, in depth-first order through sub-categories, that can take focus,
 		// and makes it the active child.
@@ -232,7 +232,7 @@ internal sealed class CategoryControl : WidgetBase
 		{
 			if (element is CategoryControl)
 			{
-				if (((CategoryControl)element).RemoveMarkedShape())
+				if (((CategoryControl)element).FocusFirstShape())
 				{
 					return true;
 				}

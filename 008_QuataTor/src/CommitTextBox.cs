@@ -10,12 +10,12 @@ sealed class CommitTextBox : KryptonTextBox
     /// <summary>
     /// Common Event for when a user entered something
     /// </summary>
-    private EventHandler<MessageEventArgs> _deSymbolEditComplete;
+    private EventHandler<MessageEventArgs> _textCommitted;
 
     /// <summary>
     /// Event for when nothing was entered
     /// </summary>
-    private EventHandler _deSymbolEditAborted;
+    private EventHandler _cancelled;
 
     /// <summary>
     /// Create new instance
@@ -32,7 +32,7 @@ sealed class CommitTextBox : KryptonTextBox
     public void AddTextCommitted(EventHandler<MessageEventArgs> e)
     {
         // Hook thread safe
-        EventHandler<MessageEventArgs> currentEventHandler = _deSymbolEditComplete;
+        EventHandler<MessageEventArgs> currentEventHandler = _textCommitted;
         // Lock-free add: retries until no other thread replaced the delegate between the read and
         // the swap, so no subscription is lost.
         EventHandler<MessageEventArgs> tempEventHandler;
@@ -40,7 +40,7 @@ sealed class CommitTextBox : KryptonTextBox
         {
             tempEventHandler = currentEventHandler;
             EventHandler<MessageEventArgs> newEventHandler = (EventHandler<MessageEventArgs>)Delegate.Combine(tempEventHandler, e);
-            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _deSymbolEditComplete, newEventHandler, tempEventHandler);
+            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _textCommitted, newEventHandler, tempEventHandler);
         }
         while (currentEventHandler != tempEventHandler);
     }
@@ -52,14 +52,14 @@ sealed class CommitTextBox : KryptonTextBox
     public void RemoveTextCommitted(EventHandler<MessageEventArgs> e)
     {
         // Hook thread safe
-        EventHandler<MessageEventArgs> currentEventHandler = _deSymbolEditComplete;
+        EventHandler<MessageEventArgs> currentEventHandler = _textCommitted;
         // Same retry loop for removal; removing an unknown handler leaves the list as it was.
         EventHandler<MessageEventArgs> tempEventHandler;
         do
         {
             tempEventHandler = currentEventHandler;
             EventHandler<MessageEventArgs> newEventHandler = (EventHandler<MessageEventArgs>)Delegate.Remove(tempEventHandler, e);
-            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _deSymbolEditComplete, newEventHandler, tempEventHandler);
+            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _textCommitted, newEventHandler, tempEventHandler);
         }
         while (currentEventHandler != tempEventHandler);
     }
@@ -71,13 +71,13 @@ sealed class CommitTextBox : KryptonTextBox
     public void AddCancelled(EventHandler e)
     {
         // Hook thread safe
-        EventHandler currentEventHandler = _deSymbolEditAborted;
+        EventHandler currentEventHandler = _cancelled;
         EventHandler tempEventHandler;
         do
         {
             tempEventHandler = currentEventHandler;
             EventHandler newEventHandler = (EventHandler)Delegate.Combine(tempEventHandler, e);
-            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _deSymbolEditAborted, newEventHandler, tempEventHandler);
+            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _cancelled, newEventHandler, tempEventHandler);
         }
         while (currentEventHandler != tempEventHandler);
     }
@@ -89,13 +89,13 @@ sealed class CommitTextBox : KryptonTextBox
     public void RemoveCancelled(EventHandler e)
     {
         // Hook thread safe
-        EventHandler currentEventHandler = _deSymbolEditAborted;
+        EventHandler currentEventHandler = _cancelled;
         EventHandler tempEventHandler;
         do
         {
             tempEventHandler = currentEventHandler;
             EventHandler newEventHandler = (EventHandler)Delegate.Remove(tempEventHandler, e);
-            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _deSymbolEditAborted, newEventHandler, tempEventHandler);
+            currentEventHandler = System.Threading.Interlocked.CompareExchange(ref _cancelled, newEventHandler, tempEventHandler);
         }
         while (currentEventHandler != tempEventHandler);
     }
@@ -151,9 +151,9 @@ sealed class CommitTextBox : KryptonTextBox
     {
         // The field is read twice, so a handler removed on another thread in between could leave
         // it null.
-        if (this._deSymbolEditComplete != null)
+        if (this._textCommitted != null)
         {
-            this._deSymbolEditComplete(this, new MessageEventArgs(newName));
+            this._textCommitted(this, new MessageEventArgs(newName));
         }
     }
 
@@ -162,9 +162,9 @@ sealed class CommitTextBox : KryptonTextBox
     /// </summary>
     protected void OnCancelled()
     {
-        if (this._deSymbolEditAborted != null)
+        if (this._cancelled != null)
         {
-            this._deSymbolEditAborted(this, EventArgs.Empty);
+            this._cancelled(this, EventArgs.Empty);
         }
     }
 

@@ -44,7 +44,7 @@ internal sealed class ConsoleLogger : PaletteRenderBase, ITextRenderer
         return Palette == null ? Control.DefaultFont : Palette.GetContentShortTextFont(PaletteContentStyle.LabelNormalPanel, PaletteState.Normal);
     }
 
-    public int MeasureTextWidth(int width, string text)
+    public int MeasureTextHeight(int width, string text)
     {
         return TextRenderer.MeasureText(text, GetFont(), new Size(width, int.MaxValue), Flags).Height;
     }

@@ -34,7 +34,7 @@ internal interface SessionBase : IRenderable, IDisposable
 internal interface ITextRenderer : IDisposable
 {
     /// <summary>Returns the height the text needs when wrapped to the width.</summary>
-    int MeasureTextWidth(int width, string text);
+    int MeasureTextHeight(int width, string text);
     void DrawText(Rectangle bounds, PaintEventArgs e, string text);
 }
 

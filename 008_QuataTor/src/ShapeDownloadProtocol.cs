@@ -24,7 +24,7 @@ sealed class ShapeDownloadProtocol : IInternetProtocol, IInternetProtocolInfo, I
 
     public ShapeDownloadProtocol(string scheme)
     {
-        SetSourceUrl(scheme);
+        SetScheme(scheme);
     }
 
     /// <summary>
@@ -58,12 +58,12 @@ sealed class ShapeDownloadProtocol : IInternetProtocol, IInternetProtocolInfo, I
         } while (handler != assumed);
     }
 
-    public string GetSourceUrl()
+    public string GetScheme()
     {
         return m_scheme;
     }
 
-    void SetSourceUrl(string value)
+    void SetScheme(string value)
     {
         m_scheme = value;
     }
@@ -274,7 +274,7 @@ sealed class ShapeDownloadProtocol : IInternetProtocol, IInternetProtocolInfo, I
             // if it is a path based on root (ie starts with "/" then remove it and prepend the url to the tailend of the baseurl)
             if (relativeUrl.StartsWith("/"))
             {
-                result = GetSourceUrl() + "://" + relativeUrl.Substring(1);
+                result = GetScheme() + "://" + relativeUrl.Substring(1);
             }
             else if (relativeUrl.StartsWith("?"))
             {
@@ -289,7 +289,7 @@ sealed class ShapeDownloadProtocol : IInternetProtocol, IInternetProtocolInfo, I
                 {
                     // A base URL with no slash gives no folder to resolve against, so the relative
                     // URL goes straight after the scheme.
-                    result = GetSourceUrl() + "://" + relativeUrl;
+                    result = GetScheme() + "://" + relativeUrl;
                 }
                 else
                 {

@@ -35,7 +35,7 @@ sealed class ShapeLabelElement : WidgetBase
     {
         // The height is recomputed from the current width on every update, so the text change must
         // be applied before the update runs.
-        SetHeight(owner.MeasureTextWidth(rect.Width, text));
+        SetHeight(owner.MeasureTextHeight(rect.Width, text));
         base.OnUpdate();
     }
 

@@ -139,13 +139,13 @@ internal sealed class ShapeLibraryListPanel : ItemPanel
   }
 
   /// <summary>
-  /// Returns true as soon as any library panel's TryRefreshDirtyPanel returns true, so later panels
+  /// Returns true as soon as any library panel's FocusFirstCategory returns true, so later panels
   /// are not called.
   /// </summary>
-  public bool HasSelectedItem()
+  public bool SelectFirstVisibleCategory()
   {
     return this.Items.OfType<ShapeLibraryPanel>().Any(
-      entry => entry.TryRefreshDirtyPanel());
+      entry => entry.FocusFirstCategory());
   }
 
   internal void ShowStatus(string humanText, string textColor, bool isBusy)

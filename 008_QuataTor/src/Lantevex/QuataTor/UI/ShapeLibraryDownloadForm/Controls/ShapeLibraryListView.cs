@@ -107,7 +107,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryDownloadForm.Controls
 		/// </summary>
 		public bool SelectFirstVisibleCategory()
 		{
-			return panel.HasSelectedItem();
+			return panel.SelectFirstVisibleCategory();
 		}
 
 		protected override void OnGotFocus(EventArgs e)

@@ -100,7 +100,7 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 	/// <summary>
 	/// Activates the first category panel that can take focus; returns false when none can.
 	/// </summary>
-	public bool TryRefreshDirtyPanel()
+	public bool FocusFirstCategory()
 	{
 		foreach (ContentItem item in this.children)
 		{

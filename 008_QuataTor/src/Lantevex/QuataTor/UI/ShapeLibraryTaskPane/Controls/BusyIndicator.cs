@@ -165,7 +165,7 @@ namespace Lantevex.QuataTor.UI.ShapeLibraryTaskPane.Controls
             {
                 control.SetExpanded(true);
                 PerformLayout();
-                control.RemoveMarkedShape();
+                control.FocusFirstShape();
                 EnsureBottomVisible(control);
                 Invalidate();
             }

@@ -28,7 +28,7 @@ internal sealed class DragController {
     /// <summary>
     /// Occurs when drag has been dropped and left the bounds of our ShapeLibrary control.
     /// </summary>
-    private event EventHandler<DropEventArgs> Dragged;
+    private event EventHandler<DropEventArgs> Dropped;
 
     /// <summary>
     /// Occurs when drag operation has ended.
@@ -48,7 +48,7 @@ internal sealed class DragController {
     /// <summary>
     /// Flags whether the shape can be dropped at the current cursor position.
     /// </summary>
-    bool droppedOffControl;
+    bool canDrop;
 
     /// <summary>
     /// Flags that the drag has been dropped off our control.
@@ -109,14 +109,14 @@ internal sealed class DragController {
     /// Subscribes a handler to the drop notification.
     /// </summary>
     public void AddDroppedHandler(EventHandler<DropEventArgs> handler) {
-        Dragged += handler;
+        Dropped += handler;
     }
 
     /// <summary>
     /// Unsubscribes a handler from the drop notification.
     /// </summary>
     public void RemoveDroppedHandler(EventHandler<DropEventArgs> handler) {
-        Dragged -= handler;
+        Dropped -= handler;
     }
 
     /// <summary>
@@ -150,7 +150,7 @@ internal sealed class DragController {
 
         this.draggedControl = control;
         this.dragging = true;
-        this.droppedOffControl = false;
+        this.canDrop = false;
 
         // Handlers may replace the 1.0 default zoom; the value they leave is used whenever the
         // pointer is not over a valid drop target.
@@ -186,7 +186,7 @@ internal sealed class DragController {
                     control.GetParentControl().QueryContinueDrag += OnQueryContinueDrag;
                     try {
                         // The data object carries only a format name; the shape itself is handed
-                        // over through the Dragged event instead.
+                        // over through the Dropped event instead.
                         DragDropFix.DoDragDrop(control.GetParentControl(), new DataObject("QuataTorShape", null), DragDropEffects.Scroll | DragDropEffects.Copy | DragDropEffects.Move);
                     }
                     finally {
@@ -198,7 +198,7 @@ internal sealed class DragController {
                 }
                 finally {
                     // Cleanup runs before the form's using block disposes it, and DragEnd is
-                    // raised before Dragged below.
+                    // raised before Dropped below.
                     control.GetShape().PropertiesChanged -= OnPropertiesChanged;
                     this.dragging = false;
                     this.dragForm.Hide();
@@ -252,13 +252,13 @@ internal sealed class DragController {
     }
 
     /// <summary>
-    /// Raises the Dragged event.
+    /// Raises the Dropped event.
     /// </summary>
     /// <param name="control"></param>
     /// <param name="position"></param>
     protected void RaiseDropped(TrialShapeControl control, Point position) {
-        if (Dragged != null) {
-            Dragged(this, new DropEventArgs(control, position));
+        if (Dropped != null) {
+            Dropped(this, new DropEventArgs(control, position));
         }
     }
 
@@ -292,7 +292,7 @@ internal sealed class DragController {
                 RaiseDragging(dragArgs);
                 // The handler's CanDrop decides whether the next Drop is intercepted in
                 // OnQueryContinueDrag.
-                this.droppedOffControl = dragArgs.CanDrop;
+                this.canDrop = dragArgs.CanDrop;
 
                 dragForm.SuspendUpdateForm();
                 try {
@@ -329,9 +329,9 @@ internal sealed class DragController {
     private void OnQueryContinueDrag(object sender, QueryContinueDragEventArgs e) {
 
         // A drop over a valid target cancels the system drop; the drop is reported by this class instead.
-        if (e.Action == DragAction.Drop && this.droppedOffControl) {
+        if (e.Action == DragAction.Drop && this.canDrop) {
             // Cancelling stops the system from completing its own drop; BeginDrag reports the drop
-            // through Dragged after DoDragDrop returns.
+            // through Dropped after DoDragDrop returns.
             e.Action = DragAction.Cancel;
             this.dropping = true;
             // Captured in screen coordinates at the moment of release.
