@@ -1077,10 +1077,9 @@ internal sealed class CategoryControl : WidgetBase
 	/// </param>
 	private void ShapeRemoved(object sender, ItemEventArgs<IShape> e)
 	{
-		ItemEventArgs<IShape> ie = e;
 		InvokeOnUiThreadAsync(() =>
 		                 	{
-		                 		RemoveShapeControl(ie.Item);
+		                 		RemoveShapeControl(e.Item);
 		                 		GetParentControl().PerformLayout();
 		                 		GetParentControl().Invalidate();
 		                 	});

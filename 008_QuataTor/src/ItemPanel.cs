@@ -631,9 +631,8 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     protected override void OnMouseMove(MouseEventArgs e)
     {
-        Point m0 = e.Location;
         // get client-relative mouse position
-        Point location = new Point(m0.X - AutoScrollPosition.X, e.Location.Y - AutoScrollPosition.Y);
+        Point location = new Point(e.X - AutoScrollPosition.X, e.Y - AutoScrollPosition.Y);
 
         // Only get a new item if we're not dragging
         if (e.Button == MouseButtons.None)
@@ -648,9 +647,8 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     protected override void OnMouseDown(MouseEventArgs e)
     {
-        Point m0 = e.Location;
         // get client-relative mouse position
-        Point location = new Point(m0.X - AutoScrollPosition.X, e.Location.Y - AutoScrollPosition.Y);
+        Point location = new Point(e.X - AutoScrollPosition.X, e.Y - AutoScrollPosition.Y);
         ContentItem target = GetChildAt(location);
         SetHoveredItem(target);
 
@@ -672,9 +670,8 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         ContentItem target = GetActiveChild();
         if (target != null)
         {
-            Point m0 = e.Location;
             // get client-relative mouse position
-            Point client = new Point(m0.X - AutoScrollPosition.X, e.Location.Y - AutoScrollPosition.Y);
+            Point client = new Point(e.X - AutoScrollPosition.X, e.Y - AutoScrollPosition.Y);
             target.OnMouseUp(new Point(client.X - target.Bounds.X, client.Y - target.Bounds.Y), e.Button);
         }
         base.OnMouseUp(e);
@@ -683,9 +680,8 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     protected override void OnMouseClick(MouseEventArgs e)
     {
-        Point m0 = e.Location;
         // get client-relative mouse position
-        Point location = new Point(m0.X - AutoScrollPosition.X, e.Location.Y - AutoScrollPosition.Y);
+        Point location = new Point(e.X - AutoScrollPosition.X, e.Y - AutoScrollPosition.Y);
         ContentItem target = GetActiveChild();
         if (target != null)
             target.OnMouseClick(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y), e.Button);
@@ -695,9 +691,8 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     protected override void OnMouseDoubleClick(MouseEventArgs e)
     {
-        Point m0 = e.Location;
         // get client-relative mouse position
-        Point location = new Point(m0.X - AutoScrollPosition.X, e.Location.Y - AutoScrollPosition.Y);
+        Point location = new Point(e.X - AutoScrollPosition.X, e.Y - AutoScrollPosition.Y);
         ContentItem target = GetActiveChild();
         if (target != null)
             target.OnMouseDoubleClick(new Point(location.X - target.Bounds.X, location.Y - target.Bounds.Y), e.Button);

@@ -518,7 +518,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 			Logger.Warn("ControlElement.ExecuteActionThreadSafeAsync(): Could not invoke action. There is no control ({0}).", new object[]
 			{
 				Environment.NewLine, 
-				new System.Diagnostics.StackTrace().ToString().TrimEnd(new char[0])
+				new System.Diagnostics.StackTrace().ToString().TrimEnd()
 			});
 		}
 
@@ -533,7 +533,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 			Logger.Warn("ControlElement.ExecuteActionThreadSafe(): Could not invoke action. There is no control ({0}).", new object[]
 			{
 				Environment.NewLine, 
-				new System.Diagnostics.StackTrace().ToString().TrimEnd(new char[0])
+				new System.Diagnostics.StackTrace().ToString().TrimEnd()
 			});
 		}
 

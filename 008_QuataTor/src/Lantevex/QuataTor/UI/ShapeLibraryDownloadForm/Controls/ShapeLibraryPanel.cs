@@ -518,10 +518,9 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 	
 	private void OnUpdateProgress(object sender, ProgressEventArgs e)
 	{
-		ProgressEventArgs _e = e;
 		this.InvokeOnUiThreadAsync(() =>
 		                           {
-		                           	((ShapeLibraryListPanel)this.parent).ShowStatus(string.Format(Strings.UpdateFromServerStatus, _e.Progress),
+		                           	((ShapeLibraryListPanel)this.parent).ShowStatus(string.Format(Strings.UpdateFromServerStatus, e.Progress),
 		                           	                                                string.Empty, false);
 		                           });
 	}
@@ -554,12 +553,11 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 	/// </summary>
 	private void OnUpdateError(object sender, ItemEventArgs<Exception> e)
 	{
-		ItemEventArgs<Exception> _e = e;
 		this.InvokeOnUiThreadAsync(() =>
 		                           {
 		                           	string message;
-		                           	if (_e.Item is WebApiServerException &&
-		                           	    ((WebApiServerException)_e.Item).Error ==
+		                           	if (e.Item is WebApiServerException &&
+		                           	    ((WebApiServerException)e.Item).Error ==
 		                           	    WebApiServerError.UserPasswordRequiredError)
 		                           	{
 		                           		message = Strings.UpdateFromServerFailureInvalidPassword;
@@ -570,11 +568,11 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 		                           	}
 		                           	
 		                           	string explanation = string.Empty;
-		                           	if (_e.Item is WebApiException)
+		                           	if (e.Item is WebApiException)
 		                           	{
-		                           		explanation = _e.Item.Message;
+		                           		explanation = e.Item.Message;
 		                           	}
-		                           	else if (_e.Item is Lantevex.QuataTor.Data.Common.Archive.FasooDrmException)
+		                           	else if (e.Item is Lantevex.QuataTor.Data.Common.Archive.FasooDrmException)
 		                           	{
 		                           		explanation =
 		                           			string.Format(Strings.FasooDrmDetected,
