@@ -324,7 +324,7 @@ internal sealed class CategoryControl : WidgetBase
 		return new List<string>();
 	}
 
-	protected override void HandleParentRemoved(object sender, ItemEventArgs2 e)
+	protected override void HandleParentRemoved(object sender, ContentItemEventArgs e)
 	{
 		// Unsubscribes from the panel only when this control itself is the removed item, not when
 		// some other item is removed.

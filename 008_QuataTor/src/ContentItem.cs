@@ -8,12 +8,12 @@ using System.Windows.Forms;
 /// </summary>
 internal interface ContentItem : IDisposable
 {
-    void AddSelectionChangedHandler(EventHandler<ItemEventArgs2> handler);
-    void RemoveSelectionChangedHandler(EventHandler<ItemEventArgs2> handler);
-    void AddFocusChangedHandler(EventHandler<ItemEventArgs2> handler);
-    void RemoveFocusChangedHandler(EventHandler<ItemEventArgs2> handler);
-    void AddParentRemovedHandler(EventHandler<ItemEventArgs2> handler);
-    void RemoveParentRemovedHandler(EventHandler<ItemEventArgs2> handler);
+    void AddSelectionChangedHandler(EventHandler<ContentItemEventArgs> handler);
+    void RemoveSelectionChangedHandler(EventHandler<ContentItemEventArgs> handler);
+    void AddFocusChangedHandler(EventHandler<ContentItemEventArgs> handler);
+    void RemoveFocusChangedHandler(EventHandler<ContentItemEventArgs> handler);
+    void AddParentRemovedHandler(EventHandler<ContentItemEventArgs> handler);
+    void RemoveParentRemovedHandler(EventHandler<ContentItemEventArgs> handler);
     ContentItem GetParent();
     int GetWidth();
     void SetWidth(int value);

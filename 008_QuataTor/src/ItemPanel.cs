@@ -30,9 +30,9 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     private MouseWheelFilter _filter;
     private int _suppressLayoutRequests;
-    private EventHandler<ItemEventArgs2> _itemActivated;
-    private EventHandler<ItemEventArgs2> _itemLeft;
-    private EventHandler<ItemEventArgs2> _itemRemoved;
+    private EventHandler<ContentItemEventArgs> _itemActivated;
+    private EventHandler<ContentItemEventArgs> _itemLeft;
+    private EventHandler<ContentItemEventArgs> _itemRemoved;
     private EventHandler _contentChanged;
     private EventHandler<ItemEventArgs<ContentItem>> _itemFocusChanging;
     private EventHandler<ItemEventArgs<ContentItem>> _itemFocusChanged;
@@ -80,32 +80,32 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
 
     #region Event accessors
 
-    public void AddSelectionChangedHandler(EventHandler<ItemEventArgs2> handler)
+    public void AddSelectionChangedHandler(EventHandler<ContentItemEventArgs> handler)
     {
         _itemActivated += handler;
     }
 
-    public void RemoveSelectionChangedHandler(EventHandler<ItemEventArgs2> handler)
+    public void RemoveSelectionChangedHandler(EventHandler<ContentItemEventArgs> handler)
     {
         _itemActivated -= handler;
     }
 
-    public void AddFocusChangedHandler(EventHandler<ItemEventArgs2> handler)
+    public void AddFocusChangedHandler(EventHandler<ContentItemEventArgs> handler)
     {
         _itemLeft += handler;
     }
 
-    public void RemoveFocusChangedHandler(EventHandler<ItemEventArgs2> handler)
+    public void RemoveFocusChangedHandler(EventHandler<ContentItemEventArgs> handler)
     {
         _itemLeft -= handler;
     }
 
-    public void AddParentRemovedHandler(EventHandler<ItemEventArgs2> handler)
+    public void AddParentRemovedHandler(EventHandler<ContentItemEventArgs> handler)
     {
         _itemRemoved += handler;
     }
 
-    public void RemoveParentRemovedHandler(EventHandler<ItemEventArgs2> handler)
+    public void RemoveParentRemovedHandler(EventHandler<ContentItemEventArgs> handler)
     {
         _itemRemoved -= handler;
     }
@@ -864,7 +864,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
     protected void RaiseItemActivated(ContentItem item)
     {
         if (_itemActivated != null)
-            _itemActivated(this, new ItemEventArgs2(item));
+            _itemActivated(this, new ContentItemEventArgs(item));
     }
 
 
@@ -905,7 +905,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         }
 
         if (_itemLeft != null)
-            _itemLeft(this, new ItemEventArgs2(item));
+            _itemLeft(this, new ContentItemEventArgs(item));
     }
 
 
@@ -925,7 +925,7 @@ internal abstract partial class ItemPanel : ScrollableControl, CategoryHost, Con
         }
 
         if (_itemRemoved != null)
-            _itemRemoved(this, new ItemEventArgs2(item));
+            _itemRemoved(this, new ContentItemEventArgs(item));
     }
 
 

@@ -16,9 +16,9 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 		protected ContentItem parent;
 		private bool selected;
 		private int suspendCount = 0;
-		private event EventHandler<ItemEventArgs2> selectionChanged;
-		private event EventHandler<ItemEventArgs2> focusChanged;
-		private event EventHandler<ItemEventArgs2> parentRemoved;
+		private event EventHandler<ContentItemEventArgs> selectionChanged;
+		private event EventHandler<ContentItemEventArgs> focusChanged;
+		private event EventHandler<ContentItemEventArgs> parentRemoved;
 
 		protected abstract void OnPaintContent(PaintEventArgs @e);
 
@@ -46,32 +46,32 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 			this.parent = @e;
 		}
 
-		public void AddSelectionChangedHandler(EventHandler<ItemEventArgs2> handler)
+		public void AddSelectionChangedHandler(EventHandler<ContentItemEventArgs> handler)
 		{
 			selectionChanged += handler;
 		}
 
-		public void RemoveSelectionChangedHandler(EventHandler<ItemEventArgs2> handler)
+		public void RemoveSelectionChangedHandler(EventHandler<ContentItemEventArgs> handler)
 		{
 			selectionChanged -= handler;
 		}
 
-		public void AddFocusChangedHandler(EventHandler<ItemEventArgs2> handler)
+		public void AddFocusChangedHandler(EventHandler<ContentItemEventArgs> handler)
 		{
 			focusChanged += handler;
 		}
 
-		public void RemoveFocusChangedHandler(EventHandler<ItemEventArgs2> handler)
+		public void RemoveFocusChangedHandler(EventHandler<ContentItemEventArgs> handler)
 		{
 			focusChanged -= handler;
 		}
 
-		public void AddParentRemovedHandler(EventHandler<ItemEventArgs2> handler)
+		public void AddParentRemovedHandler(EventHandler<ContentItemEventArgs> handler)
 		{
 			parentRemoved += handler;
 		}
 
-		public void RemoveParentRemovedHandler(EventHandler<ItemEventArgs2> handler)
+		public void RemoveParentRemovedHandler(EventHandler<ContentItemEventArgs> handler)
 		{
 			parentRemoved -= handler;
 		}
@@ -561,7 +561,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 		{
 			if (this.selectionChanged != null)
 			{
-				this.selectionChanged.Invoke(this, new ItemEventArgs2(@element));
+				this.selectionChanged.Invoke(this, new ContentItemEventArgs(@element));
 			}
 		}
 
@@ -607,7 +607,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 			}
 			if (this.focusChanged != null)
 			{
-				this.focusChanged.Invoke(this, new ItemEventArgs2(@element));
+				this.focusChanged.Invoke(this, new ContentItemEventArgs(@element));
 			}
 		}
 
@@ -615,7 +615,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 		{
 			if (this.parentRemoved != null)
 			{
-				this.parentRemoved.Invoke(this, new ItemEventArgs2(@element));
+				this.parentRemoved.Invoke(this, new ContentItemEventArgs(@element));
 			}
 		}
 
@@ -623,7 +623,7 @@ namespace Lantevex.QuataTor.UI.Common.Controls
 		/// Only the event whose item is this element detaches it; removals of other elements are
 		/// ignored.
 		/// </summary>
-		protected virtual void HandleParentRemoved(object @sender, ItemEventArgs2 @e)
+		protected virtual void HandleParentRemoved(object @sender, ContentItemEventArgs @e)
 		{
 			if (@e.GetItem() == this)
 			{

@@ -201,7 +201,7 @@ internal sealed class ShapeLibraryPanel : WidgetBase
 	/// <summary>
 	/// The content-changed handler is removed only when this panel itself is the removed item.
 	/// </summary>
-	protected override void HandleParentRemoved(object sender, ItemEventArgs2 e)
+	protected override void HandleParentRemoved(object sender, ContentItemEventArgs e)
 	{
 		if (e.GetItem() == this)
 		{

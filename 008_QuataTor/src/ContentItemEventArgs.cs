@@ -4,12 +4,12 @@ using Lantevex.QuataTor.Common.Utilities;
 /// Encapsulates a content item.
 /// </summary>
 /// <seealso cref="ItemEventArgs{T}" />
-internal sealed class ItemEventArgs2 : ItemEventArgs<ContentItem> {
+internal sealed class ContentItemEventArgs : ItemEventArgs<ContentItem> {
     /// <summary>
-    /// Initializes a new instance of the <see cref="ItemEventArgs2"/> class.
+    /// Initializes a new instance of the <see cref="ContentItemEventArgs"/> class.
     /// </summary>
     /// <param name="item">The item.</param>
-    public ItemEventArgs2(ContentItem item) : base(item) {
+    public ContentItemEventArgs(ContentItem item) : base(item) {
     }
 
     /// <summary>
