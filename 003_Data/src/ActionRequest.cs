@@ -4,12 +4,12 @@ using Lantevex.QuataTor.Common.Utilities.Requests;
 /// <summary>
 /// Request that runs an action with no result; Invoke returns null to fit the generic base.
 /// </summary>
-internal sealed class ActionRequest : RequestBase2<object>, IRequest, IRequestBase
+internal sealed class ActionRequest : ApiRequestBase<object>, IRequest, IRequestBase
 {
     protected Action<ApiClient> action;
 
-    public ActionRequest(RequestOptions abortableObj, Action<ApiClient> action, double archiveOpenProgressWidth = 0.45f, double archiveSaveProgressWidth = 0.1f)
-        : base(abortableObj, archiveOpenProgressWidth, archiveSaveProgressWidth)
+    public ActionRequest(RequestOptions clientFactory, Action<ApiClient> action, double uploadProgressWidth = 0.45f, double responseProgressWidth = 0.1f)
+        : base(clientFactory, uploadProgressWidth, responseProgressWidth)
     {
         if (action == null)
         {

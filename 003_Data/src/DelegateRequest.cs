@@ -6,7 +6,7 @@ using Lantevex.QuataTor.Common.Utilities.Requests;
 /// Request that runs a given delegate against the API client.
 /// </summary>
 /// <typeparam name="T">Type of the request result.</typeparam>
-internal sealed class DelegateRequest<T> : RequestBase2<T>, IRequest<T>, IRequestBase
+internal sealed class DelegateRequest<T> : ApiRequestBase<T>, IRequest<T>, IRequestBase
 {
     #region Fields
 
@@ -24,16 +24,16 @@ internal sealed class DelegateRequest<T> : RequestBase2<T>, IRequest<T>, IReques
     /// </summary>
     /// <param name="options">Options of the request.</param>
     /// <param name="executor">Delegate that performs the request.</param>
-    /// <param name="primaryFactor">First factor passed to the base request.</param>
-    /// <param name="secondaryFactor">Second factor passed to the base request.</param>
+    /// <param name="uploadProgressWidth">Share of the progress range given to the upload.</param>
+    /// <param name="responseProgressWidth">Share of the progress range given to the response.</param>
     /// <exception cref="ArgumentNullException">If <paramref name="executor"/> is NULL.</exception>
     public DelegateRequest(
         RequestOptions options,
         Func<ApiClient, T> executor,
-        double primaryFactor = 0.44999998807907104,
-        double secondaryFactor = 0.10000000149011612
+        double uploadProgressWidth = 0.44999998807907104,
+        double responseProgressWidth = 0.10000000149011612
     )
-        : base(options, primaryFactor, secondaryFactor)
+        : base(options, uploadProgressWidth, responseProgressWidth)
     {
         if (executor == null)
         {

@@ -31,7 +31,7 @@ namespace Lantevex.QuataTor.Tests.Common
             Assert.True(completed);
         }
 
-        // As RequestBase2 and the online classes do: the abort action stops the running work, which fails.
+        // As ApiRequestBase and the online classes do: the abort action stops the running work, which fails.
         [Fact]
         public void AbortWhileRunningMakesExecuteThrowAborted()
         {

@@ -3,34 +3,34 @@ using Lantevex.QuataTor.Common.Utilities;
 using Lantevex.QuataTor.Common.Utilities.Requests;
 
 /// <summary>
-/// Runs a function against a fresh ApiClient taken from the options, mapping the client's open,
-/// save and final progress phases onto one 0..1 progress range.
+/// Runs a function against a fresh ApiClient taken from the options, mapping the client's upload,
+/// response and download progress phases onto one 0..1 progress range.
 /// </summary>
-internal abstract class RequestBase2<T> : RequestBase<T>
+internal abstract class ApiRequestBase<T> : RequestBase<T>
 {
-    public RequestBase2(RequestOptions options, double archiveOpenProgressWidth = 0.45f, double archiveSaveProgressWidth = 0.1f)
+    public ApiRequestBase(RequestOptions options, double uploadProgressWidth = 0.45f, double responseProgressWidth = 0.1f)
         : base(null)
     {
         if (options == null)
         {
             throw new ArgumentNullException(ResourceStrings.sn(1128347508));
         }
-        if (archiveOpenProgressWidth < 0.0 || archiveOpenProgressWidth > 1.0)
+        if (uploadProgressWidth < 0.0 || uploadProgressWidth > 1.0)
         {
             throw new ArgumentOutOfRangeException(ResourceStrings.sn(1128339250));
         }
-        if (archiveSaveProgressWidth < 0.0 || archiveSaveProgressWidth > 1.0)
+        if (responseProgressWidth < 0.0 || responseProgressWidth > 1.0)
         {
             throw new ArgumentOutOfRangeException(ResourceStrings.sn(1128339446));
         }
         // The two widths must leave room for the final phase; e.g. 0.45 + 0.1 leaves 0.45 for it.
-        if (archiveOpenProgressWidth + archiveSaveProgressWidth > 1.0)
+        if (uploadProgressWidth + responseProgressWidth > 1.0)
         {
             throw new ArgumentOutOfRangeException(ResourceStrings.sn(1128339379));
         }
-        this.abortableObj = options;
-        this.archiveOpenProgressWidth = archiveOpenProgressWidth;
-        this.archiveSaveProgressWidth = archiveSaveProgressWidth;
+        this.clientFactory = options;
+        this.uploadProgressWidth = uploadProgressWidth;
+        this.responseProgressWidth = responseProgressWidth;
         // Abort is routed to whichever client the current run obtained, so it must be wired before
         // any Execute.
         this.onAbort = new Action(this.AbortApiClient);
@@ -48,32 +48,32 @@ internal abstract class RequestBase2<T> : RequestBase<T>
             // sees a half-assigned client.
             lock (this.lockToken)
             {
-                this.archiveObj = this.abortableObj.CreateClient();
+                this.apiClient = this.clientFactory.CreateClient();
             }
             ProgressDelegate method = new ProgressDelegate(base.OnProgress);
             // Carries the last reported value between callbacks; each Invoke takes the previous
             // value and returns the one to keep.
             double num = 0.0;
-            this.archiveObj.AddUploadProgressHandler(delegate(object sender, ProgressEventArgs args)
+            this.apiClient.AddUploadProgressHandler(delegate(object sender, ProgressEventArgs args)
             {
                 // Every phase is scaled by 0.99 so progress stays below 1 until the request itself
-                // completes; e.g. open at 50% with width 0.45 reports about 0.223.
-                num = ProgressDelegateExtensions.Invoke(method, args.Progress * this.archiveOpenProgressWidth * 0.99f, num);
+                // completes; e.g. upload at 50% with width 0.45 reports about 0.223.
+                num = ProgressDelegateExtensions.Invoke(method, args.Progress * this.uploadProgressWidth * 0.99f, num);
             });
-            this.archiveObj.AddResponseProgressHandler(delegate(object sender, ProgressEventArgs args)
+            this.apiClient.AddResponseProgressHandler(delegate(object sender, ProgressEventArgs args)
             {
-                num = ProgressDelegateExtensions.Invoke(method, (this.archiveOpenProgressWidth + args.Progress * this.archiveSaveProgressWidth) * 0.99f, num);
+                num = ProgressDelegateExtensions.Invoke(method, (this.uploadProgressWidth + args.Progress * this.responseProgressWidth) * 0.99f, num);
             });
-            this.archiveObj.AddDownloadProgressHandler(delegate(object sender, ProgressEventArgs args)
+            this.apiClient.AddDownloadProgressHandler(delegate(object sender, ProgressEventArgs args)
             {
                 // Final phase fills the rest: with widths 0.45 and 0.1, a half-done last phase
                 // reports (0.55 + 0.45 * 0.5) * 0.99, about 0.767.
-                num = ProgressDelegateExtensions.Invoke(method, (this.archiveOpenProgressWidth + this.archiveSaveProgressWidth + (1.0 - this.archiveOpenProgressWidth - this.archiveSaveProgressWidth) * args.Progress) * 0.99f, num);
+                num = ProgressDelegateExtensions.Invoke(method, (this.uploadProgressWidth + this.responseProgressWidth + (1.0 - this.uploadProgressWidth - this.responseProgressWidth) * args.Progress) * 0.99f, num);
             });
             T result;
             try
             {
-                result = func(this.archiveObj);
+                result = func(this.apiClient);
             }
             catch (WebApiRequestException innerException)
             {
@@ -129,18 +129,18 @@ internal abstract class RequestBase2<T> : RequestBase<T>
     {
         lock (this.lockToken)
         {
-            if (this.archiveObj != null)
+            if (this.apiClient != null)
             {
-                this.archiveObj.Abort();
+                this.apiClient.Abort();
             }
         }
     }
 
-    private double archiveOpenProgressWidth;
+    private double uploadProgressWidth;
 
-    private RequestOptions abortableObj;
+    private RequestOptions clientFactory;
 
-    protected ApiClient archiveObj;
+    protected ApiClient apiClient;
 
-    private double archiveSaveProgressWidth;
+    private double responseProgressWidth;
 }
