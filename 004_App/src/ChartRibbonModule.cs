@@ -81,7 +81,7 @@ internal sealed partial class ChartRibbonModule : IRibbonHost
         while ((object)eventHandler != eventHandler2);
     }
 
-    public void AttachImages(IContainer container, ImageList images)
+    public void BuildRibbon(IContainer container, ImageList images)
     {
         // Controls are built once per instance. A second call throws rather than creating
         // duplicate ribbon controls.
@@ -129,7 +129,7 @@ internal sealed partial class ChartRibbonModule : IRibbonHost
 
     public void ApplyToShapes(ShapeRange shapes)
     {
-        // Before AttachImages there are no controls to update, so the call does nothing.
+        // Before BuildRibbon there are no controls to update, so the call does nothing.
         if (tab == null)
         {
             return;

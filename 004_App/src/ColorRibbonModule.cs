@@ -11,7 +11,7 @@ using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 internal sealed partial class ColorRibbonModule : IRibbonHost
 {
     /// <summary>
-    /// ribbonMasterCtrl doubles as the "already built" flag, as AttachImages throws once it is set
+    /// ribbonMasterCtrl doubles as the "already built" flag, as BuildRibbon throws once it is set
     /// and ApplyToShapes returns while it is null.
     /// </summary>
     private ADXRibbonTab ribbonMasterCtrl;
@@ -45,7 +45,7 @@ internal sealed partial class ColorRibbonModule : IRibbonHost
         Executed -= handler;
     }
 
-    public void AttachImages(IContainer container, ImageList imageList1)
+    public void BuildRibbon(IContainer container, ImageList imageList1)
     {
         if (ribbonMasterCtrl != null)
         {

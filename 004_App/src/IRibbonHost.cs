@@ -15,6 +15,6 @@ internal interface IRibbonHost
     void RemoveClickHandler(EventHandler handler);
     void AddCompletedHandler(EventHandler handler);
     void RemoveCompletedHandler(EventHandler handler);
-    void AttachImages(IContainer container, ImageList images);
+    void BuildRibbon(IContainer container, ImageList images);
     void ApplyToShapes(ShapeRange shapes);
 }

@@ -70,9 +70,9 @@ internal sealed partial class NotesRibbonModule : IRibbonHost
     return button;
   }
 
-  public void AttachImages(IContainer container, ImageList images)
+  public void BuildRibbon(IContainer container, ImageList images)
   {
-    // AttachImages may build the tab only once per module. _tab is assigned last, so the guard
+    // BuildRibbon may build the tab only once per module. _tab is assigned last, so the guard
     // trips only after a build that reached that point.
     if (_tab != null)
       throw new ApplicationException(StringTable.Get(-715912348));
@@ -118,7 +118,7 @@ internal sealed partial class NotesRibbonModule : IRibbonHost
 
   /// <summary>
   /// Each button is pressed only when the selection reports its own choice, so a value matching
-  /// none leaves that whole row unpressed. This does nothing until AttachImages has built the tab.
+  /// none leaves that whole row unpressed. This does nothing until BuildRibbon has built the tab.
   /// </summary>
   public void ApplyToShapes(PowerPoint.ShapeRange shapes)
   {
@@ -398,7 +398,7 @@ internal sealed partial class PictureRibbonModule : IRibbonHost
     return button;
   }
 
-  public void AttachImages(IContainer container, ImageList images)
+  public void BuildRibbon(IContainer container, ImageList images)
   {
     // The same once-only rule applies as in the notes module.
     if (_tab != null)
@@ -440,7 +440,7 @@ internal sealed partial class PictureRibbonModule : IRibbonHost
 
   /// <summary>
   /// Mirrors the picture selection: a choice matching none of the four leaves every button
-  /// unpressed. Does nothing until AttachImages has run.
+  /// unpressed. Does nothing until BuildRibbon has run.
   /// </summary>
   public void ApplyToShapes(PowerPoint.ShapeRange shapes)
   {

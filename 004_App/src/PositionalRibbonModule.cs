@@ -93,7 +93,7 @@ internal sealed partial class PositionalRibbonModule : IRibbonHost
         while ((object)eventHandler != eventHandler2);
     }
 
-    public void AttachImages(IContainer container, ImageList images)
+    public void BuildRibbon(IContainer container, ImageList images)
     {
         // Controls are built once per instance. A second call throws rather than adding duplicate
         // controls.
@@ -318,7 +318,7 @@ internal sealed partial class PositionalRibbonModule : IRibbonHost
 
     public void ApplyToShapes(ShapeRange shapes)
     {
-        // Before AttachImages there are no controls, so the call does nothing.
+        // Before BuildRibbon there are no controls, so the call does nothing.
         if (tab == null)
         {
             return;

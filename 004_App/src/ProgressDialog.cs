@@ -27,7 +27,7 @@ internal sealed class ProgressDialog : Form
     public ProgressDialog(string strTitle)
     {
         // Initialize component stuff
-        this.Locale();
+        this.InitializeComponent();
 
         // Set properties
         this.Text = strTitle;
@@ -122,7 +122,7 @@ internal sealed class ProgressDialog : Form
     /// <summary>
     /// Creates and arranges the progress bar above the message label.
     /// </summary>
-    private void Locale()
+    private void InitializeComponent()
     {
         this.tblBody = new System.Windows.Forms.TableLayoutPanel();
         this.progressPanel = new ComponentFactory.Krypton.Toolkit.KryptonPanel();

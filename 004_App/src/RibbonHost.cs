@@ -122,7 +122,7 @@ internal sealed class RibbonHost
         // Meant to run once. The modules shown throw on a second build.
         foreach (IRibbonHost item in items)
         {
-            item.AttachImages(components, images);
+            item.BuildRibbon(components, images);
         }
     }
 

@@ -10,7 +10,7 @@ using Microsoft.Office.Interop.PowerPoint;
 internal sealed partial class ShapeActionRibbon : IRibbonHost
 {
 	/// <summary>
-	/// Tab is created only by AttachImages, so a null tab means the controls were never built;
+	/// Tab is created only by BuildRibbon, so a null tab means the controls were never built;
 	/// ApplyToShapes returns early in that case.
 	/// </summary>
 	private ADXRibbonTab adRibbonTab1;
@@ -40,9 +40,9 @@ internal sealed partial class ShapeActionRibbon : IRibbonHost
 		_ActionCompleted -= handler;
 	}
 
-	public void AttachImages(global::System.ComponentModel.IContainer container, global::System.Windows.Forms.ImageList images)
+	public void BuildRibbon(global::System.ComponentModel.IContainer container, global::System.Windows.Forms.ImageList images)
 	{
-		// AttachImages may run only once per instance; a second call throws rather than adding a
+		// BuildRibbon may run only once per instance; a second call throws rather than adding a
 		// second set of controls to the container.
 		if (adRibbonTab1 != null) throw new ApplicationException(StringTable.Get(-715912348));
 

@@ -11,7 +11,7 @@ internal sealed partial class SixToggleTab
     : IRibbonHost
 {
     /// <summary>
-    /// Set only after all six buttons in AttachImages, so a non-null tab means every button field
+    /// Set only after all six buttons in BuildRibbon, so a non-null tab means every button field
     /// is assigned. ApplyToShapes depends on this.
     /// </summary>
     private ADXRibbonTab ribbonTab;
@@ -111,7 +111,7 @@ internal sealed partial class SixToggleTab
     /// </summary>
     /// <param name="components"></param>
     /// <param name="images"></param>
-    public void AttachImages(System.ComponentModel.IContainer components, ImageList images)
+    public void BuildRibbon(System.ComponentModel.IContainer components, ImageList images)
     {
         // Building twice throws. Because the tab is assigned last, a build that failed part-way is
         // not caught by this check.
@@ -234,7 +234,7 @@ internal sealed partial class SixToggleTab
     /// <param name="shapes"></param>
     public void ApplyToShapes(Microsoft.Office.Interop.PowerPoint.ShapeRange shapes)
     {
-        // Nothing to update before AttachImages has run.
+        // Nothing to update before BuildRibbon has run.
         if (this.ribbonTab == null) return;
         // Disposed even if reading throws. The range itself stays owned by the caller and is not
         // released here.

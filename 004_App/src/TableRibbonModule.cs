@@ -13,6 +13,6 @@ internal sealed class TableRibbonModule : IRibbonHost
     public void RemoveClickHandler(EventHandler handler) { }
     public void AddCompletedHandler(EventHandler handler) { }
     public void RemoveCompletedHandler(EventHandler handler) { }
-    public void AttachImages(IContainer container, ImageList images) { }
+    public void BuildRibbon(IContainer container, ImageList images) { }
     public void ApplyToShapes(ShapeRange shapes) { }
 }

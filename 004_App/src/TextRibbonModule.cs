@@ -9,7 +9,7 @@ using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 internal sealed partial class TextRibbonModule : IRibbonHost
 {
     /// <summary>
-    /// ribbonMasterCtrl doubles as the "already built" flag. AttachImages throws once it is set,
+    /// ribbonMasterCtrl doubles as the "already built" flag. BuildRibbon throws once it is set,
     /// and ApplyToShapes does nothing while it is still null.
     /// </summary>
     private ADXRibbonTab ribbonMasterCtrl;
@@ -46,7 +46,7 @@ internal sealed partial class TextRibbonModule : IRibbonHost
     /// Builds the button, group and context tab once per instance; a second call throws. The tab
     /// starts hidden, and only ApplyToShapes makes it visible.
     /// </summary>
-    public void AttachImages(IContainer container, ImageList imageList1)
+    public void BuildRibbon(IContainer container, ImageList imageList1)
     {
         if (ribbonMasterCtrl != null)
         {

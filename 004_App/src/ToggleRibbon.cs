@@ -33,7 +33,7 @@ internal sealed partial class ToggleRibbon : IRibbonHost
 		_ToggleCompleted -= handler;
 	}
 
-	public void AttachImages(global::System.ComponentModel.IContainer container, global::System.Windows.Forms.ImageList images)
+	public void BuildRibbon(global::System.ComponentModel.IContainer container, global::System.Windows.Forms.ImageList images)
 	{
 		if (adRibbonTab1 != null) throw new ApplicationException(StringTable.Get(-715912348));
 

@@ -12,7 +12,7 @@ internal sealed partial class TripleToggleTab
     : IRibbonHost
 {
     /// <summary>
-    /// Assigned only after every button in AttachImages, so a non-null tab means all three buttons
+    /// Assigned only after every button in BuildRibbon, so a non-null tab means all three buttons
     /// exist. ApplyToShapes relies on that.
     /// </summary>
     private ADXRibbonTab ribbonTab;
@@ -107,7 +107,7 @@ internal sealed partial class TripleToggleTab
     /// </summary>
     /// <param name="components"></param>
     /// <param name="images"></param>
-    public void AttachImages(System.ComponentModel.IContainer components, ImageList images)
+    public void BuildRibbon(System.ComponentModel.IContainer components, ImageList images)
     {
         // A second call throws. The tab field is set only after all buttons and the group are
         // built, so a call that failed before that point is not blocked by this check.
@@ -188,7 +188,7 @@ internal sealed partial class TripleToggleTab
     /// <param name="shapes"></param>
     public void ApplyToShapes(Microsoft.Office.Interop.PowerPoint.ShapeRange shapes)
     {
-        // Before AttachImages there is nothing to update, so selection changes are ignored.
+        // Before BuildRibbon there is nothing to update, so selection changes are ignored.
         if (this.ribbonTab == null) return;
         // The tracker is disposed even if reading throws. The range is the caller's and is not
         // released here.

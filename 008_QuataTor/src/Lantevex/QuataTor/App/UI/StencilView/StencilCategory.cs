@@ -34,7 +34,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
         }
 
         public event EventHandler<StencilEventArgs> StencilButtonPressed, StencilButtonDragStart, StencilButtonDragEnd, StencilSelectedChanged,
-            StencilRemoved, ShowStencilProperties, StencilRenamed;
+            StencilRemoved, ShowStencilProperties, StencilAdded;
 
         public event EventHandler SelectedChanged, VisibleChanged, CategoryRemoved;
 
@@ -63,7 +63,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
             this.Model = model;
             this.header.Text = model.Name;
             model.NameChanged += (s, e) => this.header.Text = model.Name;
-            model.StencilAdded += (s, e) => this.StencilRenamed?.Invoke(this, new StencilEventArgs(this.Add(e.Stencil)));
+            model.StencilAdded += (s, e) => this.StencilAdded?.Invoke(this, new StencilEventArgs(this.Add(e.Stencil)));
             model.StencilRemoved += this.Model_StencilRemoved;
             foreach (IStencil stencil in model.Stencils)
                 this.Add(stencil);

@@ -181,8 +181,8 @@ namespace Lantevex.QuataTor.App.UI.StencilView
               this.stencilManager.CategoryAdded += this.stencilManager_CategoryAdded;
               this.stencilManager.CategoryRemoved += this.stencilManager_CategoryRemoved;
 
-              foreach (var categorY in this.stencilManager.Categories)
-                this.StencilCategoryAdded(categorY);
+              foreach (var category in this.stencilManager.Categories)
+                this.StencilCategoryAdded(category);
             }
           }
 
@@ -496,16 +496,16 @@ namespace Lantevex.QuataTor.App.UI.StencilView
     {
       if (this.AddStencilSelected != null)
       {
-        // The StencilRenamed handler is attached only while AddStencilSelected subscribers run. A
-        // stencil renamed during that call goes straight into rename mode, and detaching
-        // afterwards keeps later renames from doing the same.
-        stencilCategory.StencilRenamed += standalone_ShowStencilPropertiesSelected;
+        // The StencilAdded handler is attached only while AddStencilSelected subscribers run. A
+        // stencil added during that call goes straight into rename mode, and detaching
+        // afterwards keeps later additions from doing the same.
+        stencilCategory.StencilAdded += addedStencil_StartRename;
         this.AddStencilSelected(this, new StencilCategoryEventArgs(stencilCategory));
-        stencilCategory.StencilRenamed -= standalone_ShowStencilPropertiesSelected;
+        stencilCategory.StencilAdded -= addedStencil_StartRename;
       }
     }
 
-    void standalone_ShowStencilPropertiesSelected(object sender, StencilEventArgs e)
+    void addedStencil_StartRename(object sender, StencilEventArgs e)
     {
       e.Stencil.Rename();
     }
@@ -679,7 +679,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
       }
     }
 
-    private void showRenameCategoryBox(StencilCategory categoryControl)
+    private void confirmRemoveCategory(StencilCategory categoryControl)
     {
       // This asks for confirmation and then removes the category from the model. The next control
       // is captured before removal, because the removed control can no longer be used to find its
@@ -704,7 +704,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
       }
     }
 
-    private void showRenameStencilBox(Stencil stencil)
+    private void confirmRemoveStencil(Stencil stencil)
     {
       // This follows the same confirm, remove and refocus steps as the category version, applied
       // to one stencil through its model category.
@@ -729,12 +729,12 @@ namespace Lantevex.QuataTor.App.UI.StencilView
     {
       StencilCategory categoryControl = sender as StencilCategory;
       if (categoryControl != null)
-        this.showRenameCategoryBox(categoryControl);
+        this.confirmRemoveCategory(categoryControl);
     }
 
     void treeViewStencil_StencilRemoved(object sender, StencilEventArgs e)
     {
-      this.showRenameStencilBox(e.Stencil);
+      this.confirmRemoveStencil(e.Stencil);
     }
 
     void treeViewStencil_ShowStencilProperties(object sender, StencilEventArgs e)
@@ -923,7 +923,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
       this.importStencilsToolStripMenuItem.Text = Common.Strings.ItemContextMenu_Import;
       this.importStencilsToolStripMenuItem.ToolTipText = Common.Strings.ItemContextMenu_Import_ToolTip;
       this.importStencilsToolStripMenuItem.Visible = false;
-      this.importStencilsToolStripMenuItem.Click += this.AddUserDefinedCategoryToolStripMenuItem_Click;
+      this.importStencilsToolStripMenuItem.Click += this.ImportStencilsToolStripMenuItem_Click;
       // 
       // toolStripMenuItem1
       // 
@@ -984,7 +984,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
       this.importStencilsToolStripMenuItem1.Text = Common.Strings.ItemContextMenu_Import;
       this.importStencilsToolStripMenuItem1.ToolTipText = Common.Strings.ItemContextMenu_Import_ToolTip;
       this.importStencilsToolStripMenuItem1.Visible = false;
-      this.importStencilsToolStripMenuItem1.Click += this.AddUserDefinedCategoryToolStripMenuItem_Click;
+      this.importStencilsToolStripMenuItem1.Click += this.ImportStencilsToolStripMenuItem_Click;
       // 
       // renameCategoryToolStripMenuItem
       // 
@@ -1050,7 +1050,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
       this.importStencilsToolStripMenuItem2.Text = Common.Strings.ItemContextMenu_Import;
       this.importStencilsToolStripMenuItem2.ToolTipText = Common.Strings.ItemContextMenu_Import_ToolTip;
       this.importStencilsToolStripMenuItem2.Visible = false;
-      this.importStencilsToolStripMenuItem2.Click += this.AddUserDefinedCategoryToolStripMenuItem_Click;
+      this.importStencilsToolStripMenuItem2.Click += this.ImportStencilsToolStripMenuItem_Click;
       // 
       // StencilView
       // 
@@ -1113,7 +1113,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
     {
       var stencil = this.GetStencilMenuStencil(sender as ToolStripMenuItem);
       if (stencil != null)
-        showRenameStencilBox(stencil);
+        confirmRemoveStencil(stencil);
     }
 
     private void propertiesToolStripMenuItem_Click(object sender, EventArgs e)
@@ -1167,7 +1167,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
     {
       var category = this.GetCategoryMenuStencilCategory(sender as ToolStripMenuItem);
       if (category != null)
-        showRenameCategoryBox(category);
+        confirmRemoveCategory(category);
     }
 
     private void exportAllStencilsToolStripMenuItem_Click(object sender, EventArgs e)
@@ -1204,7 +1204,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
         this.showCategoryRenameBox(newCategory);
     }
 
-    private void AddUserDefinedCategoryToolStripMenuItem_Click(object sender, EventArgs e)
+    private void ImportStencilsToolStripMenuItem_Click(object sender, EventArgs e)
     {
       IStencilCategory newCategory = null;
       try
