@@ -426,9 +426,9 @@ internal static class ShapeHelper
                             PowerPoint.Shape shape = shapes[i];
                             if (shape != null)
                             {
-                                // keep stays true for every shape except the one returned, so all
+                                // release stays true for every shape except the one returned, so all
                                 // other shapes are released and the result stays live.
-                                var keep = true;
+                                var release = true;
                                 try
                                 {
                                     if (shape.Type == MsoShapeType.msoPlaceholder
@@ -442,7 +442,7 @@ internal static class ShapeHelper
                                                 if (placeholderFormat.Type
                                                     == PowerPoint.PpPlaceholderType.ppPlaceholderBody)
                                                 {
-                                                    keep = false;
+                                                    release = false;
 
                                                     return shape;
                                                 }
@@ -456,7 +456,7 @@ internal static class ShapeHelper
                                 }
                                 finally
                                 {
-                                    if (keep)
+                                    if (release)
                                     {
                                         ComHelper.ReleaseComObject(shape);
                                     }

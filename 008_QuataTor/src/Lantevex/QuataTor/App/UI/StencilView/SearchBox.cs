@@ -39,7 +39,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
             // Both the mouse and focus handlers are attached, so the first entry by click or by
             // keyboard selects all existing text once.
             this.TextBox.MouseDown += this.PreTextBox_MouseDown;
-            this.TextBox.GotFocus += this.PreTextBox_MouseDown;
+            this.TextBox.GotFocus += this.PreTextBox_GotFocus;
             this.TextBox.Leave += this.PreTextBox_Leave;
             // Goes through the override so oldText starts empty and the hint is shown by the next
             // call.
@@ -86,7 +86,7 @@ namespace Lantevex.QuataTor.App.UI.StencilView
             }
         }
 
-        private void PreTextBox_MouseDown(object sender, EventArgs e)
+        private void PreTextBox_GotFocus(object sender, EventArgs e)
         {
             // Only keyboard focus is handled here, because with a button held the MouseDown
             // overload does the selecting instead.
