@@ -1063,21 +1063,21 @@ namespace Lantevex.QuataTor.AddIn
 
             // Office 2010 (version 14) and later get the 2010 theme variants, and 16 and later get
             // the 2016 ones for Black and DarkGray. Any scheme not listed keeps Silver2010.
-            var isOffice2013 = this.HostMajorVersion >= 14;
-            var isOffice2016 = this.HostMajorVersion >= 16;
+            var isOffice2010OrLater = this.HostMajorVersion >= 14;
+            var isOffice2016OrLater = this.HostMajorVersion >= 16;
 
             switch (this.OfficeColorScheme)
             {
                 case OfficeColorScheme.Blue:
-                    theme = isOffice2013 ? Lantevex.QuataTor.UI.Themes.UiTheme.Blue2010 : Lantevex.QuataTor.UI.Themes.UiTheme.Blue2007;
+                    theme = isOffice2010OrLater ? Lantevex.QuataTor.UI.Themes.UiTheme.Blue2010 : Lantevex.QuataTor.UI.Themes.UiTheme.Blue2007;
                     break;
 
                 case OfficeColorScheme.Silver:
-                    theme = isOffice2013 ? Lantevex.QuataTor.UI.Themes.UiTheme.Silver2010 : Lantevex.QuataTor.UI.Themes.UiTheme.Silver2007;
+                    theme = isOffice2010OrLater ? Lantevex.QuataTor.UI.Themes.UiTheme.Silver2010 : Lantevex.QuataTor.UI.Themes.UiTheme.Silver2007;
                     break;
 
                 case OfficeColorScheme.Black:
-                    theme = isOffice2016 ? Lantevex.QuataTor.UI.Themes.UiTheme.Black2016 : isOffice2013 ? Lantevex.QuataTor.UI.Themes.UiTheme.Black2010 : Lantevex.QuataTor.UI.Themes.UiTheme.Black2007;
+                    theme = isOffice2016OrLater ? Lantevex.QuataTor.UI.Themes.UiTheme.Black2016 : isOffice2010OrLater ? Lantevex.QuataTor.UI.Themes.UiTheme.Black2010 : Lantevex.QuataTor.UI.Themes.UiTheme.Black2007;
                     break;
 
                 case OfficeColorScheme.White:
@@ -1089,7 +1089,7 @@ namespace Lantevex.QuataTor.AddIn
                     break;
 
                 case OfficeColorScheme.DarkGray:
-                    theme = isOffice2016 ? Lantevex.QuataTor.UI.Themes.UiTheme.DarkGray2016 : Lantevex.QuataTor.UI.Themes.UiTheme.DarkGray2013;
+                    theme = isOffice2016OrLater ? Lantevex.QuataTor.UI.Themes.UiTheme.DarkGray2016 : Lantevex.QuataTor.UI.Themes.UiTheme.DarkGray2013;
                     break;
 
                 case OfficeColorScheme.Colorful:

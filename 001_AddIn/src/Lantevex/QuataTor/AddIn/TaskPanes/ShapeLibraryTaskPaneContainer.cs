@@ -384,25 +384,25 @@ namespace Lantevex.QuataTor.AddIn.TaskPanes
 
     #endregion
 
-    #region FindShapeAndTextFrame(position)
+    #region FindDocumentWindowUnderCursor(position)
 
-    private void FindShapeAndTextFrame()
+    private void FindDocumentWindowUnderCursor()
     {
       System.Drawing.Point pt = System.Windows.Forms.Cursor.Position;
-      IntPtr tmp = NativeMethods.WindowFromPoint(new NativeMethods.NativePoint(pt.X, pt.Y));
+      IntPtr windowHandle = NativeMethods.WindowFromPoint(new NativeMethods.NativePoint(pt.X, pt.Y));
 
-      if (tmp != hWnd)
+      if (windowHandle != hWnd)
       {
         if (documentWindow != null)
         {
           ComHelper.ReleaseComObject(documentWindow);
         }
 
-        if (tmp != IntPtr.Zero && PowerPointHelper.IsPowerPointWindow(tmp))
+        if (windowHandle != IntPtr.Zero && PowerPointHelper.IsPowerPointWindow(windowHandle))
         {
           //getting document window
-          documentWindow = PowerPointHelper.GetDocumentWindowFromHandle(tmp);
-          hWnd = tmp;//set HWND as current window
+          documentWindow = PowerPointHelper.GetDocumentWindowFromHandle(windowHandle);
+          hWnd = windowHandle;//set HWND as current window
           //get Zoom of Documentview
           if (documentWindow != null)
           {
@@ -540,7 +540,7 @@ namespace Lantevex.QuataTor.AddIn.TaskPanes
       {
         try
         {
-          FindShapeAndTextFrame();
+          FindDocumentWindowUnderCursor();
 
           e.CanDrop = documentWindow != null;
           if (e.CanDrop)
