@@ -446,23 +446,7 @@ internal sealed class SmartOptionsManager : IDisposable
             {
                 Logger.Warn(StringResolver.ResolveString(-1104236248), e,
                     shapeRange.Name);
-                try
-                {
-                    AppDomain.Unload(domain);
-                }
-                catch (Exception ex)
-                {
-                    Logger.Warn(StringResolver.ResolveString(-1104236097), ex);
-                }
-                try
-                {
-                    File.Delete(compileResult.Path());
-                }
-                catch (Exception ex)
-                {
-                    Logger.Warn(StringResolver.ResolveString(-1104234886), ex,
-                        compileResult.Path());
-                }
+                UnloadDomain(domain, compileResult.Path());
                 return null;
             }
 
@@ -601,24 +585,32 @@ internal sealed class SmartOptionsManager : IDisposable
             {
                 Logger.Warn(StringResolver.ResolveString(-1104236084), e);
             }
-            try
-            {
-                AppDomain.Unload(domainInfo.Domain());
-            }
-            catch (Exception e)
-            {
-                Logger.Warn(StringResolver.ResolveString(-1104236097), e);
-            }
+            UnloadDomain(domainInfo.Domain(), domainInfo.Path());
+        }
+    }
 
-            try
-            {
-                File.Delete(domainInfo.Path());
-            }
-            catch (Exception e)
-            {
-                Logger.Warn(StringResolver.ResolveString(-1104234886), e,
-                    domainInfo.Path());
-            }
+    /// <summary>
+    /// Unloads the domain and then deletes its compiled assembly, each in its own try block.
+    /// </summary>
+    private static void UnloadDomain(AppDomain domain, string path)
+    {
+        try
+        {
+            AppDomain.Unload(domain);
+        }
+        catch (Exception e)
+        {
+            Logger.Warn(StringResolver.ResolveString(-1104236097), e);
+        }
+
+        try
+        {
+            File.Delete(path);
+        }
+        catch (Exception e)
+        {
+            Logger.Warn(StringResolver.ResolveString(-1104234886), e,
+                path);
         }
     }
 
