@@ -125,16 +125,7 @@ internal sealed class SearchTextBox : KryptonTextBox
                 SetDefaultTextState();
             else
             {
-                if (StateCommon.Content.Font != null)
-                {
-                    Font fontToDispose = StateCommon.Content.Font;
-                    StateCommon.Content.Font = null;
-                    fontToDispose.Dispose();
-                }
-
-                if (StateCommon.Content.Color1 != Color.Empty)
-                    StateCommon.Content.Color1 = Color.Empty;
-
+                ClearDefaultTextState();
                 UpdateButtons();
             }
             base.OnTextChanged(e);
@@ -147,17 +138,7 @@ internal sealed class SearchTextBox : KryptonTextBox
         // palette defaults, and put the real (empty) text back.
         if (String.IsNullOrEmpty(Text))
         {
-            if (StateCommon.Content.Font != null)
-            {
-                Font fontToDispose = StateCommon.Content.Font;
-                StateCommon.Content.Font = null;
-                fontToDispose.Dispose();
-            }
-
-            if (StateCommon.Content.Color1 != Color.Empty)
-            {
-                StateCommon.Content.Color1 = Color.Empty;
-            }
+            ClearDefaultTextState();
 
             if (base.Text != _text)
                 base.Text = _text;
@@ -200,6 +181,24 @@ internal sealed class SearchTextBox : KryptonTextBox
     private void TextBox_Leave(object sender, EventArgs e)
     {
         _textSelected = false;
+    }
+
+    /// <summary>
+    /// Drops the placeholder's italic font and grey colour, so the text uses the palette defaults.
+    /// </summary>
+    private void ClearDefaultTextState()
+    {
+        if (StateCommon.Content.Font != null)
+        {
+            Font fontToDispose = StateCommon.Content.Font;
+            StateCommon.Content.Font = null;
+            fontToDispose.Dispose();
+        }
+
+        if (StateCommon.Content.Color1 != Color.Empty)
+        {
+            StateCommon.Content.Color1 = Color.Empty;
+        }
     }
 
     private void SetDefaultTextState()
