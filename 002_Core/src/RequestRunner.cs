@@ -10,6 +10,10 @@ internal abstract class RequestRunner : IDisposable
     protected IShapeLibraryManager manager;
     protected IDictionary<object, IList<IRequestBase>> pendingRequests = new Dictionary<object, IList<IRequestBase>>();
     protected IShapeLibraryRepository repository;
+    // Work taken from the queues and not yet ended, and the keys cancelled meanwhile (syncRoot for all), so work
+    // taken before a cancel does not start its request after it.
+    int runningWork;
+    readonly HashSet<object> cancelledKeys = new HashSet<object>();
 
     public RequestRunner(IShapeLibraryManager requestMan, IShapeLibraryRepository repo)
     {
@@ -32,6 +36,11 @@ internal abstract class RequestRunner : IDisposable
         lock (syncRoot)
         {
             OnCancelling(key);
+
+            if (runningWork > 0)
+            {
+                cancelledKeys.Add(key ?? syncRoot);
+            }
 
             reqs = null;
 
@@ -98,6 +107,11 @@ internal abstract class RequestRunner : IDisposable
 
                 lock (syncRoot)
                 {
+                    if (cancelledKeys.Contains(key) || cancelledKeys.Contains(syncRoot))
+                    {
+                        return;
+                    }
+
                     if (pendingRequests.TryGetValue(key, out list))
                     {
                         list.Add(request);
@@ -165,6 +179,7 @@ internal abstract class RequestRunner : IDisposable
 
             if (action != null)
             {
+                runningWork++;
                 action.BeginInvoke(new AsyncCallback(res =>
                     {
                         try
@@ -173,6 +188,13 @@ internal abstract class RequestRunner : IDisposable
                         }
                         catch (Exception)
                         {
+                        }
+                        lock (syncRoot)
+                        {
+                            if (--runningWork == 0)
+                            {
+                                cancelledKeys.Clear();
+                            }
                         }
                         StartNextWork();
                     }), null);

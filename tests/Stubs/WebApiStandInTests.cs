@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Lantevex.QuataTor.Common.Model.Account;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary;
 using Lantevex.QuataTor.Common.Model.ShapeLibrary.Online;
@@ -136,6 +137,34 @@ namespace Lantevex.QuataTor.Tests.Stubs
             Assert.Equal(WebApiServerError.NotAuthorized, refused.Error);
             var wrong = Assert.Throws<WebApiServerException>(() => repository.DeleteShapeLibrary(id, new AccountCredentials(Bob.Username, "wrong")).Execute());
             Assert.Equal(WebApiServerError.NotAuthorized, wrong.Error);
+        }
+
+        [Fact]
+        public void CancelledIconDownloadTakenFromTheQueueDoesNotRunAfterTheCancel()
+        {
+            IOnlineShapeLibraryCollection collection = Online("first", new AccountCredentials());
+            collection.Load();
+            IOnlineShapeLibrary library = collection.CreateAccountAndShapeLibrary("bob@example.com", "Bob", "secret1").Execute();
+            // As the library makes its categories; AddCategory stops at the category config's hidden format.
+            ICategoryArchive archive = new ShapeLibraryCollectionArchive(Path.Combine(directory, "written"), null, false, "zip").AddShapeLibrary("Written").AddCategory("Arrows", null);
+            var category = (OnlineCategory)((OnlineShapeLibrary)library).CreateCategory(archive);
+            var manager = new FileDownloadManager(Repository());
+            var queue = (RootCategoryImageQueue)manager.CreateCategoryDownloader();
+            var taken = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            var done = new ManualResetEventSlim();
+            bool ran = false;
+            // The queue asks this handler after it has taken the download from its list and before it registers
+            // the request, so the cancel below falls between the two.
+            manager.AddCategoryCancelHandler((s, e) => { taken.Set(); release.Wait(); });
+
+            queue.DownloadCategoryIcon(category, stream => ran = true, done.Set, error => ran = true, Bob);
+            Assert.True(taken.Wait(5000));
+            queue.CancelCategoryDownload(category);
+            release.Set();
+
+            Assert.True(done.Wait(5000));
+            Assert.False(ran);
         }
 
         [Fact]

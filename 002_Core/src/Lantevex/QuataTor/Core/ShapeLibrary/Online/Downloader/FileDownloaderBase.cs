@@ -20,6 +20,12 @@ namespace Lantevex.QuataTor.Core.ShapeLibrary.Online.Downloader
 		/// request for that item runs.
 		/// </summary>
 		protected IDictionary<object, IList<IRequestBase>> _downloadingRequests = new Dictionary<object, IList<IRequestBase>>();
+		/// <summary>
+		/// Work taken from the queues and not yet ended, and the items aborted meanwhile (_syncLock for
+		/// all), so work taken before an abort does not start its request after it.
+		/// </summary>
+		private int _runningWork;
+		private readonly HashSet<object> _abortedItems = new HashSet<object>();
 
 		public FileDownloaderBase(FileDownloadManagerBase manager, IShapeLibraryRepository libraryRepository)
 		{
@@ -40,6 +46,10 @@ namespace Lantevex.QuataTor.Core.ShapeLibrary.Online.Downloader
 				// Queued work is dropped first, so it cannot start after the running requests are
 				// aborted.
 				EliminateFromQueue(queueItem);
+				if (_runningWork > 0)
+				{
+					_abortedItems.Add(queueItem ?? _syncLock);
+				}
 				IList<IRequestBase> downloadingItemRequests = null;
 				if (queueItem != null)
 				{
@@ -100,6 +110,10 @@ namespace Lantevex.QuataTor.Core.ShapeLibrary.Online.Downloader
 					T requestResult;
 					lock (_syncLock)
 					{
+						if (_abortedItems.Contains(queueItem) || _abortedItems.Contains(_syncLock))
+						{
+							return;
+						}
 						IList<IRequestBase> requests;
 						if (_downloadingRequests.TryGetValue(queueItem, out requests))
 						{
@@ -163,6 +177,7 @@ namespace Lantevex.QuataTor.Core.ShapeLibrary.Online.Downloader
 				var getNextQueuedItem = GetNextQueuedItem();
 				if (getNextQueuedItem != null)
 				{
+					_runningWork++;
 					// Runs the next item on a thread-pool thread; when it ends, the callback tries
 					// again, so each finished download pulls the next queued one.
 					getNextQueuedItem.BeginInvoke(
@@ -174,6 +189,13 @@ namespace Lantevex.QuataTor.Core.ShapeLibrary.Online.Downloader
 							}
 							catch (Exception)
 							{
+							}
+							lock (_syncLock)
+							{
+								if (--_runningWork == 0)
+								{
+									_abortedItems.Clear();
+								}
 							}
 							DownloadNextQueued();
 						},
